@@ -240,6 +240,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		mySequence.Insert(finishAnimationDelay, cachedRotatingBackgroundTransform.DOBlendableLocalRotateBy(new Vector3(0, 0, -1000), bounceAnimationDuration, RotateMode.WorldAxisAdd).SetEase(Ease.InCubic));
 		mySequence.AppendCallback(() => { 
 			touchPickerUper.enabled = true;
+			trail.enabled = true;
 		});
 	}
 

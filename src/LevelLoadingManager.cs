@@ -357,6 +357,9 @@ public class LevelLoadingManager : MonoBehaviour
 
     public void AvatarPickedUpPortal(Vector3 lastActivatedCheckpointPosition, Vector3 portalPosition, int hasShield, LevelInfo levelInfo, bool useCheckpoints = false)
     {
+        // The pickup paused the avatar (timeScale 0) and that avatar goes with its scene: time must
+        // run again for the trip (loadSecretLevel waits for a fixed step) and the next level.
+        Time.timeScale = 1f;
         hadShieldInLastLevel = hasShield;
 
         // A portal inside a secret level leads back to the saved main level, counted as a return

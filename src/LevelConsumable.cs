@@ -1,0 +1,8 @@
+/// <summary>
+/// State of a level's key or star.
+/// </summary>
+public enum LevelConsumable {
+	Unavailable,
+	Available,
+	Collected
+}

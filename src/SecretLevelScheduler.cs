@@ -1,0 +1,25 @@
+using UnityEngine;
+
+namespace SOPhys2D {
+
+	/// <summary>
+	/// Keeps secret levels apart: once one has loaded, portals into another stay shut for
+	/// WaitBetweenSecretLevels seconds of game time.
+	/// </summary>
+	public static class SecretLevelScheduler {
+
+		public static float WaitBetweenSecretLevels = 60f;
+
+		private static float lastSecretLevelTime = float.NegativeInfinity;
+
+		public static void ResetTimeSinceSecretLevel() {
+			lastSecretLevelTime = Time.time;
+		}
+
+		public static bool CanOpenSecretLevel() {
+			float timeSinceSecretLevel = Time.time - lastSecretLevelTime;
+			// A clock behind the last load means the game's clock started over.
+			return timeSinceSecretLevel < 0f || timeSinceSecretLevel >= WaitBetweenSecretLevels;
+		}
+	}
+}

@@ -1,0 +1,4 @@
+public enum WorldArtType {
+	Forest,
+	Dungeon
+}

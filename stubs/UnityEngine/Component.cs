@@ -1,0 +1,50 @@
+// Stand-in for the Unity engine: Component, the base of everything attached to a GameObject
+using System;
+
+namespace UnityEngine {
+	public class Component : Object {
+		[NonSerialized] internal GameObject owner;
+
+		public GameObject gameObject {
+			get { return owner; }
+		}
+
+		public Transform transform {
+			get { return owner.transform; }
+		}
+
+		public override string name {
+			get { return owner.name; }
+			set { owner.name = value; }
+		}
+
+		public string tag {
+			get { return owner.tag; }
+			set { owner.tag = value; }
+		}
+
+		public bool CompareTag(string tag) {
+			return owner.CompareTag(tag);
+		}
+
+		public T GetComponent<T>() {
+			return owner.GetComponent<T>();
+		}
+
+		public T[] GetComponents<T>() {
+			return owner.GetComponents<T>();
+		}
+
+		public T GetComponentInChildren<T>(bool includeInactive = false) {
+			return owner.GetComponentInChildren<T>(includeInactive);
+		}
+
+		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
+			return owner.GetComponentsInChildren<T>(includeInactive);
+		}
+
+		public T GetComponentInParent<T>() {
+			return owner.GetComponentInParent<T>();
+		}
+	}
+}

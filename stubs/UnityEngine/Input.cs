@@ -1,0 +1,50 @@
+// Stand-in for the Unity engine: Input, with keys and mouse buttons the host presses for one frame
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public enum KeyCode {
+		None = 0,
+		Backspace = 8,
+		Return = 13,
+		Escape = 27,
+		Space = 32
+	}
+
+	public static class Input {
+		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
+		static readonly HashSet<int> buttons = new HashSet<int>();
+
+		public static Vector3 mousePosition { get; set; }
+
+		// Host: the key counts as pressed (down and held) during the next frame.
+		public static void PressKey(KeyCode key) {
+			keys.Add(key);
+		}
+
+		// Host: the mouse button (0 left) counts as pressed during the next frame.
+		public static void PressMouse(int button) {
+			buttons.Add(button);
+		}
+
+		public static bool GetKeyDown(KeyCode key) {
+			return keys.Contains(key);
+		}
+
+		public static bool GetKey(KeyCode key) {
+			return keys.Contains(key);
+		}
+
+		public static bool GetMouseButtonDown(int button) {
+			return buttons.Contains(button);
+		}
+
+		public static bool GetMouseButton(int button) {
+			return buttons.Contains(button);
+		}
+
+		internal static void Clear() {
+			keys.Clear();
+			buttons.Clear();
+		}
+	}
+}

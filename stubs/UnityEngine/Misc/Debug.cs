@@ -1,0 +1,43 @@
+// Stand-in for the Unity engine: Debug (logs to standard output; drawing does nothing) and LogType
+using System;
+
+namespace UnityEngine {
+	public enum LogType {
+		Error = 0,
+		Assert = 1,
+		Warning = 2,
+		Log = 3,
+		Exception = 4
+	}
+
+	public static class Debug {
+		public static bool isDebugBuild { get { return true; } }
+
+		public static void Log(object message) { Write(LogType.Log, message); }
+		public static void Log(object message, Object context) { Write(LogType.Log, message); }
+		public static void LogWarning(object message) { Write(LogType.Warning, message); }
+		public static void LogWarning(object message, Object context) { Write(LogType.Warning, message); }
+		public static void LogError(object message) { Write(LogType.Error, message); }
+		public static void LogError(object message, Object context) { Write(LogType.Error, message); }
+		public static void LogFormat(string format, params object[] args) { Write(LogType.Log, string.Format(format, args)); }
+		public static void LogWarningFormat(string format, params object[] args) { Write(LogType.Warning, string.Format(format, args)); }
+		public static void LogErrorFormat(string format, params object[] args) { Write(LogType.Error, string.Format(format, args)); }
+		public static void LogException(Exception exception) { Write(LogType.Exception, exception); }
+
+		static void Write(LogType type, object message) {
+			string text = message == null ? "Null" : message.ToString();
+			switch (type) {
+				case LogType.Warning: text = "Warning: " + text; break;
+				case LogType.Error: text = "Error: " + text; break;
+				case LogType.Exception: text = "Exception: " + text; break;
+			}
+			Console.WriteLine(text);
+		}
+
+		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) {
+		}
+
+		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) {
+		}
+	}
+}

@@ -1,0 +1,25 @@
+// Stand-in for the Unity engine: ContactFilter2D, the layer and trigger filter of overlap queries.
+namespace UnityEngine {
+	public struct ContactFilter2D {
+		public bool useTriggers;
+		public bool useLayerMask;
+		// As in Unity, setting the field alone does not turn on useLayerMask.
+		public LayerMask layerMask;
+
+		public ContactFilter2D NoFilter() {
+			useTriggers = true;
+			useLayerMask = false;
+			layerMask = -1;
+			return this;
+		}
+
+		public void SetLayerMask(LayerMask mask) {
+			layerMask = mask;
+			useLayerMask = true;
+		}
+
+		internal bool Accepts(Collider2D c) {
+			return (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
+		}
+	}
+}

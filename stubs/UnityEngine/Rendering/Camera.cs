@@ -1,0 +1,66 @@
+// Stand-in for the Unity engine: Camera (projection settings and viewport/screen/world conversions)
+namespace UnityEngine {
+	public class Camera : Behaviour {
+		public bool orthographic;
+		public float orthographicSize = 5f;
+		public float fieldOfView = 60f;
+		public float nearClipPlane = 0.3f;
+		public float farClipPlane = 1000f;
+		[SerializeField] float m_Aspect = -1f;
+
+		// The enabled camera tagged MainCamera on an active object, else the first enabled one.
+		public static Camera main {
+			get {
+				Camera first = null;
+				foreach (Camera c in Object.FindObjectsOfType<Camera>()) {
+					if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) {
+						continue;
+					}
+					if (c.gameObject.tag == "MainCamera") {
+						return c;
+					}
+					if (first == null) {
+						first = c;
+					}
+				}
+				return first;
+			}
+		}
+
+		// Width over height of the screen unless set.
+		public float aspect {
+			get { return m_Aspect > 0f ? m_Aspect : (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f); }
+			set { m_Aspect = value; }
+		}
+
+		// Half the view's height at the given distance in front of the camera.
+		float HalfHeight(float distance) {
+			return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
+		}
+
+		// Viewport x, y in 0..1 from bottom left; z is the distance in front of the camera.
+		public Vector3 ViewportToWorldPoint(Vector3 position) {
+			float h = HalfHeight(position.z);
+			Vector3 local = new Vector3((position.x - 0.5f) * 2f * h * aspect, (position.y - 0.5f) * 2f * h, position.z);
+			return transform.position + transform.rotation * local;
+		}
+
+		public Vector3 WorldToViewportPoint(Vector3 position) {
+			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
+			float h = HalfHeight(local.z);
+			if (h == 0f) {
+				return new Vector3(0.5f, 0.5f, local.z);
+			}
+			return new Vector3(local.x / (2f * h * aspect) + 0.5f, local.y / (2f * h) + 0.5f, local.z);
+		}
+
+		public Vector3 ScreenToWorldPoint(Vector3 position) {
+			return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
+		}
+
+		public Vector3 WorldToScreenPoint(Vector3 position) {
+			Vector3 v = WorldToViewportPoint(position);
+			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
+		}
+	}
+}

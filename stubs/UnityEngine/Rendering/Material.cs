@@ -1,0 +1,69 @@
+// Stand-in for the Unity engine: Material (keeps its shader and the properties set on it)
+using System.Collections.Generic;
+
+namespace UnityEngine {
+	public class Material : Object {
+		internal Renderer m_Owner;
+		Dictionary<string, Color> m_Colors = new Dictionary<string, Color>();
+		Dictionary<string, float> m_Floats = new Dictionary<string, float>();
+		Dictionary<string, Texture> m_Textures = new Dictionary<string, Texture>();
+		Dictionary<string, Vector2> m_Offsets = new Dictionary<string, Vector2>();
+		Dictionary<string, Vector2> m_Scales = new Dictionary<string, Vector2>();
+
+		public Shader shader;
+
+		public Material(Shader shader) {
+			this.shader = shader;
+		}
+
+		public Material(Material source) {
+			name = source.name;
+			shader = source.shader;
+			m_Colors = new Dictionary<string, Color>(source.m_Colors);
+			m_Floats = new Dictionary<string, float>(source.m_Floats);
+			m_Textures = new Dictionary<string, Texture>(source.m_Textures);
+			m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
+			m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
+		}
+
+		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
+		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
+		public Vector2 mainTextureOffset { get { return GetTextureOffset("_MainTex"); } set { SetTextureOffset("_MainTex", value); } }
+		public Vector2 mainTextureScale { get { return GetTextureScale("_MainTex"); } set { SetTextureScale("_MainTex", value); } }
+
+		public Color GetColor(string name) {
+			Color c;
+			return m_Colors.TryGetValue(name, out c) ? c : Color.white;
+		}
+
+		public void SetColor(string name, Color value) { m_Colors[name] = value; }
+
+		public float GetFloat(string name) {
+			float f;
+			return m_Floats.TryGetValue(name, out f) ? f : 0f;
+		}
+
+		public void SetFloat(string name, float value) { m_Floats[name] = value; }
+
+		public Texture GetTexture(string name) {
+			Texture t;
+			return m_Textures.TryGetValue(name, out t) ? t : null;
+		}
+
+		public void SetTexture(string name, Texture value) { m_Textures[name] = value; }
+
+		public Vector2 GetTextureOffset(string name) {
+			Vector2 v;
+			return m_Offsets.TryGetValue(name, out v) ? v : Vector2.zero;
+		}
+
+		public void SetTextureOffset(string name, Vector2 value) { m_Offsets[name] = value; }
+
+		public Vector2 GetTextureScale(string name) {
+			Vector2 v;
+			return m_Scales.TryGetValue(name, out v) ? v : Vector2.one;
+		}
+
+		public void SetTextureScale(string name, Vector2 value) { m_Scales[name] = value; }
+	}
+}

@@ -1,0 +1,28 @@
+// Stand-in for the Unity engine: UI Scrollbar (value 0..1; a change is sent to onValueChanged)
+using System;
+using UnityEngine.Events;
+
+namespace UnityEngine.UI {
+	public class Scrollbar : Selectable {
+		[Serializable]
+		public class ScrollEvent : UnityEvent<float> {
+		}
+
+		[SerializeField] float m_Value;
+		[SerializeField] float m_Size = 0.2f;
+		public ScrollEvent onValueChanged = new ScrollEvent();
+
+		public float value {
+			get { return m_Value; }
+			set {
+				float old = m_Value;
+				m_Value = Mathf.Clamp01(value);
+				if (m_Value != old) {
+					onValueChanged.Invoke(m_Value);
+				}
+			}
+		}
+
+		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
+	}
+}

@@ -1,0 +1,8 @@
+// Stand-in for the Unity engine: UI Text
+namespace UnityEngine.UI {
+	public class Text : MaskableGraphic {
+		[SerializeField] string m_Text = "";
+
+		public virtual string text { get { return m_Text; } set { m_Text = value ?? ""; } }
+	}
+}
