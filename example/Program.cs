@@ -27,7 +27,7 @@ public static class Program {
 		return 0;
 	}
 
-	/// Registers the project's layers and scenes, points saved data at a folder and loads the first scene.
+	/// Registers the project's settings (layers, queries) and scenes, points saved data at a folder and loads the first scene.
 	public static void Start(string dataFolder, string adConditionsUrl, string scene) {
 		Engine.Reset();
 		Directory.CreateDirectory(dataFolder);
@@ -36,6 +36,7 @@ public static class Program {
 		for (int i = 0; i < layers.Length; i++) {
 			if (layers[i] != "") LayerMask.Register(i, layers[i]);
 		}
+		Physics2D.queriesHitTriggers = false;
 		SceneManager.Register(MenuScene.Name, () => MenuScene.Build(adConditionsUrl));
 		LevelScene.RegisterAll(Path.Combine(AppContext.BaseDirectory, "levels"));
 		SceneManager.LoadScene(scene);
@@ -50,7 +51,7 @@ public static class Program {
 		switch (w[0]) {
 			case "click":
 				GameObject go = GameObject.Find(string.Join(" ", w.Skip(1)));
-				if (go == null) { Console.WriteLine("> no button " + string.Join(" ", w.Skip(1))); break; }
+				if (go == null || !go.GetComponent<Button>().interactable) { Console.WriteLine("> no active button " + string.Join(" ", w.Skip(1))); break; }
 				EventSystem.current.SetSelectedGameObject(go);
 				go.GetComponent<Button>().onClick.Invoke();
 				Engine.Frame();

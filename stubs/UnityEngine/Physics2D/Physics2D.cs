@@ -8,7 +8,7 @@ namespace UnityEngine {
 		public const int DefaultRaycastLayers = ~(1 << 2);
 		public static Vector2 gravity = new Vector2(0f, -9.81f);
 		// The game's project setting: casts and overlaps leave triggers (coins, checkpoints) out.
-		public static bool queriesHitTriggers = false;
+		public static bool queriesHitTriggers = true;
 
 		// Shapes closer than this count as touching (collision messages keep coming while a body rests on a floor).
 		internal const float ContactOffset = 0.01f;

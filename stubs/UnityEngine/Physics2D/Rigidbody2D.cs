@@ -44,7 +44,11 @@ namespace UnityEngine {
 		public void WakeUp() { sleeping = false; }
 		public bool IsSleeping() { return sleeping; }
 
+		// Forces act on dynamic bodies only, as in Unity.
 		public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force) {
+			if (!IsDynamic) {
+				return;
+			}
 			if (mode == ForceMode2D.Impulse) {
 				linearVelocity += f / Mass;
 			} else {
@@ -60,6 +64,9 @@ namespace UnityEngine {
 		}
 
 		public void AddTorque(float t, ForceMode2D mode = ForceMode2D.Force) {
+			if (!IsDynamic) {
+				return;
+			}
 			if (mode == ForceMode2D.Impulse) {
 				spin += t / Inertia * Mathf.Rad2Deg;
 			} else {

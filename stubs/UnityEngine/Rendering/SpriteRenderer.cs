@@ -6,6 +6,13 @@ namespace UnityEngine {
 		public bool flipX;
 		public bool flipY;
 
+		// A new sprite renderer draws with the engine's default sprite material.
+		static readonly Material defaultMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };
+
+		public SpriteRenderer() {
+			sharedMaterial = defaultMaterial;
+		}
+
 		internal override Bounds localBounds { get { return sprite != null ? sprite.bounds : base.localBounds; } }
 	}
 }
