@@ -52,7 +52,7 @@ public static class Program {
 			case "click":
 				GameObject go = GameObject.Find(string.Join(" ", w.Skip(1)));
 				if (go == null || !go.GetComponent<Button>().interactable) { Console.WriteLine("> no active button " + string.Join(" ", w.Skip(1))); break; }
-				EventSystem.current.SetSelectedGameObject(go);
+				if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(go);
 				go.GetComponent<Button>().onClick.Invoke();
 				Engine.Frame();
 				break;

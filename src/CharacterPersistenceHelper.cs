@@ -38,9 +38,8 @@ public class CharacterPersistenceHelper : MonoBehaviour {
 		characterInfoObjectsInitialValues = new CharacterInfoSerialisable[Characters.Length];
 		
 		for (int i = 0; i < Characters.Length; i++) {
-			// These share references with the Characters entries, so they are the editor values
-			// only until loading replaces those entries.
-			characterInfoObjectsInitialValues[i] = Characters[i].CharacterInfoSerialisable;
+			// Copies: a purchase changes the Characters entries, not the editor values.
+			characterInfoObjectsInitialValues[i] = new CharacterInfoSerialisable(Characters[i].CharacterInfoSerialisable);
 		}
 		
 		loadLocalConfiguration();

@@ -2199,9 +2199,9 @@ public class GameUIController : StateKitLite<UIStates>
     {
         // Back is ignored for 0.7 s after a press, during transitions and while a level loads.
         // This keeps double presses from starting overlapping transitions.
-        if (Input.GetKeyDown(KeyCode.Escape) && backLastPressTimeStamp + 0.7f < Time.time && !screenIsBlack && levelLoadingManager != null && !levelLoadingManager.IsLoading())
+        if (Input.GetKeyDown(KeyCode.Escape) && backLastPressTimeStamp + 0.7f < Time.unscaledTime && !screenIsBlack && levelLoadingManager != null && !levelLoadingManager.IsLoading())
         {
-            backLastPressTimeStamp = Time.time;
+            backLastPressTimeStamp = Time.unscaledTime;
             switch (currentState)
             {
                 case UIStates.Play:

@@ -345,6 +345,8 @@ public class LevelLoadingManager : MonoBehaviour
         {
             avatarController = null;
             cachedSoundController.AvatarTransform = null;
+            // A paused avatar (timeScale 0) goes with its scene: time must run for the next level.
+            Time.timeScale = 1f;
 
             // Level scenes loaded on their own are replaced by single-mode loading, so only
             // additive levels are unloaded here.

@@ -15,6 +15,7 @@ public static class Play {
 		// A new start in the same process is a new launch: the store's static controller goes too.
 		typeof(IAPController).GetField("m_StoreController", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
 		typeof(IAPController).GetField("m_StoreExtensionProvider", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+		typeof(SOPhys2D.SecretLevelScheduler).GetField("lastSecretLevelTime", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, float.NegativeInfinity);
 		Program.Start(Data, ads, scene);
 		UnityEngine.Random.InitState(1);
 	}

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine: Debug (logs to standard output; drawing does nothing) and LogType
+// Stand-in for the Unity engine: Debug (logs to standard output; drawn lines are only recorded) and LogType
 using System;
+using System.Collections.Generic;
 
 namespace UnityEngine {
 	public enum LogType {
@@ -12,6 +13,13 @@ namespace UnityEngine {
 
 	public static class Debug {
 		public static bool isDebugBuild { get { return true; } }
+
+		// The lines drawn since the last Engine.Reset.
+		public static readonly List<(Vector3 start, Vector3 end, Color color)> Lines = new List<(Vector3, Vector3, Color)>();
+
+		static Debug() {
+			Engine.OnReset += () => Lines.Clear();
+		}
 
 		public static void Log(object message) { Write(LogType.Log, message); }
 		public static void Log(object message, Object context) { Write(LogType.Log, message); }
@@ -35,9 +43,11 @@ namespace UnityEngine {
 		}
 
 		public static void DrawLine(Vector3 start, Vector3 end, Color color = default(Color), float duration = 0f, bool depthTest = true) {
+			Lines.Add((start, end, color));
 		}
 
 		public static void DrawRay(Vector3 start, Vector3 dir, Color color = default(Color), float duration = 0f, bool depthTest = true) {
+			Lines.Add((start, start + dir, color));
 		}
 	}
 }
