@@ -10,6 +10,11 @@ using UnityEngine.SceneManagement;
 public static class LevelScene {
 	/// Registers every map under example/levels/ by the scene names on its first line ("scenes: A B").
 	public static void RegisterAll(string folder) {
+		// The Grid prefab under Resources, with its sound controller prefab, that a level scene started on its own makes its Grid from.
+		GameObject grid = Engine.NewPrefab("Grid"), sound = Engine.NewPrefab("SoundController");
+		sound.AddComponent<SoundController>();
+		grid.AddComponent<Grid>().SoundControllerPrefab = sound;
+		Resources.Register("Grid", grid);
 		foreach (string file in Directory.GetFiles(folder, "*.txt").OrderBy(f => f)) {
 			string[] lines = File.ReadAllLines(file);
 			foreach (string name in lines[0].Substring("scenes:".Length).Split(' ', StringSplitOptions.RemoveEmptyEntries)) {
@@ -52,6 +57,9 @@ public static class LevelScene {
 		string[] map = lines.Skip(1 + options.Count).Where(l => l.Length > 0).ToArray();
 		bool secret = options.ContainsKey("secret");
 		var level = new GameObject("Level").transform;
+		add<AudioSource>(level.gameObject);
+		var sounds = add<PlayRandomSound>(level.gameObject, p => p.audioClips = new[] { AudioClip.Create("Clip", 1f) });
+		var splash = add<SplashStartParticles>(level.gameObject, p => { p.bloodPS = particles(level, "Splash"); var main = p.bloodPS.main; main.playOnAwake = false; });
 		GameObject player = null, start = null;
 		var hazards = new List<GameObject>();
 		for (int row = 0; row < map.Length; row++) {
@@ -85,7 +93,9 @@ public static class LevelScene {
 							add<DTMoveObjectHelper>(go, h => h.motionEndCoordinates = new Vector3(2, 0, 0));
 						} else if (c == 'M') {
 							add<Rigidbody2D>(go).isKinematic = true;
-							add<DTMoveObjectStartEndDelay>(go, h => { h.motionEndCoordinates = new Vector3(0, 2, 0); h.moveToEndDuration = 1; h.moveToStartDuration = 1; });
+							add<DTMoveObjectStartEndDelay>(go, h => { h.motionEndCoordinates = new Vector3(0, 2, 0); h.moveToEndDuration = 1; h.moveToStartDuration = 1;
+								h.StartBegin = new UnityEngine.Events.UnityEvent(); h.StartFinish = new UnityEngine.Events.UnityEvent(); h.EndBegin = new UnityEngine.Events.UnityEvent(); h.EndFinish = new UnityEngine.Events.UnityEvent();
+								h.StartBegin.AddListener(sounds.PlaySound); h.StartFinish.AddListener(splash.StartParticles); });
 						}
 						hazards.Add(go);
 						break;
@@ -138,13 +148,13 @@ public static class LevelScene {
 						break;
 					case 't':
 						go = make("Shooter", level, x, y, "Hazard", "Hazard");
-						add<PolygonCollider2D>(go).points = new[] { new Vector2(-0.3f, -0.3f), new Vector2(0.3f, -0.3f), new Vector2(0, 0.3f) };
+						add<PolygonCollider2D>(go, p => p.isTrigger = true).points = new[] { new Vector2(-0.3f, -0.3f), new Vector2(0.3f, -0.3f), new Vector2(0, 0.3f) };
 						add<Rigidbody2D>(go).isKinematic = true;
 						add<OneBulletShooterHelper>(go, s => { s.speed = 3; s.delay = 1; s.deathExplosion = particles(go.transform, "ShooterExplosion"); });
 						break;
 					case 'x':
 						go = make("BreakableProp", level, x, y);
-						add<BoxCollider2D>(go);
+						add<BoxCollider2D>(go).isTrigger = true;
 						add<ObjectDestroyedByHazard>(go).crumParticles = particles(go.transform, "Crumbs");
 						break;
 					case 'K':
@@ -154,6 +164,8 @@ public static class LevelScene {
 							GameObject bone = make("Bone" + b, go.transform, 0, b * 0.3f - 0.3f, null, "Wall");
 							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.3f);
 							add<Rigidbody2D>(bone).isKinematic = true;
+							add<AudioSource>(bone);
+							add<PlayRandomSoundOnCollision>(bone).sounds = new[] { AudioClip.Create("Bones", 1f) };
 							if (b > 0) add<HingeJoint2D>(bone).connectedBody = go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>();
 						}
 						break;
@@ -188,15 +200,21 @@ public static class LevelScene {
 		cam.transform.localPosition = new Vector3(map[0].Length / 2f - 0.5f, 0, -10);
 		add<Camera>(cam).orthographic = true;
 		if (secret) {
-			add<CameraControllerSecretLevel>(cam, k => { k.xOffsetToYMotionUpCurve = curve(1, 1); k.yOffsetToYMotionDownCurve = curve(1, 1); });
+			add<CameraControllerSecretLevel>(cam, k => { k.xOffsetToYMotionUpCurve = curve(0, 1); k.yOffsetToYMotionDownCurve = curve(1, 1); });
+		} else if (options.ContainsKey("camera")) {
+			add<Rigidbody2D>(cam).gravityScale = 0;
+			add<SpringJoint2D>(cam).dampingRatio = 1;
+			add<CameraControllerResort>(cam).flow_target = add<Rigidbody2D>(new GameObject("FlowTarget"), r => r.isKinematic = true).gameObject;
 		} else {
 			add<CameraControllerYOffsetSampled>(cam, k => { k.yOffsetToYMotionUpCurve = curve(1, 1); k.yOffsetToYMotionDownCurve = curve(1, 1); });
 		}
 		add<SplatterManager>(new GameObject("SplatterManager"));
 		add<HazardManager>(new GameObject("HazardManager"));
-		add<AudioSource>(level.gameObject);
-		add<PlayRandomSound>(level.gameObject).audioClips = new[] { AudioClip.Create("Clip", 1f) };
-		add<SplashStartParticles>(level.gameObject).bloodPS = particles(level, "Splash");
+		var nav = add<NextPrevResetUI>(new GameObject("SceneButtons"));
+		var loader = add<LoadNextLevelUiController>(nav.gameObject);
+		foreach (var b in new (string, UnityEngine.Events.UnityAction)[] { ("NextSceneButton", nav.LoadNext), ("PreviousSceneButton", nav.LoadPrevious), ("ReloadButton", nav.Reload), ("GoToNextSceneButton", loader.goToNextScene), ("ReloadSceneButton", loader.reloadScene) }) {
+			add<UnityEngine.UI.Button>(new GameObject(b.Item1)).onClick.AddListener(b.Item2);
+		}
 	}
 
 	/// The avatar as its prefab holds it: every component and child AvatarController looks up.
