@@ -322,8 +322,6 @@ public class GameUIController : StateKitLite<UIStates>
         shopBtnInitialY = ShopButtonRT.anchoredPosition.y;
         worldScrollRT = WorldScrollRect.gameObject.GetComponent<RectTransform>();
         playerScrollRT = PlayerScrollRect.gameObject.GetComponent<RectTransform>();
-        worldScrollRTInitialX = worldScrollRT.anchoredPosition.x;
-        playerScrollRTInitialX = playerScrollRT.anchoredPosition.x;
         // GetComponentsInChildren includes WorldTitle's own transform at index 0, so the loop
         // starts at 1. World screen n uses element n + 1.
         titleImageRectTransforms = WorldTitle.GetComponentsInChildren<RectTransform>();

@@ -29,7 +29,7 @@ public static class Play {
 	/// From a fresh start through the tutorial level to World Select.
 	public static void ToWorldSelect() {
 		Start();
-		Do("wait 4", "click PlayButton", "wait 3", "tap", "wait 4", "click FinishMenuButton", "wait 3", "click PlayButton", "wait 2");
+		Do("wait 4", "click PlayButton", "wait 3", "tap", "wait 4", "click FinishMenuButton", "wait 3");
 	}
 
 	public static GameUIController UI { get { return Grid.Instance.GameUIController; } }

@@ -20,16 +20,14 @@ namespace DG.Tweening {
 			return Register(new Sequence());
 		}
 
-		// Kills the tweens whose target is the given object, or a component of that GameObject.
+		// Kills the tweens whose target is the given object.
 		public static int Kill(object target, bool complete = false) {
 			int killed = 0;
 			foreach (Tween t in tweens.ToArray()) {
 				if (t.killed || t.parent != null || t.target == null) {
 					continue;
 				}
-				Component c = t.target as Component;
-				bool match = ReferenceEquals(t.target, target) || (target is GameObject && c != null && c.gameObject == (GameObject)target);
-				if (!match) {
+				if (!ReferenceEquals(t.target, target)) {
 					continue;
 				}
 				if (complete) {

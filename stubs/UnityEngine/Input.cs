@@ -14,8 +14,6 @@ namespace UnityEngine {
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();
 		static readonly HashSet<int> buttons = new HashSet<int>();
 
-		public static Vector3 mousePosition { get; set; }
-
 		// Host: the key counts as pressed (down and held) during the next frame.
 		public static void PressKey(KeyCode key) {
 			keys.Add(key);
@@ -30,15 +28,7 @@ namespace UnityEngine {
 			return keys.Contains(key);
 		}
 
-		public static bool GetKey(KeyCode key) {
-			return keys.Contains(key);
-		}
-
 		public static bool GetMouseButtonDown(int button) {
-			return buttons.Contains(button);
-		}
-
-		public static bool GetMouseButton(int button) {
 			return buttons.Contains(button);
 		}
 

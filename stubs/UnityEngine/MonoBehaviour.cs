@@ -26,10 +26,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public void StopAllCoroutines() {
-			Coroutines.StopAll(this);
-		}
-
 		public void Invoke(string methodName, float time) {
 			Coroutines.AddInvoke(this, methodName, time);
 		}

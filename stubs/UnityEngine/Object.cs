@@ -16,10 +16,6 @@ namespace UnityEngine {
 			set { objectName = value; }
 		}
 
-		public int GetInstanceID() {
-			return instanceId;
-		}
-
 		internal static bool IsNull(Object o) {
 			return o is null || o.destroyed;
 		}

@@ -18,10 +18,6 @@ namespace UnityEngine {
 			get { return inFixedStep ? fixedDeltaTime : deltaTimeValue; }
 		}
 
-		public static float fixedTime {
-			get { return (float)fixedTimeValue; }
-		}
-
 		public static float unscaledTime {
 			get { return (float)unscaledTimeValue; }
 		}

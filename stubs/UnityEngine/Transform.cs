@@ -46,11 +46,6 @@ namespace UnityEngine {
 			set { rotation = FromEuler(value); }
 		}
 
-		public Vector3 localEulerAngles {
-			get { return ToEuler(localRotationValue); }
-			set { localRotationValue = FromEuler(value); }
-		}
-
 		public Vector3 lossyScale {
 			get {
 				if (parentTransform is null) {

@@ -8,7 +8,6 @@ namespace UnityEngine {
 
 		public AudioClip clip;
 		public bool loop;
-		public bool mute;
 		public bool playOnAwake = true;
 		public float pitch = 1f;
 		[SerializeField] float m_Volume = 1f;

@@ -21,19 +21,6 @@ namespace UnityEngine {
 			return Array.IndexOf(names, layerName);
 		}
 
-		public static string LayerToName(int layer) {
-			return layer >= 0 && layer < 32 ? names[layer] : "";
-		}
-
-		public static int GetMask(params string[] layerNames) {
-			int mask = 0;
-			foreach (string name in layerNames) {
-				int layer = NameToLayer(name);
-				if (layer != -1) mask |= 1 << layer;
-			}
-			return mask;
-		}
-
 		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
 
 		public static implicit operator LayerMask(int intVal) {

@@ -39,13 +39,5 @@ namespace UnityEngine {
 			if (min > max) return (int)(min - Next() % (uint)((long)min - max));
 			return min;
 		}
-
-		public static Vector2 insideUnitCircle {
-			get {
-				float angle = value * 2f * Mathf.PI;
-				float radius = Mathf.Sqrt(value);
-				return new Vector2(Mathf.Cos(angle) * radius, Mathf.Sin(angle) * radius);
-			}
-		}
 	}
 }

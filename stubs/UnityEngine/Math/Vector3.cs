@@ -79,7 +79,6 @@ namespace UnityEngine {
 		}
 
 		public static float Distance(Vector3 a, Vector3 b) { return (a - b).magnitude; }
-		public static float Magnitude(Vector3 v) { return v.magnitude; }
 		public static Vector3 Normalize(Vector3 v) { return v.normalized; }
 
 		public static float Angle(Vector3 from, Vector3 to) {
@@ -115,11 +114,6 @@ namespace UnityEngine {
 
 		public static Vector3 ClampMagnitude(Vector3 v, float maxLength) {
 			return v.sqrMagnitude > maxLength * maxLength ? v.normalized * maxLength : v;
-		}
-
-		public static Vector3 Project(Vector3 v, Vector3 onNormal) {
-			float sqr = Dot(onNormal, onNormal);
-			return sqr < Mathf.Epsilon ? zero : onNormal * (Dot(v, onNormal) / sqr);
 		}
 
 		public static Vector3 Reflect(Vector3 direction, Vector3 normal) {

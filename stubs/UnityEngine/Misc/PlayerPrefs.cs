@@ -26,7 +26,6 @@ namespace UnityEngine {
 			return v as string ?? defaultValue;
 		}
 
-		public static bool HasKey(string key) { return Lookup(key) != null; }
 		public static void SetInt(string key, int value) { Store(key, value); }
 		public static void SetFloat(string key, float value) { Store(key, value); }
 		public static void SetString(string key, string value) { Store(key, value ?? ""); }
@@ -34,12 +33,6 @@ namespace UnityEngine {
 		public static void DeleteKey(string key) {
 			Load();
 			values.Remove(key);
-			Save();
-		}
-
-		public static void DeleteAll() {
-			Load();
-			values.Clear();
 			Save();
 		}
 

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine: Screen and Resolution (a portrait phone screen the host may resize)
+// Stand-in for the Unity engine: Screen and Resolution (a portrait phone screen)
 namespace UnityEngine {
 	public struct Resolution {
 		public int width;
@@ -16,16 +16,9 @@ namespace UnityEngine {
 
 		public static int width { get { return screenWidth; } }
 		public static int height { get { return screenHeight; } }
-		public static bool fullScreen { get; set; } = true;
 
 		public static Resolution currentResolution {
 			get { return new Resolution { width = screenWidth, height = screenHeight, refreshRate = 60 }; }
-		}
-
-		public static void SetResolution(int width, int height, bool fullscreen) {
-			screenWidth = width;
-			screenHeight = height;
-			fullScreen = fullscreen;
 		}
 	}
 }

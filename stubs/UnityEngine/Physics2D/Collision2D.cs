@@ -18,6 +18,5 @@ namespace UnityEngine {
 		public GameObject gameObject { get { return collider.gameObject; } }
 		public Transform transform { get { return collider.transform; } }
 		public Rigidbody2D rigidbody { get { return collider.attachedRigidbody; } }
-		public Rigidbody2D otherRigidbody { get { return otherCollider.attachedRigidbody; } }
 	}
 }

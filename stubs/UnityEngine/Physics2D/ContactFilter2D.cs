@@ -6,18 +6,6 @@ namespace UnityEngine {
 		// As in Unity, setting the field alone does not turn on useLayerMask.
 		public LayerMask layerMask;
 
-		public ContactFilter2D NoFilter() {
-			useTriggers = true;
-			useLayerMask = false;
-			layerMask = -1;
-			return this;
-		}
-
-		public void SetLayerMask(LayerMask mask) {
-			layerMask = mask;
-			useLayerMask = true;
-		}
-
 		internal bool Accepts(Collider2D c) {
 			return (useTriggers || !c.isTrigger) && (!useLayerMask || (layerMask.value & (1 << c.gameObject.layer)) != 0);
 		}

@@ -34,10 +34,6 @@ namespace UnityEngine {
 			}
 		}
 
-		public static bool GetIgnoreCollision(Collider2D a, Collider2D b) {
-			return ignored.Contains(new Pair(a, b));
-		}
-
 		internal static bool TakesPart(Collider2D c) {
 			if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) {
 				return false;

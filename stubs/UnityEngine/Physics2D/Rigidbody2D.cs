@@ -42,7 +42,6 @@ namespace UnityEngine {
 
 		public void Sleep() { sleeping = true; }
 		public void WakeUp() { sleeping = false; }
-		public bool IsSleeping() { return sleeping; }
 
 		// Forces act on dynamic bodies only, as in Unity.
 		public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force) {

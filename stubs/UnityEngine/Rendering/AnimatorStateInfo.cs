@@ -20,10 +20,5 @@ namespace UnityEngine {
 		public float normalizedTime { get { return m_NormalizedTime; } }
 		public float length { get { return m_Length; } }
 		public float speed { get { return m_Speed; } }
-
-		public bool IsName(string name) {
-			int hash = Animator.StringToHash(name);
-			return hash == m_FullPath || hash == m_ShortName;
-		}
 	}
 }

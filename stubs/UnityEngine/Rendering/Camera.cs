@@ -4,7 +4,6 @@ namespace UnityEngine {
 		public bool orthographic;
 		public float orthographicSize = 5f;
 		public float fieldOfView = 60f;
-		public float nearClipPlane = 0.3f;
 		public float farClipPlane = 1000f;
 		[SerializeField] float m_Aspect = -1f;
 
@@ -43,24 +42,6 @@ namespace UnityEngine {
 			float h = HalfHeight(position.z);
 			Vector3 local = new Vector3((position.x - 0.5f) * 2f * h * aspect, (position.y - 0.5f) * 2f * h, position.z);
 			return transform.position + transform.rotation * local;
-		}
-
-		public Vector3 WorldToViewportPoint(Vector3 position) {
-			Vector3 local = Quaternion.Inverse(transform.rotation) * (position - transform.position);
-			float h = HalfHeight(local.z);
-			if (h == 0f) {
-				return new Vector3(0.5f, 0.5f, local.z);
-			}
-			return new Vector3(local.x / (2f * h * aspect) + 0.5f, local.y / (2f * h) + 0.5f, local.z);
-		}
-
-		public Vector3 ScreenToWorldPoint(Vector3 position) {
-			return ViewportToWorldPoint(new Vector3(position.x / Screen.width, position.y / Screen.height, position.z));
-		}
-
-		public Vector3 WorldToScreenPoint(Vector3 position) {
-			Vector3 v = WorldToViewportPoint(position);
-			return new Vector3(v.x * Screen.width, v.y * Screen.height, v.z);
 		}
 	}
 }

@@ -15,7 +15,6 @@ namespace UnityEngine {
 		[SerializeField] bool m_Loop = true;
 		[SerializeField] bool m_PlayOnAwake = true;
 		[SerializeField] float m_StartLifetime = 5f;
-		[SerializeField] float m_StartSpeed = 5f;
 		[SerializeField] float m_StartSize = 1f;
 		[SerializeField] Color m_StartColor = Color.white;
 		[SerializeField] float m_SimulationSpeed = 1f;
@@ -38,9 +37,6 @@ namespace UnityEngine {
 		public EmissionModule emission { get { return new EmissionModule(this); } }
 		public bool isPlaying { get { return m_State == State.Playing; } }
 		public bool isPaused { get { return m_State == State.Paused; } }
-		public bool isStopped { get { return m_State == State.Stopped; } }
-		public bool isEmitting { get { return m_State == State.Playing && (m_Loop || m_Time < m_Duration); } }
-		public int particleCount { get { return m_Lives.Count; } }
 
 		public void Play(bool withChildren = true) {
 			foreach (ParticleSystem ps in Family(withChildren)) {
@@ -187,11 +183,8 @@ namespace UnityEngine {
 			public bool loop { get { return m_System.m_Loop; } set { m_System.m_Loop = value; } }
 			public bool playOnAwake { get { return m_System.m_PlayOnAwake; } set { m_System.m_PlayOnAwake = value; } }
 			public MinMaxCurve startLifetime { get { return m_System.m_StartLifetime; } set { m_System.m_StartLifetime = value.constant; } }
-			public MinMaxCurve startSpeed { get { return m_System.m_StartSpeed; } set { m_System.m_StartSpeed = value.constant; } }
 			public MinMaxCurve startSize { get { return m_System.m_StartSize; } set { m_System.m_StartSize = value.constant; } }
 			public MinMaxGradient startColor { get { return m_System.m_StartColor; } set { m_System.m_StartColor = value.color; } }
-			public float simulationSpeed { get { return m_System.m_SimulationSpeed; } set { m_System.m_SimulationSpeed = value; } }
-			public int maxParticles { get { return m_System.m_MaxParticles; } set { m_System.m_MaxParticles = value; } }
 		}
 
 		public struct EmissionModule {
@@ -202,7 +195,6 @@ namespace UnityEngine {
 			}
 
 			public bool enabled { get { return m_System.m_EmissionEnabled; } set { m_System.m_EmissionEnabled = value; } }
-			public MinMaxCurve rateOverTime { get { return m_System.m_RateOverTime; } set { m_System.m_RateOverTime = value.constant; } }
 		}
 	}
 }

@@ -6,6 +6,5 @@ namespace UnityEngine {
 
 	public class AnimationClip : Object {
 		public float length = 1f;
-		public bool isLooping;
 	}
 }

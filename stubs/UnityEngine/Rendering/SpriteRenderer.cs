@@ -4,7 +4,6 @@ namespace UnityEngine {
 		public Sprite sprite;
 		public Color color = Color.white;
 		public bool flipX;
-		public bool flipY;
 
 		// A new sprite renderer draws with the engine's default sprite material.
 		static readonly Material defaultMaterial = new Material(Shader.Find("Sprites/Default")) { name = "Sprites-Default" };

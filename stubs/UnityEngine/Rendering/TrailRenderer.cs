@@ -10,12 +10,6 @@ namespace UnityEngine {
 		[NonSerialized] List<Vector3> m_Points = new List<Vector3>();
 		[NonSerialized] List<float> m_Times = new List<float>();
 
-		public int positionCount { get { return m_Points.Count; } }
-
-		public Vector3 GetPosition(int index) {
-			return m_Points[index];
-		}
-
 		public void Clear() {
 			m_Points.Clear();
 			m_Times.Clear();

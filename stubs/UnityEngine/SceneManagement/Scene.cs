@@ -32,10 +32,6 @@ namespace UnityEngine.SceneManagement {
 			get { return data != null && data.loaded; }
 		}
 
-		public bool IsValid() {
-			return data != null;
-		}
-
 		public int rootCount {
 			get { return GetRootGameObjects().Length; }
 		}
