@@ -159,7 +159,7 @@ public static class LevelScene {
 						break;
 					case 'K':
 						go = make("Skeleton", level, x, y);
-						var skeleton = add<SkeletHelper>(go);
+						add<SkeletHelper>(go);
 						for (int b = 0; b < 3; b++) {
 							GameObject bone = make("Bone" + b, go.transform, 0, b * 0.3f - 0.3f, null, "Wall");
 							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.3f);

@@ -17,9 +17,7 @@ namespace SOPhys2D {
 		}
 
 		public static bool CanOpenSecretLevel() {
-			float timeSinceSecretLevel = Time.time - lastSecretLevelTime;
-			// A clock behind the last load means the game's clock started over.
-			return timeSinceSecretLevel < 0f || timeSinceSecretLevel >= WaitBetweenSecretLevels;
+			return Time.time - lastSecretLevelTime >= WaitBetweenSecretLevels;
 		}
 	}
 }
