@@ -60,8 +60,7 @@ public static class LevelScene {
 		add<AudioSource>(level.gameObject);
 		var sounds = add<PlayRandomSound>(level.gameObject, p => p.audioClips = new[] { AudioClip.Create("Clip", 1f) });
 		var splash = add<SplashStartParticles>(level.gameObject, p => { p.bloodPS = particles(level, "Splash"); var main = p.bloodPS.main; main.playOnAwake = false; });
-		GameObject player = null, start = null;
-		var hazards = new List<GameObject>();
+		GameObject start = null;
 		for (int row = 0; row < map.Length; row++) {
 			float y = map.Length - 1 - row;
 			for (int col = 0; col < map[row].Length; col++) {
@@ -97,7 +96,6 @@ public static class LevelScene {
 								h.StartBegin = new UnityEngine.Events.UnityEvent(); h.StartFinish = new UnityEngine.Events.UnityEvent(); h.EndBegin = new UnityEngine.Events.UnityEvent(); h.EndFinish = new UnityEngine.Events.UnityEvent();
 								h.StartBegin.AddListener(sounds.PlaySound); h.StartFinish.AddListener(splash.StartParticles); });
 						}
-						hazards.Add(go);
 						break;
 					case 'o':
 						go = make("Coin", level, x, y, "Coin");
@@ -175,7 +173,6 @@ public static class LevelScene {
 						add<Rigidbody2D>(go).isKinematic = true;
 						var hinge = add<HingeJoint2D>(go);
 						add<DTMoveJointHelper>(go, h => { h.joint = hinge; h.motionEndCoordinates = new Vector2(1, 0); });
-						hazards.Add(go);
 						break;
 					case '@':
 						start = make("StartElement", level, x, y);
@@ -186,7 +183,7 @@ public static class LevelScene {
 				}
 			}
 		}
-		player = buildPlayer(level, start.transform.position);
+		GameObject player = buildPlayer(level, start.transform.position);
 		player.GetComponent<AvatarController>().startElementController = start.GetComponent<StartElementController>();
 		player.GetComponent<AvatarController>().isInSecretLevel = secret;
 		make("DragToLevelBottom", level, 0, -0.5f);
@@ -208,7 +205,7 @@ public static class LevelScene {
 		} else {
 			add<CameraControllerYOffsetSampled>(cam, k => { k.yOffsetToYMotionUpCurve = curve(1, 1); k.yOffsetToYMotionDownCurve = curve(1, 1); });
 		}
-		add<SplatterManager>(new GameObject("SplatterManager"));
+		add<SplatterManager>(new GameObject("SplatterManager"), m => { m.splatterSprites = new[] { Sprite.Blank("Splatter") }; m.grayscaleMaterial = new Material(Shader.Find("Sprites/Grayscale")); });
 		add<HazardManager>(new GameObject("HazardManager"));
 		var nav = add<NextPrevResetUI>(new GameObject("SceneButtons"));
 		var loader = add<LoadNextLevelUiController>(nav.gameObject);

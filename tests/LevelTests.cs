@@ -86,7 +86,10 @@ public class LevelTests {
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
 		Assert.Equal(1, Play.Avatar.NumberOfDeaths);
 		Assert.True(find("DeathExplosion").GetComponent<ParticleSystem>().isPlaying);
+		SpriteRenderer wall = find("Wall").GetComponent<SpriteRenderer>();
+		Assert.Same(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Play.Do("wait 1.5");
+		Assert.NotSame(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Assert.Equal(UIStates.Retry, Play.UI.publicCurrentState);
 		Assert.Equal(AvatarStates.Idle, Play.Avatar.publicCurrentState);
 		Assert.Equal(position("Checkpoint"), Play.Avatar.transform.position);
