@@ -137,7 +137,7 @@ public class ServiceTests {
 		analytics.Retry(AnalyticsController.ContinueTypes.Restart);
 		analytics.UseShield(AnalyticsController.ShieldType.Coin);
 		Assert.Empty(Analytics.Events);
-		Assert.Empty(FB.LoggedEvents.Where(e => e.name != "fb_mobile_activate_app"));
+		Assert.DoesNotContain(FB.LoggedEvents, e => e.name != "fb_mobile_activate_app");
 	}
 
 	[Fact]
