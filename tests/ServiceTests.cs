@@ -46,9 +46,14 @@ public class ServiceTests {
 		PauseRetry();
 		Assert.Equal(new[] { "video" }, Advertisement.Shown);
 		Assert.Equal("AD COUNTDOWN: 1", Play.UI.AdCountdownLabelPause.text);
+		Play.Do("tap", "wait 0.2");
+		Assert.Equal(AvatarStates.Jumping, Play.Avatar.publicCurrentState);
+		PauseRetry();
+		Assert.Equal("AD COUNTDOWN: 0", Play.UI.AdCountdownLabelRetry.text);
 		Play.Do("call Retry_OnUseAdClick", "wait 1");
 		Assert.Equal("rewardedVideo", Advertisement.Shown.Last());
 		Assert.Equal(7, Play.Prefs.TotalCurrency);
+		Assert.Equal("AD COUNTDOWN: 1", Play.UI.AdCountdownLabelRetry.text);
 	}
 
 	[Fact]

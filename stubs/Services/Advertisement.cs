@@ -1,4 +1,4 @@
-// Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is always ready and watched to the end.
+// Stand-in for the engine's ad service (UnityEngine.Advertisements): an ad is always ready and watched to the end; its result arrives on the next frame.
 using System;
 using System.Collections.Generic;
 
@@ -29,7 +29,7 @@ namespace UnityEngine.Advertisements {
 			Shown.Add(placementId);
 			Debug.Log("Ad shown: " + placementId);
 			if (options != null && options.resultCallback != null) {
-				options.resultCallback(ShowResult.Finished);
+				Engine.NextFrame(() => options.resultCallback(ShowResult.Finished));
 			}
 		}
 	}

@@ -12,6 +12,7 @@ namespace UnityEngine {
 		internal static readonly List<MonoBehaviour> behaviours = new List<MonoBehaviour>();
 		static readonly List<Object> pendingDestroy = new List<Object>();
 		static readonly List<MonoBehaviour> pendingRefresh = new List<MonoBehaviour>();
+		static readonly List<Action> nextFrame = new List<Action>();
 		static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
 		internal static int suspended;
 
@@ -26,6 +27,8 @@ namespace UnityEngine {
 
 		// Host: runs one frame of FrameTime seconds.
 		public static void Frame() {
+			Action[] due = nextFrame.ToArray();
+			nextFrame.Clear();
 			SceneManager.ProcessPending();
 			Time.frameCount++;
 			Time.unscaledDeltaTime = FrameTime;
@@ -49,11 +52,23 @@ namespace UnityEngine {
 			SendToAll("Update");
 			Coroutines.Run(LoopPhase.Update);
 			Coroutines.RunInvokes();
+			foreach (Action a in due) {
+				try {
+					a();
+				} catch (Exception e) {
+					Report(e, null, "callback");
+				}
+			}
 			SendToAll("LateUpdate");
 			Renderer.UpdateVisibility();
 			Coroutines.Run(LoopPhase.EndOfFrame);
 			FlushDestroys();
 			Input.Clear();
+		}
+
+		// A service's answer (e.g. an ad's result): run in the next frame's Update step, after coroutines and Invoke.
+		internal static void NextFrame(Action action) {
+			nextFrame.Add(action);
 		}
 
 		public static void RunFrames(int n) {
@@ -78,6 +93,7 @@ namespace UnityEngine {
 			behaviours.Clear();
 			pendingDestroy.Clear();
 			pendingRefresh.Clear();
+			nextFrame.Clear();
 			suspended = 0;
 			Coroutines.Clear();
 			SceneManager.ResetState();
