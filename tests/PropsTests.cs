@@ -99,7 +99,7 @@ public class PropsTests {
 	}
 
 	[Fact]
-	public void LevelCameraFollowsTheJumpWithinItsClampsSecretCameraScrollsAndResortCameraIsPulledAlong() {
+	public void LevelCameraFollowsTheJumpWithinItsClampsSecretCameraScrollsOntoAnUnseenHazardAndResortCameraIsPulledAlong() {
 		Play.Start("Tall");
 		Transform cam = Camera.main.transform;
 		Assert.Equal(9.1f, cam.position.y, 2);
@@ -109,10 +109,14 @@ public class PropsTests {
 		Assert.Equal(9.1f, cam.position.y, 1);
 		Play.Start("Secret1");
 		cam = Camera.main.transform;
+		Rigidbody2D hazard = One<OptimizeIfNotVisible>().GetComponent<Rigidbody2D>();
 		Play.Do("wait 0.5");
 		Assert.InRange(cam.position.x, 0.2f, 0.4f);
 		Play.Do("tap", "wait 1.5");
 		Assert.InRange(cam.position.x, 2.5f, Play.Avatar.transform.position.x);
+		Assert.False(hazard.simulated || hazard.GetComponent<Collider2D>().enabled);
+		Play.Do("wait 0.5");
+		Assert.True(hazard.simulated && hazard.GetComponent<Collider2D>().enabled);
 		Play.Start("Resort");
 		cam = Camera.main.transform;
 		float y = cam.position.y;

@@ -37,6 +37,13 @@ namespace UnityEngine {
 			return orthographic ? orthographicSize : distance * Mathf.Tan(fieldOfView * 0.5f * Mathf.Deg2Rad);
 		}
 
+		// Whether the bounds overlap the view: the camera's position ± the half height up and down, ± that × aspect sideways.
+		internal bool Sees(Bounds bounds) {
+			Vector3 p = transform.position;
+			float h = HalfHeight(bounds.center.z - p.z);
+			return bounds.max.x >= p.x - h * aspect && bounds.min.x <= p.x + h * aspect && bounds.max.y >= p.y - h && bounds.min.y <= p.y + h;
+		}
+
 		// Viewport x, y in 0..1 from bottom left; z is the distance in front of the camera.
 		public Vector3 ViewportToWorldPoint(Vector3 position) {
 			float h = HalfHeight(position.z);

@@ -21,7 +21,7 @@ namespace UnityEngine {
 		}
 
 		public bool enabled { get { return m_Enabled; } set { m_Enabled = value; } }
-		// Seen while enabled on an active object, as of the last frame's render step.
+		// Seen while enabled on an active object and inside an enabled camera's view, as of the last frame's render step.
 		public bool isVisible { get { return s_Visible.Contains(this); } }
 		public int sortingOrder { get { return m_SortingOrder; } set { m_SortingOrder = value; } }
 		public int sortingLayerID { get { return m_SortingLayerID; } set { m_SortingLayerID = value; } }
@@ -63,7 +63,8 @@ namespace UnityEngine {
 		// The core's render step, after LateUpdate: visibility changes send OnBecameVisible /
 		// OnBecameInvisible; trails, particles, animators and audio sources advance.
 		internal static void UpdateVisibility() {
-			FrameTracker.Track(s_Visible, r => r.enabled && r.gameObject.activeInHierarchy,
+			Camera[] cameras = Array.FindAll(Object.FindObjectsOfType<Camera>(), c => c.enabled);
+			FrameTracker.Track(s_Visible, r => r.enabled && r.gameObject.activeInHierarchy && Array.Exists(cameras, c => c.Sees(r.bounds)),
 				r => r.gameObject.SendMessageToBehaviours("OnBecameVisible", null),
 				r => r.gameObject.SendMessageToBehaviours("OnBecameInvisible", null));
 			foreach (Renderer r in new List<Renderer>(s_Visible)) {
