@@ -22,9 +22,7 @@ public class HUDFPS : MonoBehaviour {
 	}
 
 	void OnDisable() {
-		if (label != null) {
-			label.text = string.Empty;
-		}
+		label.text = string.Empty;
 	}
 
 	void Update() {
@@ -33,9 +31,7 @@ public class HUDFPS : MonoBehaviour {
 		if (elapsed < UpdateInterval) {
 			return;
 		}
-		if (label != null) {
-			label.text = string.Format("{0:F2} FPS", frames / elapsed);
-		}
+		label.text = string.Format("{0:F2} FPS", frames / elapsed);
 		frames = 0;
 		elapsed = 0;
 	}

@@ -2,8 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// Plays the avatar's animator states for its moves and faces its sprite. The animator plays the
-/// character chosen in World Select. It sits on the avatar or on the avatar's "Background" child,
-/// which holds the sprite and the animator.
+/// character chosen in World Select. It sits on the avatar's "Background" child, which holds the
+/// sprite and the animator.
 /// </summary>
 public class PlayerSpriteAnimationController : MonoBehaviour {
 
@@ -123,15 +123,8 @@ public class PlayerSpriteAnimationController : MonoBehaviour {
 		if (animator != null) {
 			return;
 		}
-		Transform art = transform.Find("Background");
-		if (art == null) {
-			art = transform;
-		}
-		spriteRenderer = art.GetComponent<SpriteRenderer>();
-		animator = art.GetComponent<Animator>();
-		if (animator == null) {
-			animator = art.gameObject.AddComponent<Animator>();
-		}
+		spriteRenderer = GetComponent<SpriteRenderer>();
+		animator = GetComponent<Animator>();
 		CharacterPersistenceHelper characters = CharacterPersistenceHelper.instance;
 		if (characters != null) {
 			CharacterInfo character = characters.getCharacterWithId(PlayerPrefsHelper.AvatarId);

@@ -2,7 +2,7 @@ using UnityEngine;
 
 /// <summary>
 /// Instance gives the T in the loaded scenes, else one made from the prefab named after T under
-/// Resources, else a new GameObject with T. Copies are the subclass's to remove (see Grid.Awake).
+/// Resources. Copies are the subclass's to remove (see Grid.Awake).
 /// </summary>
 public class PrefabSingleton<T> : MonoBehaviour where T : MonoBehaviour {
 
@@ -15,13 +15,9 @@ public class PrefabSingleton<T> : MonoBehaviour where T : MonoBehaviour {
 			}
 			if (instance == null) {
 				GameObject prefab = Resources.Load<GameObject>(typeof(T).Name);
-				if (prefab != null) {
-					GameObject go = Instantiate(prefab);
-					go.name = typeof(T).Name;
-					instance = go.GetComponent<T>();
-				} else {
-					instance = new GameObject(typeof(T).Name).AddComponent<T>();
-				}
+				GameObject go = Instantiate(prefab);
+				go.name = typeof(T).Name;
+				instance = go.GetComponent<T>();
 			}
 			return instance;
 		}

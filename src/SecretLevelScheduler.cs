@@ -8,7 +8,7 @@ namespace SOPhys2D {
 	/// </summary>
 	public static class SecretLevelScheduler {
 
-		public static float WaitBetweenSecretLevels = 60f;
+		public const float WaitBetweenSecretLevels = 60f;
 
 		private static float lastSecretLevelTime = float.NegativeInfinity;
 

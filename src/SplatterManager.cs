@@ -20,14 +20,10 @@ public class SplatterManager : MonoBehaviour {
 	public void splatterGO(GameObject hazardGO, Vector3 position, Vector3 direction) {
 		GameObject splatter = new GameObject("Splatter");
 		SpriteRenderer splatterRenderer = splatter.AddComponent<SpriteRenderer>();
-		if (splatterSprites != null && splatterSprites.Length > 0) {
-			splatterRenderer.sprite = splatterSprites[Random.Range(0, splatterSprites.Length)];
-		}
+		splatterRenderer.sprite = splatterSprites[Random.Range(0, splatterSprites.Length)];
 		SpriteRenderer hazardRenderer = hazardGO.GetComponent<SpriteRenderer>();
-		if (hazardRenderer != null) {
-			splatterRenderer.sortingLayerID = hazardRenderer.sortingLayerID;
-			splatterRenderer.sortingOrder = hazardRenderer.sortingOrder + 1;
-		}
+		splatterRenderer.sortingLayerID = hazardRenderer.sortingLayerID;
+		splatterRenderer.sortingOrder = hazardRenderer.sortingOrder + 1;
 		Transform splatterTransform = splatter.transform;
 		splatterTransform.parent = hazardGO.transform;
 		splatterTransform.position = new Vector3(position.x, position.y, hazardGO.transform.position.z);
@@ -36,7 +32,7 @@ public class SplatterManager : MonoBehaviour {
 
 	public void ChangeAllSpriteMatsToGrayscale() {
 		// Already gray: the first call keeps the normal materials to go back to.
-		if (grayscaleMaterial == null || grayRenderers.Count > 0) {
+		if (grayRenderers.Count > 0) {
 			return;
 		}
 		SpriteRenderer[] renderers = FindObjectsOfType<SpriteRenderer>();

@@ -50,8 +50,5 @@ public class StartElementController : MonoBehaviour {
 		initialised = true;
 		startPosition = transform.position;
 		startScale = transform.localScale;
-		if (avatarTransform == null) {
-			avatarTransform = transform;
-		}
 	}
 }

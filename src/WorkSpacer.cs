@@ -9,14 +9,11 @@ namespace Teltavex.WorkSpacer {
 	/// </summary>
 	public class WorkSpacer : MonoBehaviour {
 
-		// In the order they start; when empty, the workers on this object are used.
+		// In the order they start.
 		public WorkSpacerWorker[] Workers;
 		public float WorkerTimeLimit = 2f;
 
 		void Start() {
-			if (Workers == null || Workers.Length == 0) {
-				Workers = GetComponents<WorkSpacerWorker>();
-			}
 			StartCoroutine(startWorkers());
 		}
 

@@ -62,24 +62,22 @@ namespace Prime31.StateKitLite {
 
 		void CacheMethods() {
 			Type type = GetType();
-			lock (methodsByType) {
-				if (!methodsByType.TryGetValue(type, out stateMethods)) {
-					stateMethods = new Dictionary<string, MethodInfo>();
-					BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-					foreach (TEnum state in Enum.GetValues<TEnum>()) {
-						foreach (string suffix in new[] { "_Enter", "_Tick", "_Exit" }) {
-							string name = state + suffix;
-							for (Type t = type; t != null && t != typeof(StateKitLite<TEnum>); t = t.BaseType) {
-								MethodInfo m = t.GetMethod(name, flags, null, Type.EmptyTypes, null);
-								if (m != null) {
-									stateMethods[name] = m;
-									break;
-								}
+			if (!methodsByType.TryGetValue(type, out stateMethods)) {
+				stateMethods = new Dictionary<string, MethodInfo>();
+				BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
+				foreach (TEnum state in Enum.GetValues<TEnum>()) {
+					foreach (string suffix in new[] { "_Enter", "_Tick", "_Exit" }) {
+						string name = state + suffix;
+						for (Type t = type; t != null && t != typeof(StateKitLite<TEnum>); t = t.BaseType) {
+							MethodInfo m = t.GetMethod(name, flags, null, Type.EmptyTypes, null);
+							if (m != null) {
+								stateMethods[name] = m;
+								break;
 							}
 						}
 					}
-					methodsByType[type] = stateMethods;
 				}
+				methodsByType[type] = stateMethods;
 			}
 		}
 
