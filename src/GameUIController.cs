@@ -258,9 +258,6 @@ public class GameUIController : StateKitLite<UIStates>
     private RectTransform worldScrollRT;
     private RectTransform playerScrollRT;
 
-    private int currentWorldCollectedStarsOldValue = -1;
-    private int currentWorldCollectedKeysOldValue = -1;
-
     private Sequence titleSequence;
     private float worldTitleYOffset;
     private float settingsCompYInitialY;
@@ -284,7 +281,7 @@ public class GameUIController : StateKitLite<UIStates>
         updateRetryCoinDisplay();
         updateStats();
         int indexForAvatar = CharacterPersistenceHelper.instance.getScreenIndexForId(PlayerPrefsHelper.AvatarId);
-        updatePurchaseButtonForIndex(indexForAvatar);
+        OnPlayerSelectPanelDragEnded(indexForAvatar);
         PlayerScrollRect.GoToScreen(indexForAvatar, true);
 
         WorldScrollRect.GoToScreen(PlayerPrefsHelper.WorldIndex, true);
@@ -396,7 +393,7 @@ public class GameUIController : StateKitLite<UIStates>
         // The incoming title moves to local Y 0 while the outgoing one returns to the parked
         // offset. Only one title is expected at Y 0 at a time.
         titleSequence.Append((titleImageRectTransforms[screenIndex + 1]).DOLocalMoveY(0, 0.5f).SetEase(Ease.OutQuad));
-        if (currentTitleRectTransform != null)
+        if (currentTitleRectTransform != null && currentTitleRectTransform != titleImageRectTransforms[screenIndex + 1])
         {
             titleSequence.Join((currentTitleRectTransform).DOLocalMoveY(worldTitleYOffset, 0.5f).SetEase(Ease.OutQuad));
         }
@@ -591,19 +588,9 @@ public class GameUIController : StateKitLite<UIStates>
             }
         }
 
-        // The label is rewritten only when the collected count changes. A denominator change with
-        // an unchanged collected count would leave the old text.
-        if (currentWorldCollectedKeysOldValue != totalCollectedKeysInWorld)
-        {
-            currentWorldCollectedKeysOldValue = totalCollectedKeysInWorld;
-            WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalCollectedLevels;
-        }
-
-        if (currentWorldCollectedStarsOldValue != totalCollectedStarsInWorld)
-        {
-            currentWorldCollectedStarsOldValue = totalCollectedStarsInWorld;
-            WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalCollectedStars;
-        }
+        // The labels are rewritten on every call, so they follow the page shown.
+        WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalCollectedLevels;
+        WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalCollectedStars;
         
     }
     
@@ -2225,6 +2212,11 @@ public class GameUIController : StateKitLite<UIStates>
                 case UIStates.Shop:
                     {
                         Shop_OnBackClick();
+                        break;
+                    }
+                case UIStates.Settings:
+                    {
+                        Settings_OnBackClick();
                         break;
                     }
                 case UIStates.ShowingAd:

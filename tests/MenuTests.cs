@@ -27,6 +27,8 @@ public class MenuTests {
 		Assert.True(third[3].enabled);
 		Assert.Equal(ui.UIGrayscaleMaterial, third[3].material);
 		Assert.Equal(0f, Go("ForestTitle").transform.localPosition.y);
+		Play.Do("click SettingsButton", "click SettingsBackButton", "wait 1");
+		Assert.Equal(0f, Go("ForestTitle").transform.localPosition.y);
 
 		Play.Do("click NextWorldButton", "wait 1");
 		Assert.Equal(1, PlayerPrefsHelper.WorldIndex);
@@ -39,6 +41,7 @@ public class MenuTests {
 		Play.Do("click NextWorldButton", "wait 1");
 		Assert.Equal(2, PlayerPrefsHelper.WorldIndex);
 		Assert.False(ui.NextWorldBtn.activeSelf);
+		Assert.Equal(("0/0", "0/0"), (ui.WorldKeysLabel.text, ui.WorldStarsLabel.text));
 		Assert.NotNull(Go("Bonus Lock 1"));
 		Assert.Null(Go("Level 3-1"));
 	}
@@ -46,6 +49,7 @@ public class MenuTests {
 	[Fact]
 	public void ALockedCharacterIsBoughtSavedAndPlayedAsTheAvatar() {
 		Play.ToWorldSelect();
+		Assert.False(Play.UI.PrevCharBtn.activeSelf);
 		Play.Prefs.TotalCurrency = 60;
 		Play.Do("click NextCharacterButton", "wait 1");
 		Assert.Equal("50", Go("PurchaseButton").GetComponentInChildren<Text>().text);
@@ -155,11 +159,13 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void TheBackKeyOpensSettingsOnMenusAndLeavesTheShop() {
+	public void TheBackKeyOpensSettingsOnMenusAndLeavesSettingsAndTheShop() {
 		Play.Start();
 		Play.Do("wait 4", "key escape");
 		Assert.Equal(UIStates.Settings, Play.UI.publicCurrentState);
-		Play.Do("click SettingsBackButton", "click ShopButton", "wait 1", "key escape");
+		Play.Do("wait 1", "key escape");
+		Assert.Equal(UIStates.Start, Play.UI.publicCurrentState);
+		Play.Do("click ShopButton", "wait 1", "key escape");
 		Assert.Equal(UIStates.Start, Play.UI.publicCurrentState);
 		Assert.False(Play.UI.ShopView.activeSelf);
 	}
