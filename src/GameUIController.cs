@@ -973,8 +973,8 @@ public class GameUIController : StateKitLite<UIStates>
     }
 
     /// <summary>
-    /// A coin shield deducts CoinsForShield with no balance check here; which button is visible is
-    /// decided in updateShieldButtons.
+    /// A coin shield deducts CoinsForShield with no balance check here; updateShieldButtons shows
+    /// this button only while the balance covers it.
     /// </summary>
     public void Play_OnShidleCoinButtonDown()
     {
@@ -1047,7 +1047,7 @@ public class GameUIController : StateKitLite<UIStates>
         else
         {
             CoinsPerShieldText.text = "x" + playerPrefsHelper.PersistentConfiguration.CoinsForShield;
-            ShieldButton.gameObject.SetActive(true);
+            ShieldButton.gameObject.SetActive(playerPrefsHelper.TotalCurrency >= playerPrefsHelper.PersistentConfiguration.CoinsForShield);
             ShieldButtonShields.gameObject.SetActive(false);
         }
     }
@@ -1115,7 +1115,13 @@ public class GameUIController : StateKitLite<UIStates>
 
         updateRetryCoinDisplay();
         cachedSoundController.PlayMenuTransitionSound();
-        DOVirtual.DelayedCall(1f, () => cachedSoundController.PlayMenuMusic(true));
+        DOVirtual.DelayedCall(1f, () =>
+        {
+            if (RetryView.activeSelf)
+            {
+                cachedSoundController.PlayMenuMusic(true);
+            }
+        });
 
     }
 
@@ -1533,11 +1539,11 @@ public class GameUIController : StateKitLite<UIStates>
 
     /// <summary>
     /// currentLevelIndex is advanced before the callback, so the deferred load picks up the new
-    /// level. Past the last level of the world, the player returns to World Select.
+    /// level. Past the world's last level or at a locked one, the player returns to World Select.
     /// </summary>
     void loadNextLevelOrGoToNextWorld()
     {
-        if ((currentLevelIndex + 1) < playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels.Length)
+        if ((currentLevelIndex + 1) < playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels.Length && playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels[currentLevelIndex + 1].IsUnlocked)
         {
             currentLevelIndex += 1;
 
@@ -2417,6 +2423,7 @@ public class GameUIController : StateKitLite<UIStates>
             string levelText = string.Empty;
 
             upDownSpikesIn(cb);
+            resetStarCounter();
 
         }
         return willLoadLevel;

@@ -105,7 +105,11 @@ public class LevelTests {
 	public void ABoughtShieldTakesAHazardHitBouncesTheAvatarAndBlowsTheHazardUp() {
 		toLevel(1, 1);
 		Collider2D hazard = find("Spikes").GetComponent<Collider2D>();
-		Play.Do("click ShieldCoinButton");
+		Play.Prefs.TotalCurrency = 1;
+		Play.Do("click PauseButton", "click ResumeButton");
+		Assert.False(Play.UI.ShieldButton.gameObject.activeSelf);
+		Play.Prefs.TotalCurrency = 2;
+		Play.Do("click PauseButton", "click ResumeButton", "click ShieldCoinButton");
 		Assert.Equal(0, Play.Prefs.TotalCurrency);
 		Assert.Equal(2, Play.Avatar.shieldStrength);
 		Play.Do("tap", "wait 1.6");
@@ -132,6 +136,16 @@ public class LevelTests {
 		Assert.True(Play.Loaded("Level2"));
 		Assert.False(Play.Loaded("Level1"));
 		Assert.Equal(UIStates.Play, Play.UI.publicCurrentState);
+	}
+
+	[Fact]
+	public void NextBeforeALockedLevelGoesToWorldSelect() {
+		Play.ToWorldSelect();
+		Play.Level(2, 3).IsUnlocked = true;
+		Play.Do("call WorldSelect_OnLevelClick 2 3", "wait 3", "tap", "wait 10", "click NextButton", "wait 3");
+		Assert.Equal(UIStates.WorldSelect, Play.UI.publicCurrentState);
+		Assert.False(Play.Loaded("Bonus5"));
+		Assert.Equal(0, Play.Level(2, 4).bestScore);
 	}
 
 	[Fact]
@@ -176,12 +190,14 @@ public class LevelTests {
 	[Fact]
 	public void AContinueCostsItsCoinsAndIsOffWhenTheBalanceFallsShort() {
 		toLevel(1, 2);
-		Play.Do("tap", "wait 4");
+		Play.Do("tap", "wait 3.6");
 		Assert.Equal(UIStates.Retry, Play.UI.publicCurrentState);
 		Assert.Equal(5, Play.Prefs.TotalCurrency);
-		Play.Do("click UseCoinButton", "wait 0.5");
+		Play.Do("click UseCoinButton", "wait 1");
 		Assert.Equal(2, Play.Prefs.TotalCurrency);
 		Assert.Equal(UIStates.Play, Play.UI.publicCurrentState);
+		SoundController sound = Grid.Instance.SoundController;
+		Assert.DoesNotContain(sound.GetComponents<AudioSource>(), s => s.isPlaying && s.clip == sound.MenuMusic);
 		Assert.Equal(position("Checkpoint"), Play.Avatar.transform.position);
 		Play.Do("tap", "wait 4");
 		Assert.Equal(UIStates.Retry, Play.UI.publicCurrentState);
