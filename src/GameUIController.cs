@@ -258,9 +258,6 @@ public class GameUIController : StateKitLite<UIStates>
     private RectTransform worldScrollRT;
     private RectTransform playerScrollRT;
 
-    private int currentWorldCollectedStarsOldValue = -1;
-    private int currentWorldCollectedKeysOldValue = -1;
-
     private Sequence titleSequence;
     private float worldTitleYOffset;
     private float settingsCompYInitialY;
@@ -284,7 +281,7 @@ public class GameUIController : StateKitLite<UIStates>
         updateRetryCoinDisplay();
         updateStats();
         int indexForAvatar = CharacterPersistenceHelper.instance.getScreenIndexForId(PlayerPrefsHelper.AvatarId);
-        updatePurchaseButtonForIndex(indexForAvatar);
+        OnPlayerSelectPanelDragEnded(indexForAvatar);
         PlayerScrollRect.GoToScreen(indexForAvatar, true);
 
         WorldScrollRect.GoToScreen(PlayerPrefsHelper.WorldIndex, true);
@@ -396,7 +393,7 @@ public class GameUIController : StateKitLite<UIStates>
         // The incoming title moves to local Y 0 while the outgoing one returns to the parked
         // offset. Only one title is expected at Y 0 at a time.
         titleSequence.Append((titleImageRectTransforms[screenIndex + 1]).DOLocalMoveY(0, 0.5f).SetEase(Ease.OutQuad));
-        if (currentTitleRectTransform != null)
+        if (currentTitleRectTransform != null && currentTitleRectTransform != titleImageRectTransforms[screenIndex + 1])
         {
             titleSequence.Join((currentTitleRectTransform).DOLocalMoveY(worldTitleYOffset, 0.5f).SetEase(Ease.OutQuad));
         }
@@ -591,19 +588,9 @@ public class GameUIController : StateKitLite<UIStates>
             }
         }
 
-        // The label is rewritten only when the collected count changes. A denominator change with
-        // an unchanged collected count would leave the old text.
-        if (currentWorldCollectedKeysOldValue != totalCollectedKeysInWorld)
-        {
-            currentWorldCollectedKeysOldValue = totalCollectedKeysInWorld;
-            WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalCollectedLevels;
-        }
-
-        if (currentWorldCollectedStarsOldValue != totalCollectedStarsInWorld)
-        {
-            currentWorldCollectedStarsOldValue = totalCollectedStarsInWorld;
-            WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalCollectedStars;
-        }
+        // The labels are rewritten on every call, so they follow the page shown.
+        WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalCollectedLevels;
+        WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalCollectedStars;
         
     }
     
@@ -986,8 +973,8 @@ public class GameUIController : StateKitLite<UIStates>
     }
 
     /// <summary>
-    /// A coin shield deducts CoinsForShield with no balance check here; which button is visible is
-    /// decided in updateShieldButtons.
+    /// A coin shield deducts CoinsForShield with no balance check here; updateShieldButtons shows
+    /// this button only while the balance covers it.
     /// </summary>
     public void Play_OnShidleCoinButtonDown()
     {
@@ -1060,7 +1047,7 @@ public class GameUIController : StateKitLite<UIStates>
         else
         {
             CoinsPerShieldText.text = "x" + playerPrefsHelper.PersistentConfiguration.CoinsForShield;
-            ShieldButton.gameObject.SetActive(true);
+            ShieldButton.gameObject.SetActive(playerPrefsHelper.TotalCurrency >= playerPrefsHelper.PersistentConfiguration.CoinsForShield);
             ShieldButtonShields.gameObject.SetActive(false);
         }
     }
@@ -1128,7 +1115,13 @@ public class GameUIController : StateKitLite<UIStates>
 
         updateRetryCoinDisplay();
         cachedSoundController.PlayMenuTransitionSound();
-        DOVirtual.DelayedCall(1f, () => cachedSoundController.PlayMenuMusic(true));
+        DOVirtual.DelayedCall(1f, () =>
+        {
+            if (RetryView.activeSelf)
+            {
+                cachedSoundController.PlayMenuMusic(true);
+            }
+        });
 
     }
 
@@ -1546,11 +1539,11 @@ public class GameUIController : StateKitLite<UIStates>
 
     /// <summary>
     /// currentLevelIndex is advanced before the callback, so the deferred load picks up the new
-    /// level. Past the last level of the world, the player returns to World Select.
+    /// level. Past the world's last level or at a locked one, the player returns to World Select.
     /// </summary>
     void loadNextLevelOrGoToNextWorld()
     {
-        if ((currentLevelIndex + 1) < playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels.Length)
+        if ((currentLevelIndex + 1) < playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels.Length && playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldIndex].WorldLevels[currentLevelIndex + 1].IsUnlocked)
         {
             currentLevelIndex += 1;
 
@@ -2227,6 +2220,11 @@ public class GameUIController : StateKitLite<UIStates>
                         Shop_OnBackClick();
                         break;
                     }
+                case UIStates.Settings:
+                    {
+                        Settings_OnBackClick();
+                        break;
+                    }
                 case UIStates.ShowingAd:
                     {
                         break;
@@ -2425,6 +2423,7 @@ public class GameUIController : StateKitLite<UIStates>
             string levelText = string.Empty;
 
             upDownSpikesIn(cb);
+            resetStarCounter();
 
         }
         return willLoadLevel;
