@@ -18,28 +18,48 @@ namespace UnityEngine {
 		public static int Max(int a, int b) { return a > b ? a : b; }
 
 		public static float Min(params float[] values) {
-			if (values.Length == 0) return 0f;
+			if (values.Length == 0) {
+				return 0f;
+			}
 			float m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] < m) m = values[i];
+			for (int i = 1; i < values.Length; i++) {
+				if (values[i] < m) {
+					m = values[i];
+				}
+			}
 			return m;
 		}
 
 		public static float Max(params float[] values) {
-			if (values.Length == 0) return 0f;
+			if (values.Length == 0) {
+				return 0f;
+			}
 			float m = values[0];
-			for (int i = 1; i < values.Length; i++) if (values[i] > m) m = values[i];
+			for (int i = 1; i < values.Length; i++) {
+				if (values[i] > m) {
+					m = values[i];
+				}
+			}
 			return m;
 		}
 
 		public static float Clamp(float value, float min, float max) {
-			if (value < min) return min;
-			if (value > max) return max;
+			if (value < min) {
+				return min;
+			}
+			if (value > max) {
+				return max;
+			}
 			return value;
 		}
 
 		public static int Clamp(int value, int min, int max) {
-			if (value < min) return min;
-			if (value > max) return max;
+			if (value < min) {
+				return min;
+			}
+			if (value > max) {
+				return max;
+			}
 			return value;
 		}
 
@@ -69,7 +89,9 @@ namespace UnityEngine {
 		public static float Round(float f) { return (float)Math.Round(f); }
 
 		public static float MoveTowards(float current, float target, float maxDelta) {
-			if (Abs(target - current) <= maxDelta) return target;
+			if (Abs(target - current) <= maxDelta) {
+				return target;
+			}
 			return current + Sign(target - current) * maxDelta;
 		}
 

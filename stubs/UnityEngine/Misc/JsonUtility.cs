@@ -18,7 +18,9 @@ namespace UnityEngine {
 		}
 
 		public static string ToJson(object obj, bool prettyPrint) {
-			if (obj == null) return "";
+			if (obj == null) {
+				return "";
+			}
 			using (MemoryStream stream = new MemoryStream()) {
 				using (Utf8JsonWriter writer = new Utf8JsonWriter(stream, new JsonWriterOptions { Indented = prettyPrint, IndentSize = 4 })) {
 					WriteObject(writer, obj, 0);
@@ -27,23 +29,13 @@ namespace UnityEngine {
 			}
 		}
 
-		public static T FromJson<T>(string json) {
-			return (T)FromJson(json, typeof(T));
-		}
-
-		public static object FromJson(string json, Type type) {
-			if (string.IsNullOrEmpty(json)) return null;
-			if (typeof(Object).IsAssignableFrom(type)) {
-				throw new ArgumentException("Cannot deserialize JSON to new instances of type '" + type.Name + ".'");
-			}
-			object obj = Create(type);
-			FromJsonOverwrite(json, obj);
-			return obj;
-		}
-
 		public static void FromJsonOverwrite(string json, object objectToOverwrite) {
-			if (objectToOverwrite == null) throw new ArgumentNullException("objectToOverwrite");
-			if (string.IsNullOrEmpty(json)) return;
+			if (objectToOverwrite == null) {
+				throw new ArgumentNullException("objectToOverwrite");
+			}
+			if (string.IsNullOrEmpty(json)) {
+				return;
+			}
 			JsonDocument document;
 			try {
 				document = JsonDocument.Parse(json);
@@ -51,7 +43,9 @@ namespace UnityEngine {
 				throw new ArgumentException("JSON parse error: " + e.Message);
 			}
 			using (document) {
-				if (document.RootElement.ValueKind != JsonValueKind.Object) throw new ArgumentException("JSON must represent an object type.");
+				if (document.RootElement.ValueKind != JsonValueKind.Object) {
+					throw new ArgumentException("JSON must represent an object type.");
+				}
 				ReadFields(document.RootElement, objectToOverwrite);
 			}
 		}
@@ -60,23 +54,39 @@ namespace UnityEngine {
 		static IEnumerable<FieldInfo> Fields(Type type) {
 			List<Type> chain = new List<Type>();
 			for (Type t = type; t != null && t != typeof(object) && t != typeof(ValueType); t = t.BaseType) {
-				if (t.Namespace == "UnityEngine" && typeof(Object).IsAssignableFrom(t)) break;
+				if (t.Namespace == "UnityEngine" && typeof(Object).IsAssignableFrom(t)) {
+					break;
+				}
 				chain.Insert(0, t);
 			}
 			foreach (Type t in chain) {
 				foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (f.IsInitOnly || f.IsNotSerialized) continue;
-					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) continue;
-					if (Serializable(f.FieldType)) yield return f;
+					if (f.IsInitOnly || f.IsNotSerialized) {
+						continue;
+					}
+					if (!f.IsPublic && f.GetCustomAttribute<SerializeField>() == null) {
+						continue;
+					}
+					if (Serializable(f.FieldType)) {
+						yield return f;
+					}
 				}
 			}
 		}
 
 		static bool Serializable(Type type) {
-			if (type.IsPrimitive || type == typeof(string) || type.IsEnum) return true;
-			if (type.IsArray) return type.GetArrayRank() == 1 && Serializable(type.GetElementType());
-			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) return Serializable(type.GetGenericArguments()[0]);
-			if (typeof(Object).IsAssignableFrom(type)) return false;
+			if (type.IsPrimitive || type == typeof(string) || type.IsEnum) {
+				return true;
+			}
+			if (type.IsArray) {
+				return type.GetArrayRank() == 1 && Serializable(type.GetElementType());
+			}
+			if (type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>)) {
+				return Serializable(type.GetGenericArguments()[0]);
+			}
+			if (typeof(Object).IsAssignableFrom(type)) {
+				return false;
+			}
 			return type.IsSerializable && !type.IsGenericType && !type.IsAbstract;
 		}
 
@@ -85,10 +95,14 @@ namespace UnityEngine {
 		}
 
 		static object Create(Type type) {
-			if (type.IsValueType) return Activator.CreateInstance(type);
+			if (type.IsValueType) {
+				return Activator.CreateInstance(type);
+			}
 			ConstructorInfo ctor = type.GetConstructors(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic)
 				.FirstOrDefault(c => c.GetParameters().All(p => p.IsOptional));
-			if (ctor != null) return ctor.Invoke(ctor.GetParameters().Select(p => p.DefaultValue).ToArray());
+			if (ctor != null) {
+				return ctor.Invoke(ctor.GetParameters().Select(p => p.DefaultValue).ToArray());
+			}
 			return RuntimeHelpers.GetUninitializedObject(type);
 		}
 
@@ -122,7 +136,9 @@ namespace UnityEngine {
 				Type element = ElementType(type);
 				writer.WriteStartArray();
 				if (value != null) {
-					foreach (object item in (IEnumerable)value) WriteValue(writer, element, item, depth);
+					foreach (object item in (IEnumerable)value) {
+						WriteValue(writer, element, item, depth);
+					}
 				}
 				writer.WriteEndArray();
 			} else {
@@ -133,10 +149,14 @@ namespace UnityEngine {
 		static void ReadFields(JsonElement element, object target) {
 			foreach (FieldInfo f in Fields(target.GetType())) {
 				JsonElement value;
-				if (!element.TryGetProperty(f.Name, out value)) continue;
+				if (!element.TryGetProperty(f.Name, out value)) {
+					continue;
+				}
 				object current = f.GetValue(target);
 				object read = ReadValue(value, f.FieldType, current);
-				if (read != null || !f.FieldType.IsValueType) f.SetValue(target, read);
+				if (read != null || !f.FieldType.IsValueType) {
+					f.SetValue(target, read);
+				}
 			}
 		}
 
@@ -158,18 +178,24 @@ namespace UnityEngine {
 					}
 					return current;
 				case JsonValueKind.Array:
-					if (!type.IsArray && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))) return current;
+					if (!type.IsArray && !(type.IsGenericType && type.GetGenericTypeDefinition() == typeof(List<>))) {
+						return current;
+					}
 					Type elementType = ElementType(type);
 					IList items = (IList)Activator.CreateInstance(typeof(List<>).MakeGenericType(elementType));
 					foreach (JsonElement item in value.EnumerateArray()) {
 						items.Add(ReadValue(item, elementType, null) ?? Default(elementType));
 					}
-					if (!type.IsArray) return items;
+					if (!type.IsArray) {
+						return items;
+					}
 					Array array = Array.CreateInstance(elementType, items.Count);
 					items.CopyTo(array, 0);
 					return array;
 				case JsonValueKind.Object:
-					if (type.IsPrimitive || type == typeof(string) || type.IsEnum || type.IsArray || type.IsGenericType) return current;
+					if (type.IsPrimitive || type == typeof(string) || type.IsEnum || type.IsArray || type.IsGenericType) {
+						return current;
+					}
 					object obj = current ?? Create(type);
 					ReadFields(value, obj);
 					return obj;
@@ -179,7 +205,9 @@ namespace UnityEngine {
 		}
 
 		static object Default(Type type) {
-			if (type == typeof(string)) return "";
+			if (type == typeof(string)) {
+				return "";
+			}
 			return type.IsValueType ? Activator.CreateInstance(type) : Create(type);
 		}
 	}

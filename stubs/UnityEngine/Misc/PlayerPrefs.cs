@@ -39,13 +39,19 @@ namespace UnityEngine {
 		public static void Save() {
 			Load();
 			string path = FilePath();
-			if (path == null) return;
+			if (path == null) {
+				return;
+			}
 			JsonObject root = new JsonObject();
 			foreach (KeyValuePair<string, object> pair in values) {
 				JsonObject entry = new JsonObject();
-				if (pair.Value is int) entry["int"] = (int)pair.Value;
-				else if (pair.Value is float) entry["float"] = (float)pair.Value;
-				else entry["string"] = (string)pair.Value;
+				if (pair.Value is int) {
+					entry["int"] = (int)pair.Value;
+				} else if (pair.Value is float) {
+					entry["float"] = (float)pair.Value;
+				} else {
+					entry["string"] = (string)pair.Value;
+				}
 				root[pair.Key] = entry;
 			}
 			Directory.CreateDirectory(Path.GetDirectoryName(path));
@@ -73,19 +79,31 @@ namespace UnityEngine {
 		// Rereads the file whenever persistentDataPath points somewhere else.
 		static void Load() {
 			string path = FilePath();
-			if (path == loadedFrom) return;
+			if (path == loadedFrom) {
+				return;
+			}
 			loadedFrom = path;
 			values.Clear();
-			if (path == null || !File.Exists(path)) return;
+			if (path == null || !File.Exists(path)) {
+				return;
+			}
 			try {
 				JsonObject root = JsonNode.Parse(File.ReadAllText(path)) as JsonObject;
-				if (root == null) return;
+				if (root == null) {
+					return;
+				}
 				foreach (KeyValuePair<string, JsonNode> pair in root) {
 					JsonObject entry = pair.Value as JsonObject;
-					if (entry == null) continue;
-					if (entry.ContainsKey("int")) values[pair.Key] = (int)entry["int"];
-					else if (entry.ContainsKey("float")) values[pair.Key] = (float)entry["float"];
-					else if (entry.ContainsKey("string")) values[pair.Key] = (string)entry["string"];
+					if (entry == null) {
+						continue;
+					}
+					if (entry.ContainsKey("int")) {
+						values[pair.Key] = (int)entry["int"];
+					} else if (entry.ContainsKey("float")) {
+						values[pair.Key] = (float)entry["float"];
+					} else if (entry.ContainsKey("string")) {
+						values[pair.Key] = (string)entry["string"];
+					}
 				}
 			} catch (Exception e) when (e is JsonException || e is InvalidOperationException || e is FormatException) {
 				Debug.LogWarning("PlayerPrefs: unreadable " + path + ": " + e.Message);
