@@ -17,21 +17,13 @@ namespace DG.Tweening {
 		}
 
 		public static Tweener DOLocalMoveX(this Transform target, float endValue, float duration, bool snapping = false) {
-			float from = 0f;
-			return Tweener.Create(target, duration, () => from = target.localPosition.x, t => {
-				Vector3 p = target.localPosition;
-				p.x = Lerp(from, endValue, t, snapping);
-				target.localPosition = p;
-			});
+			return Axis(target, endValue, duration, snapping, () => target.localPosition.x,
+				x => target.localPosition = new Vector3(x, target.localPosition.y, target.localPosition.z));
 		}
 
 		public static Tweener DOLocalMoveY(this Transform target, float endValue, float duration, bool snapping = false) {
-			float from = 0f;
-			return Tweener.Create(target, duration, () => from = target.localPosition.y, t => {
-				Vector3 p = target.localPosition;
-				p.y = Lerp(from, endValue, t, snapping);
-				target.localPosition = p;
-			});
+			return Axis(target, endValue, duration, snapping, () => target.localPosition.y,
+				y => target.localPosition = new Vector3(target.localPosition.x, y, target.localPosition.z));
 		}
 
 		public static Tweener DOScale(this Transform target, Vector3 endValue, float duration) {
@@ -103,21 +95,13 @@ namespace DG.Tweening {
 		}
 
 		public static Tweener DOAnchorPosX(this RectTransform target, float endValue, float duration, bool snapping = false) {
-			float from = 0f;
-			return Tweener.Create(target, duration, () => from = target.anchoredPosition.x, t => {
-				Vector2 p = target.anchoredPosition;
-				p.x = Lerp(from, endValue, t, snapping);
-				target.anchoredPosition = p;
-			});
+			return Axis(target, endValue, duration, snapping, () => target.anchoredPosition.x,
+				x => target.anchoredPosition = new Vector2(x, target.anchoredPosition.y));
 		}
 
 		public static Tweener DOAnchorPosY(this RectTransform target, float endValue, float duration, bool snapping = false) {
-			float from = 0f;
-			return Tweener.Create(target, duration, () => from = target.anchoredPosition.y, t => {
-				Vector2 p = target.anchoredPosition;
-				p.y = Lerp(from, endValue, t, snapping);
-				target.anchoredPosition = p;
-			});
+			return Axis(target, endValue, duration, snapping, () => target.anchoredPosition.y,
+				y => target.anchoredPosition = new Vector2(target.anchoredPosition.x, y));
 		}
 
 		public static Tweener DOColor(this Text target, Color endValue, float duration) {
@@ -154,6 +138,12 @@ namespace DG.Tweening {
 				}
 				target.text = sb.ToString();
 			}).SetEase(Ease.Linear);
+		}
+
+		// One axis of a position: read by get, written back by set.
+		static Tweener Axis(object target, float endValue, float duration, bool snapping, Func<float> get, Action<float> set) {
+			float from = 0f;
+			return Tweener.Create(target, duration, () => from = get(), t => set(Lerp(from, endValue, t, snapping)));
 		}
 
 		static float Lerp(float a, float b, float t, bool snapping) {
