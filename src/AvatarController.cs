@@ -479,7 +479,6 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 				playerTrail.Clear();
 			}
 		}
-		// Jumping advances the timers twice per tick, here and again inside doJumpingMotion.
 		float fixedDeltaTime = Time.fixedDeltaTime;
 		updateLevelTimer(fixedDeltaTime);
 		// The first 3 jumping frames ignore walls so the avatar can leave the surface it jumped
@@ -533,7 +532,6 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void doJumpingMotion()
 	{
 		float fixedDeltaTime = Time.fixedDeltaTime;
-		updateLevelTimer(fixedDeltaTime);
 		// Lerp by fixedDeltaTime removes that fraction each tick (2% at 0.02 s), so the jump fades
 		// gradually rather than stopping.
 		xAddition = Mathf.Lerp(xAddition, 0f, fixedDeltaTime);
@@ -626,6 +624,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void Sliding_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
+		if(currentState == AvatarStates.Death) {
+			return;
+		}
 		touchPickerUper.currentDirection = currentlyFreeSide;
 		if (HasFlag(typeOfWall, WallType.Vertical) && !HasFlag(typeOfWall, WallType.Horizontal))
 		{
@@ -692,6 +693,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void ObliqueSliding_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
+		if(currentState == AvatarStates.Death) {
+			return;
+		}
 		WallType badWalls = WallType.Ceiling | WallType.Horizontal | WallType.Vertical;
 		if (HasFlag(typeOfWall, WallType.Oblique) && (typeOfWall & (badWalls)) == 0)
 		{
@@ -745,6 +749,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void Running_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
+		if(currentState == AvatarStates.Death) {
+			return;
+		}
 		if (HasFlag(typeOfWall, WallType.Horizontal))
 		{
 			// A Vertical or Oblique contact while running reverses direction, unless it is the
@@ -811,6 +818,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 
 	private void Death_Enter()
 	{
+		if(previousState == AvatarStates.Pause) {
+			return;
+		}
         // Stores the moment the death animation ends, not when it began.
         deathEnterTimeStamp = Time.time + DeathAnimationTime;
 		NumberOfDeaths++;
@@ -881,7 +891,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void die(GameObject hazardSpriteGO, Vector3 collisionPosition)
 	{
 		// Several hazard contacts in one frame or a later one must not restart the death.
-		if(currentState == AvatarStates.Death) {
+		if(currentState == AvatarStates.Death || currentState == AvatarStates.Finish) {
 			return;
 		}
 		if ((bool)hazardSpriteGO)
@@ -955,6 +965,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 
 	private void Finish_Enter()
 	{
+		if(previousState == AvatarStates.Pause) {
+			return;
+		}
 		AnalyticsController analyticsController = Grid.Instance.AnalyticsController;
 		if(analyticsController != null) {
 			analyticsController.FinishLevel();

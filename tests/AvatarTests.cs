@@ -64,12 +64,22 @@ public class AvatarTests {
 		start("AvatarShield");
 		until(() => avatar.shieldStrength == 2);
 		until(() => avatar.shieldStrength == 0);
-		Play.Do("wait 0.06");
+		Play.Do("wait 0.3");
 		avatar.die();
 		Assert.NotEqual(AvatarStates.Death, avatar.publicCurrentState);
 		Play.Do("wait 0.6");
 		avatar.die();
 		Assert.Equal(AvatarStates.Death, avatar.publicCurrentState);
+	}
+
+	[Fact]
+	public void SlidingOntoASpikeAtAWallsFootKillsOnce() {
+		start("AvatarSpikeWall");
+		until(() => avatar.publicCurrentState == AvatarStates.Sliding);
+		until(() => avatar.publicCurrentState == AvatarStates.Death);
+		Play.Do("wait 1");
+		Assert.Equal(AvatarStates.Death, avatar.publicCurrentState);
+		Assert.Equal(1, avatar.NumberOfDeaths);
 	}
 
 	[Fact]

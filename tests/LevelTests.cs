@@ -58,7 +58,7 @@ public class LevelTests {
 		Assert.InRange(top, 5f, 5.15f);
 		Assert.Equal(new[] { AvatarStates.Jumping, AvatarStates.Running, AvatarStates.ObliqueSliding, AvatarStates.Sliding, AvatarStates.Jumping, AvatarStates.ObliqueSliding, AvatarStates.Running }, states);
 		Assert.True(turned);
-		Assert.InRange(avatar.currentLevelPlayTime, 2f, 4f);
+		Assert.InRange(avatar.currentLevelPlayTime, 2.4f, 2.6f);
 	}
 
 	[Fact]
@@ -82,7 +82,7 @@ public class LevelTests {
 	[Fact]
 	public void AHazardKillsAndTheAvatarWaitsAtTheCheckpointWithTheRetryScreen() {
 		toLevel(1, 2);
-		Play.Do("tap", "wait 2.2");
+		Play.Do("tap", "wait 2.2", "click PauseButton", "click ResumeButton");
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
 		Assert.Equal(1, Play.Avatar.NumberOfDeaths);
 		Assert.True(find("DeathExplosion").GetComponent<ParticleSystem>().isPlaying);

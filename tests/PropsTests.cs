@@ -10,6 +10,8 @@ public class PropsTests {
 		Assert.Equal(AvatarStates.Idle, first.publicCurrentState);
 		Play.Do("wait 1", "tap", "wait 2");
 		Assert.Equal(AvatarStates.Finish, first.publicCurrentState);
+		first.die();
+		Assert.Equal(AvatarStates.Finish, first.publicCurrentState);
 		Play.Do("wait 2.5");
 		Assert.True(first == null);
 		Assert.Equal(AvatarStates.Idle, Play.Avatar.publicCurrentState);

@@ -54,7 +54,7 @@ public class ServiceTests {
 	[Fact]
 	public void AnalyticsReportsLevelsAndActivations() {
 		Play.Start();
-		Play.Do("wait 4", "click PlayButton", "wait 3", "tap", "wait 4");
+		Play.Do("wait 4", "click PlayButton", "wait 3", "tap", "wait 3", "click PauseButton", "click ResumeButton", "wait 1");
 		Dictionary<string, object> start = Analytics.Events.Single(e => e.name == "StartLevel").data;
 		Assert.Equal(("Tutorial1", 0, true), (start["Scene name"], start["Level index in game"], start["Easy"]));
 		Dictionary<string, object> finish = Analytics.Events.Single(e => e.name == "FinishLevel").data;
