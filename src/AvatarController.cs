@@ -215,8 +215,8 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	}
 
 	public void StartFromPortalWithAnimation(Vector3 portalPosition, bool usePosition = false) {
-		currentState = AvatarStates.Idle;
 		canTryToShowAd = false;
+		currentState = AvatarStates.Idle;
 		startingFromPortal = true;
 		trail.enabled = false;
 		touchPickerUper.enabled = false;

@@ -78,9 +78,9 @@ public class CameraControllerSecretLevel : MonoBehaviour {
 
     void goForward()
     {
-        // The fixed step is used even in LateUpdate, so speed follows the physics step, not the
-        // frame time.
-        float delta = Time.fixedDeltaTime;
+        // The fixed step, scaled by the time scale, is used even in LateUpdate, so speed follows
+        // the physics step, not the frame time, and the camera stops in Pause.
+        float delta = Time.fixedDeltaTime * Time.timeScale;
 
         if (vehicleController.publicCurrentState != AvatarStates.Death) {
             float xIncrement = cameraXSpeed * delta;
@@ -97,7 +97,7 @@ public class CameraControllerSecretLevel : MonoBehaviour {
 
     void followPlayerPosition()
     {
-        float delta = Time.fixedDeltaTime;
+        float delta = Time.fixedDeltaTime * Time.timeScale;
 
         if (vehicleController.publicCurrentState != AvatarStates.Death)
         {

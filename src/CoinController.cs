@@ -59,6 +59,7 @@ public class CoinController : MonoBehaviour {
 	}
 	
 		public void Disable() {
+		isConsumed = true;
 		GetComponent<SpriteRenderer>().enabled = false;
         GetComponent<Collider2D>().enabled = false;
 		//ignore the move object script

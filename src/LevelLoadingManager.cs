@@ -448,6 +448,7 @@ public class LevelLoadingManager : MonoBehaviour
             return;
         }
 
+        previousLeveltime += avatarController.currentLevelPlayTime;
         unloadCurrentLevel();
 
         string sceneName = lastSceneName;
@@ -463,7 +464,7 @@ public class LevelLoadingManager : MonoBehaviour
     /// </summary>
     void saveConsumablesStateBeforeSecretLevel()
     {
-        previousLeveltime = avatarController.currentLevelPlayTime;
+        previousLeveltime += avatarController.currentLevelPlayTime;
 
         List<CoinController> coins = new List<CoinController>();
         List<ShieldPickUpHelper> shields = new List<ShieldPickUpHelper>();

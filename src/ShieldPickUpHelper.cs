@@ -45,6 +45,7 @@ public class ShieldPickUpHelper : RespawnableObject
         // its state.
         if (!EnableOnPickUp)
         {
+            isConsumed = true;
             gameObject.GetComponent<SpriteRenderer>().enabled = false;
             gameObject.GetComponent<Collider2D>().enabled = false;
             GetComponent<MoveObjectHelper>().enabled = false;

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -45,5 +47,35 @@ public class SecretLevelTests {
 		Assert.Null(GameObject.Find("SecretPortal"));
 		Play.Do("wait 1", "tap", "wait 0.3");
 		Assert.Equal(AvatarStates.Jumping, Play.Avatar.publicCurrentState);
+	}
+
+	[Fact]
+	public void ATripFromAMenuLevelCountsNoPlayAndPauseStopsTheSecretCamera() {
+		Play.ToWorldSelect();
+		Play.Do("call WorldSelect_OnLevelClick 2 7", "wait 3");
+		int plays = Grid.Instance.AdController.PlaysBeforeAd;
+		Play.Do("tap", "wait 4", "tap", "wait 1", "click PauseButton");
+		Transform cam = Object.FindObjectOfType<CameraControllerSecretLevel>().transform;
+		float x = cam.position.x;
+		Play.Do("wait 1");
+		Assert.Equal(x, cam.position.x);
+		Play.Do("click ResumeButton", "wait 3");
+		Assert.True(Play.Loaded("Bonus8"));
+		Assert.Equal(plays, Grid.Instance.AdController.PlaysBeforeAd);
+	}
+
+	/// Portals level: a coin, a stocked shield, then two portals; the second opens once the wait between secret levels is over.
+	[Fact]
+	public void PickupsTakenBeforeTwoTripsStayTakenAndTheLevelTimeAddsUp() {
+		Play.Start("Portals");
+		var avatars = new List<AvatarController> { Play.Avatar };
+		foreach (string wait in new[] { "wait 1", "wait 0", "wait 60", "wait 0" }) {
+			Play.Do(wait, "tap", "wait 4");
+			avatars.Add(Play.Avatar);
+		}
+		Assert.Equal(5, avatars.Distinct().Count());
+		Assert.False(Shown("Coin") || Shown("ShieldPickUp"));
+		Play.Do("tap", "wait 1");
+		Assert.Equal(avatars.Sum(a => a.currentLevelPlayTime), Grid.Instance.LevelLoadingManager.CurrentLeveltime, 3);
 	}
 }
