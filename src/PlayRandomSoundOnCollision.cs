@@ -29,9 +29,7 @@ public class PlayRandomSoundOnCollision : MonoBehaviour
 
     void OnCollisionEnter2D(Collision2D coll)
     {
-        // The counter is checked before it is decremented, so a sound plays TimesToPlay + 1 times
-        // before it stops.
-        if (timesToPlay-- < 0)
+        if (--timesToPlay < 0)
         {
             return;
         }

@@ -77,6 +77,9 @@ public class PropsTests {
 		ObjectDestroyedByHazard prop = One<ObjectDestroyedByHazard>();
 		GameObject flag = One<CheckpointBehavior>().enableOnActivation[0];
 		var bones = GameObject.Find("Skeleton").GetComponentsInChildren<Rigidbody2D>();
+		PlayRandomSoundOnCollision silent = bones[1].GetComponent<PlayRandomSoundOnCollision>();
+		silent.TimesToPlay = 0;
+		silent.ResetTimesToPlay();
 		Play.Do("wait 0.5", "tap", "wait 1.5");
 		Assert.False(prop.GetComponent<Collider2D>().enabled);
 		Assert.True(prop.crumParticles.isPlaying);
@@ -84,6 +87,7 @@ public class PropsTests {
 		Assert.All(bones, b => Assert.False(b.GetComponent<Collider2D>().enabled));
 		Assert.All(bones, b => Assert.False(b.GetComponent<HingeJoint2D>() && b.GetComponent<HingeJoint2D>().enabled));
 		Assert.Equal(1, bones[0].GetComponent<AudioSource>().oneShotCount);
+		Assert.Equal(0, silent.GetComponent<AudioSource>().oneShotCount);
 		Assert.False(flag.activeSelf);
 		Play.Do("wait 1.5");
 		Assert.True(flag.activeSelf);
