@@ -84,7 +84,7 @@ public class LibraryTests {
 		Debug.Lines.Clear();
 		string log = Capture(() => Play.Do("wait 0.02"));
 		Assert.Contains("hits length: 2" + Environment.NewLine, log);
-		Assert.Equal(4, Debug.Lines.Count(l => l.color == Color.red));
+		Assert.Equal(4, Debug.Lines.Count(l => l.color.Equals(Color.red)));
 
 		Play.Start();
 		new GameObject("Graph").AddComponent<GraphingScripts>();
@@ -93,6 +93,6 @@ public class LibraryTests {
 		Play.Do("wait 0.5");
 		Assert.Equal(Enumerable.Range(0, 9).Select(y => (float)y), Debug.Lines.Select(l => l.start.y).Distinct().OrderBy(y => y));
 		Assert.All(Debug.Lines, l => Assert.True(l.start.x >= 1f));
-		Assert.Contains(Debug.Lines, l => l.color == Color.yellow && Math.Abs(l.end.y - l.start.y + 0.2f) < 1e-4f);
+		Assert.Contains(Debug.Lines, l => l.color.Equals(Color.yellow) && Math.Abs(l.end.y - l.start.y + 0.2f) < 1e-4f);
 	}
 }

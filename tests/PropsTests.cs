@@ -107,14 +107,14 @@ public class PropsTests {
 	[Fact]
 	public void LevelCameraFollowsTheJumpWithinItsClampsSecretCameraScrollsOntoAnUnseenHazardAndResortCameraIsPulledAlong() {
 		Play.Start("Tall");
-		Transform cam = Camera.main.transform;
+		Transform cam = GameObject.FindWithTag("MainCamera").transform;
 		Assert.Equal(9.1f, cam.position.y, 2);
 		Play.Do("wait 0.5", "tap", "wait 0.7");
 		Assert.Equal(9.9f, cam.position.y, 1);
 		Play.Do("wait 1.5");
 		Assert.Equal(9.1f, cam.position.y, 1);
 		Play.Start("Secret1");
-		cam = Camera.main.transform;
+		cam = GameObject.FindWithTag("MainCamera").transform;
 		Rigidbody2D hazard = One<OptimizeIfNotVisible>().GetComponent<Rigidbody2D>();
 		Play.Do("wait 0.5");
 		Assert.InRange(cam.position.x, 0.2f, 0.4f);
@@ -124,7 +124,7 @@ public class PropsTests {
 		Play.Do("wait 0.5");
 		Assert.True(hazard.simulated && hazard.GetComponent<Collider2D>().enabled);
 		Play.Start("Resort");
-		cam = Camera.main.transform;
+		cam = GameObject.FindWithTag("MainCamera").transform;
 		float y = cam.position.y;
 		Play.Do("wait 0.5", "tap", "wait 0.5");
 		Assert.True(cam.position.y > y + 0.8f);

@@ -21,9 +21,9 @@ public class SecretLevelTests {
 		IntoSecretLevel(true);
 		Assert.Equal(2, Play.Avatar.shieldStrength);
 		Assert.True(Play.Avatar.isInSecretLevel);
-		float cameraX = Camera.main.transform.position.x;
+		float cameraX = GameObject.FindWithTag("MainCamera").transform.position.x;
 		Play.Do("wait 0.5");
-		Assert.True(Camera.main.transform.position.x > cameraX + 0.5f);
+		Assert.True(GameObject.FindWithTag("MainCamera").transform.position.x > cameraX + 0.5f);
 		Play.Do("wait 2.5");
 		Assert.True(Play.Loaded("Portal"));
 		Assert.False(Play.Avatar.isInSecretLevel);

@@ -21,7 +21,6 @@ namespace DG.Tweening {
 
 	public enum RotateMode {
 		Fast,
-		LocalAxisAdd,
 		WorldAxisAdd
 	}
 

@@ -32,10 +32,6 @@ namespace UnityEngine.Purchasing {
 			list = products;
 		}
 
-		public Product[] all {
-			get { return list.ToArray(); }
-		}
-
 		public Product WithID(string id) {
 			return list.Find(p => p.definition.id == id);
 		}

@@ -16,7 +16,6 @@ namespace UnityEngine.Purchasing {
 	}
 
 	public enum InitializationFailureReason {
-		PurchasingUnavailable
 	}
 
 	public interface IStoreListener {

@@ -18,11 +18,6 @@ namespace UnityEngine {
 			set { owner.name = value; }
 		}
 
-		public string tag {
-			get { return owner.tag; }
-			set { owner.tag = value; }
-		}
-
 		public bool CompareTag(string tag) {
 			return owner.CompareTag(tag);
 		}
@@ -41,10 +36,6 @@ namespace UnityEngine {
 
 		public T[] GetComponentsInChildren<T>(bool includeInactive = false) {
 			return owner.GetComponentsInChildren<T>(includeInactive);
-		}
-
-		public T GetComponentInParent<T>() {
-			return owner.GetComponentInParent<T>();
 		}
 	}
 }

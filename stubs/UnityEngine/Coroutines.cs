@@ -33,15 +33,9 @@ namespace UnityEngine {
 
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
-		public event Action<AsyncOperation> completed;
-
-		public float progress {
-			get { return isDone ? 1f : 0f; }
-		}
 
 		internal void Complete() {
 			isDone = true;
-			completed?.Invoke(this);
 		}
 	}
 

@@ -5,11 +5,6 @@ using UnityEngine.SceneManagement;
 
 namespace UnityEngine {
 	public enum PrimitiveType {
-		Sphere,
-		Capsule,
-		Cylinder,
-		Cube,
-		Plane,
 		Quad
 	}
 
@@ -19,9 +14,6 @@ namespace UnityEngine {
 		internal bool isAsset;
 		internal SceneData sceneData;
 		string tagValue = "Untagged";
-
-		public GameObject() : this("New Game Object") {
-		}
 
 		public GameObject(string name) {
 			this.name = name;
@@ -174,18 +166,6 @@ namespace UnityEngine {
 			foreach (Transform child in t.children) {
 				CollectInChildren(child, includeInactive, found);
 			}
-		}
-
-		public T GetComponentInParent<T>() {
-			for (Transform t = transform; !(t is null); t = t.parent) {
-				if (t.gameObject.activeInHierarchy) {
-					T c = t.gameObject.GetComponent<T>();
-					if (c != null) {
-						return c;
-					}
-				}
-			}
-			return default(T);
 		}
 
 		public static GameObject Find(string name) {

@@ -20,12 +20,6 @@ namespace UnityEngine {
 			Coroutines.Stop(this, routine);
 		}
 
-		public void StopCoroutine(Coroutine routine) {
-			if (routine != null) {
-				routine.done = true;
-			}
-		}
-
 		public void Invoke(string methodName, float time) {
 			Coroutines.AddInvoke(this, methodName, time);
 		}

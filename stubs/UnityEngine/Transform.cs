@@ -41,11 +41,6 @@ namespace UnityEngine {
 			set { localRotationValue = parentTransform is null ? value : Mul(Inverse(parentTransform.rotation), value); }
 		}
 
-		public Vector3 eulerAngles {
-			get { return ToEuler(rotation); }
-			set { rotation = FromEuler(value); }
-		}
-
 		public Vector3 lossyScale {
 			get {
 				if (parentTransform is null) {
@@ -58,14 +53,6 @@ namespace UnityEngine {
 
 		public Vector3 right {
 			get { return Rotate(rotation, new Vector3(1f, 0f, 0f)); }
-		}
-
-		public Vector3 up {
-			get { return Rotate(rotation, new Vector3(0f, 1f, 0f)); }
-		}
-
-		public Vector3 forward {
-			get { return Rotate(rotation, new Vector3(0f, 0f, 1f)); }
 		}
 
 		public Transform parent {
@@ -93,10 +80,6 @@ namespace UnityEngine {
 
 		public IEnumerator GetEnumerator() {
 			return children.ToArray().GetEnumerator();
-		}
-
-		public void SetParent(Transform p) {
-			SetParent(p, true);
 		}
 
 		public void SetParent(Transform p, bool worldPositionStays) {
@@ -220,26 +203,6 @@ namespace UnityEngine {
 			Quaternion qy = new Quaternion(0f, (float)Math.Sin(y), 0f, (float)Math.Cos(y));
 			Quaternion qz = new Quaternion(0f, 0f, (float)Math.Sin(z), (float)Math.Cos(z));
 			return Mul(Mul(qy, qx), qz);
-		}
-
-		internal static Vector3 ToEuler(Quaternion q) {
-			double sinX = 2.0 * (q.w * q.x - q.y * q.z);
-			double m02 = 2.0 * (q.x * q.z + q.w * q.y), m22 = 1.0 - 2.0 * (q.x * q.x + q.y * q.y);
-			double cosX = Math.Sqrt(m02 * m02 + m22 * m22);
-			double x = Math.Atan2(sinX, cosX), y, z;
-			if (cosX > 1e-6) {
-				y = Math.Atan2(m02, m22);
-				z = Math.Atan2(2.0 * (q.x * q.y + q.w * q.z), 1.0 - 2.0 * (q.x * q.x + q.z * q.z));
-			} else {
-				y = Math.Atan2(-2.0 * (q.x * q.z - q.w * q.y), 1.0 - 2.0 * (q.y * q.y + q.z * q.z));
-				z = 0.0;
-			}
-			return new Vector3(Degrees(x), Degrees(y), Degrees(z));
-		}
-
-		static float Degrees(double radians) {
-			double d = radians * 180.0 / Math.PI % 360.0;
-			return (float)(d < 0 ? d + 360.0 : d);
 		}
 	}
 }

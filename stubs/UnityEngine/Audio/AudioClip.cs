@@ -2,7 +2,6 @@
 namespace UnityEngine {
 	public sealed class AudioClip : Object {
 		[SerializeField] int m_Samples;
-		[SerializeField] int m_Channels = 1;
 		[SerializeField] int m_Frequency = 44100;
 
 		AudioClip() {
@@ -10,13 +9,9 @@ namespace UnityEngine {
 
 		public float length { get { return m_Frequency > 0 ? (float)m_Samples / m_Frequency : 0f; } }
 
-		public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream) {
-			return new AudioClip { name = name, m_Samples = lengthSamples, m_Channels = channels, m_Frequency = frequency };
-		}
-
 		// A blank placeholder clip of the given length in seconds.
 		public static AudioClip Create(string name, float lengthSeconds) {
-			return Create(name, (int)System.Math.Round(lengthSeconds * 44100), 1, 44100, false);
+			return new AudioClip { name = name, m_Samples = (int)System.Math.Round(lengthSeconds * 44100) };
 		}
 	}
 }

@@ -9,15 +9,11 @@ namespace UnityEngine {
 		public AudioClip clip;
 		public bool loop;
 		public bool playOnAwake = true;
-		public float pitch = 1f;
 		[SerializeField] float m_Volume = 1f;
 		[NonSerialized] bool m_Playing;
 		[NonSerialized] bool m_Paused;
-		[NonSerialized] float m_Delay;
 		[NonSerialized] float m_Time;
-		// The last clip given to PlayOneShot, its volume scale, and how many one-shots were played.
-		[NonSerialized] public AudioClip lastOneShot;
-		[NonSerialized] public float lastOneShotVolume;
+		// How many one-shots were played.
 		[NonSerialized] public int oneShotCount;
 
 		static AudioSource() {
@@ -26,7 +22,6 @@ namespace UnityEngine {
 
 		public float volume { get { return m_Volume; } set { m_Volume = Mathf.Clamp01(value); } }
 		public bool isPlaying { get { return m_Playing && !m_Paused; } }
-		public float time { get { return m_Time; } set { m_Time = value; } }
 
 		bool CanPlay() {
 			if (!enabled || !gameObject.activeInHierarchy) {
@@ -37,16 +32,11 @@ namespace UnityEngine {
 		}
 
 		public void Play() {
-			PlayDelayed(0f);
-		}
-
-		public void PlayDelayed(float delay) {
 			if (!CanPlay() || clip == null) {
 				return;
 			}
 			m_Playing = true;
 			m_Paused = false;
-			m_Delay = delay;
 			m_Time = 0f;
 		}
 
@@ -54,8 +44,6 @@ namespace UnityEngine {
 			if (!CanPlay() || clip == null) {
 				return;
 			}
-			lastOneShot = clip;
-			lastOneShotVolume = volumeScale;
 			oneShotCount++;
 		}
 
@@ -80,12 +68,8 @@ namespace UnityEngine {
 			if (!isPlaying) {
 				return;
 			}
-			if (m_Delay > 0f) {
-				m_Delay -= dt;
-				return;
-			}
 			float length = clip != null ? clip.length : 0f;
-			m_Time += dt * pitch;
+			m_Time += dt;
 			if (m_Time >= length) {
 				if (loop && length > 0f) {
 					m_Time %= length;

@@ -11,7 +11,6 @@ namespace UnityEngine.Events {
 		List<UnityAction> m_Calls = new List<UnityAction>();
 
 		public void AddListener(UnityAction call) { m_Calls.Add(call); }
-		public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
 		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		// Listeners added or removed while invoking take effect from the next call.
@@ -27,8 +26,6 @@ namespace UnityEngine.Events {
 		List<UnityAction<T0>> m_Calls = new List<UnityAction<T0>>();
 
 		public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-		public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-		public void RemoveAllListeners() { m_Calls.Clear(); }
 
 		public void Invoke(T0 arg0) {
 			foreach (UnityAction<T0> call in m_Calls.ToArray()) {

@@ -29,9 +29,6 @@ namespace UnityEngine {
 			this.keys = keys;
 		}
 
-		public AnimationCurve() {
-		}
-
 		public Keyframe[] keys {
 			get { return m_Keys.ToArray(); }
 			set {
@@ -39,24 +36,6 @@ namespace UnityEngine {
 				m_Keys.Sort((a, b) => a.time.CompareTo(b.time));
 			}
 		}
-
-		public int length { get { return m_Keys.Count; } }
-
-		public Keyframe this[int index] { get { return m_Keys[index]; } }
-
-		public int AddKey(Keyframe key) {
-			for (int i = 0; i < m_Keys.Count; i++) {
-				if (m_Keys[i].time == key.time) return -1;
-				if (m_Keys[i].time > key.time) {
-					m_Keys.Insert(i, key);
-					return i;
-				}
-			}
-			m_Keys.Add(key);
-			return m_Keys.Count - 1;
-		}
-
-		public int AddKey(float time, float value) { return AddKey(new Keyframe(time, value)); }
 
 		public float Evaluate(float time) {
 			int count = m_Keys.Count;
@@ -75,11 +54,6 @@ namespace UnityEngine {
 			float h01 = -2f * t3 + 3f * t2;
 			float h11 = t3 - t2;
 			return h00 * k0.value + h10 * dt * k0.outTangent + h01 * k1.value + h11 * dt * k1.inTangent;
-		}
-
-		public static AnimationCurve Linear(float timeStart, float valueStart, float timeEnd, float valueEnd) {
-			float tangent = timeEnd != timeStart ? (valueEnd - valueStart) / (timeEnd - timeStart) : 0f;
-			return new AnimationCurve(new Keyframe(timeStart, valueStart, 0f, tangent), new Keyframe(timeEnd, valueEnd, tangent, 0f));
 		}
 	}
 }

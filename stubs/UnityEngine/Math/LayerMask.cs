@@ -21,8 +21,6 @@ namespace UnityEngine {
 			return Array.IndexOf(names, layerName);
 		}
 
-		public static implicit operator int(LayerMask mask) { return mask.m_Mask; }
-
 		public static implicit operator LayerMask(int intVal) {
 			LayerMask mask;
 			mask.m_Mask = intVal;

@@ -5,7 +5,6 @@ using System.Globalization;
 namespace UnityEngine {
 	[Serializable]
 	public struct Quaternion : IEquatable<Quaternion> {
-		public const float kEpsilon = 0.000001f;
 		public float x;
 		public float y;
 		public float z;
@@ -30,43 +29,6 @@ namespace UnityEngine {
 
 		public static Quaternion Euler(Vector3 euler) { return Euler(euler.x, euler.y, euler.z); }
 
-		public Vector3 eulerAngles {
-			get {
-				float m12 = 2f * (y * z - w * x);
-				float ax, ay, az;
-				if (Math.Abs(m12) < 0.99999f) {
-					ax = (float)Math.Asin(-m12);
-					ay = (float)Math.Atan2(2f * (x * z + w * y), 1f - 2f * (x * x + y * y));
-					az = (float)Math.Atan2(2f * (x * y + w * z), 1f - 2f * (x * x + z * z));
-				} else {
-					ax = m12 < 0f ? Mathf.PI / 2f : -Mathf.PI / 2f;
-					ay = (float)Math.Atan2(-2f * (x * z - w * y), 1f - 2f * (y * y + z * z));
-					az = 0f;
-				}
-				return new Vector3(WrapDegrees(ax * Mathf.Rad2Deg), WrapDegrees(ay * Mathf.Rad2Deg), WrapDegrees(az * Mathf.Rad2Deg));
-			}
-			set { this = Euler(value); }
-		}
-
-		static float WrapDegrees(float angle) {
-			angle %= 360f;
-			if (angle < 0f) angle += 360f;
-			return angle >= 360f ? 0f : angle + 0f;
-		}
-
-		public static Quaternion Inverse(Quaternion q) {
-			float sqr = q.x * q.x + q.y * q.y + q.z * q.z + q.w * q.w;
-			if (sqr < 1e-12f) return identity;
-			return new Quaternion(-q.x / sqr, -q.y / sqr, -q.z / sqr, q.w / sqr);
-		}
-
-		public static float Dot(Quaternion a, Quaternion b) { return a.x * b.x + a.y * b.y + a.z * b.z + a.w * b.w; }
-
-		public static float Angle(Quaternion a, Quaternion b) {
-			float dot = Math.Min(Math.Abs(Dot(a, b)), 1f);
-			return dot > 1f - kEpsilon ? 0f : (float)Math.Acos(dot) * 2f * Mathf.Rad2Deg;
-		}
-
 		public static Quaternion operator *(Quaternion a, Quaternion b) {
 			return new Quaternion(
 				a.w * b.x + a.x * b.w + a.y * b.z - a.z * b.y,
@@ -85,9 +47,6 @@ namespace UnityEngine {
 				(xy + wz) * v.x + (1f - (xx + zz)) * v.y + (yz - wx) * v.z,
 				(xz - wy) * v.x + (yz + wx) * v.y + (1f - (xx + yy)) * v.z);
 		}
-
-		public static bool operator ==(Quaternion a, Quaternion b) { return Dot(a, b) > 1f - kEpsilon; }
-		public static bool operator !=(Quaternion a, Quaternion b) { return !(a == b); }
 
 		public bool Equals(Quaternion other) { return x.Equals(other.x) && y.Equals(other.y) && z.Equals(other.z) && w.Equals(other.w); }
 		public override bool Equals(object other) { return other is Quaternion && Equals((Quaternion)other); }

@@ -23,9 +23,6 @@ namespace UnityEngine {
 	public class SpaceAttribute : Attribute {
 		public readonly float height;
 
-		public SpaceAttribute() : this(8f) {
-		}
-
 		public SpaceAttribute(float height) {
 			this.height = height;
 		}

@@ -4,8 +4,6 @@ using UnityEngine.SocialPlatforms;
 
 namespace UnityEngine.SocialPlatforms {
 	public interface IUserProfile {
-		string userName { get; }
-		string id { get; }
 	}
 
 	public interface ILocalUser : IUserProfile {
@@ -14,8 +12,6 @@ namespace UnityEngine.SocialPlatforms {
 	}
 
 	public class LocalUser : ILocalUser {
-		public string userName { get { return ""; } }
-		public string id { get { return "0"; } }
 		public bool authenticated { get { return false; } }
 
 		public void Authenticate(Action<bool> callback) {

@@ -25,9 +25,6 @@ namespace UnityEngine {
 
 		public override bool keepWaiting { get { return !isDone; } }
 
-		// Null when the fetch succeeded or is still running.
-		public string error { get { lock (gate) return failure; } }
-
 		public byte[] bytes { get { lock (gate) return data ?? new byte[0]; } }
 
 		public string text { get { return Encoding.UTF8.GetString(bytes); } }

@@ -53,16 +53,6 @@ namespace UnityEngine {
 				StringToHash(dot >= 0 ? stateName.Substring(dot + 1) : stateName), normalizedTime);
 		}
 
-		// A hash of a known name plays that name; an unknown hash is kept as both full and short hash.
-		public void Play(int stateNameHash, int layer = -1, float normalizedTime = float.NegativeInfinity) {
-			string name;
-			if (s_Names.TryGetValue(stateNameHash, out name)) {
-				Play(name, layer, normalizedTime);
-			} else {
-				Enter(stateNameHash, stateNameHash, normalizedTime);
-			}
-		}
-
 		// Without a normalized time the state starts from 0, or goes on if it is the one playing.
 		void Enter(int fullPathHash, int shortNameHash, float normalizedTime) {
 			bool same = fullPathHash == m_FullPathHash;

@@ -7,25 +7,6 @@ namespace UnityEngine {
 		public float farClipPlane = 1000f;
 		[SerializeField] float m_Aspect = -1f;
 
-		// The enabled camera tagged MainCamera on an active object, else the first enabled one.
-		public static Camera main {
-			get {
-				Camera first = null;
-				foreach (Camera c in Object.FindObjectsOfType<Camera>()) {
-					if (c == null || !c.enabled || !c.gameObject.activeInHierarchy) {
-						continue;
-					}
-					if (c.gameObject.tag == "MainCamera") {
-						return c;
-					}
-					if (first == null) {
-						first = c;
-					}
-				}
-				return first;
-			}
-		}
-
 		// Width over height of the screen unless set.
 		public float aspect {
 			get { return m_Aspect > 0f ? m_Aspect : (Screen.height > 0 ? (float)Screen.width / Screen.height : 1f); }

@@ -25,23 +25,7 @@ namespace UnityEngine {
 			m_Offsets = new Dictionary<string, Vector2>(source.m_Offsets);
 			m_Scales = new Dictionary<string, Vector2>(source.m_Scales);
 		}
-
-		public Color color { get { return GetColor("_Color"); } set { SetColor("_Color", value); } }
 		public Texture mainTexture { get { return GetTexture("_MainTex"); } set { SetTexture("_MainTex", value); } }
-
-		public Color GetColor(string name) {
-			Color c;
-			return m_Colors.TryGetValue(name, out c) ? c : Color.white;
-		}
-
-		public void SetColor(string name, Color value) { m_Colors[name] = value; }
-
-		public float GetFloat(string name) {
-			float f;
-			return m_Floats.TryGetValue(name, out f) ? f : 0f;
-		}
-
-		public void SetFloat(string name, float value) { m_Floats[name] = value; }
 
 		public Texture GetTexture(string name) {
 			Texture t;

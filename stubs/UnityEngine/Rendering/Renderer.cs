@@ -57,21 +57,13 @@ namespace UnityEngine {
 
 		internal virtual Bounds localBounds { get { return new Bounds(Vector3.zero, Vector3.zero); } }
 
-		internal virtual void OnRendered() {
-		}
-
 		// The core's render step, after LateUpdate: visibility changes send OnBecameVisible /
-		// OnBecameInvisible; trails, particles, animators and audio sources advance.
+		// OnBecameInvisible; particles, animators and audio sources advance.
 		internal static void UpdateVisibility() {
 			Camera[] cameras = Array.FindAll(Object.FindObjectsOfType<Camera>(), c => c.enabled);
 			FrameTracker.Track(s_Visible, r => r.enabled && r.gameObject.activeInHierarchy && Array.Exists(cameras, c => c.Sees(r.bounds)),
 				r => r.gameObject.SendMessageToBehaviours("OnBecameVisible", null),
 				r => r.gameObject.SendMessageToBehaviours("OnBecameInvisible", null));
-			foreach (Renderer r in new List<Renderer>(s_Visible)) {
-				if (r != null) {
-					r.OnRendered();
-				}
-			}
 			ParticleSystem.FrameStep();
 			Animator.FrameStep();
 			AudioSource.FrameStep();

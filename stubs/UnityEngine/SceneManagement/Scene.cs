@@ -48,14 +48,6 @@ namespace UnityEngine.SceneManagement {
 			return roots.ToArray();
 		}
 
-		public static bool operator ==(Scene a, Scene b) {
-			return a.data == b.data;
-		}
-
-		public static bool operator !=(Scene a, Scene b) {
-			return a.data != b.data;
-		}
-
 		public override bool Equals(object other) {
 			return other is Scene s && s.data == data;
 		}

@@ -63,10 +63,6 @@ namespace UnityEngine.SceneManagement {
 			return Queue(buildList.Find(x => x.name == sceneName), mode, sceneName);
 		}
 
-		public static AsyncOperation LoadSceneAsync(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) {
-			return Queue(ByIndex(sceneBuildIndex), mode, "#" + sceneBuildIndex);
-		}
-
 		public static AsyncOperation UnloadSceneAsync(Scene scene) {
 			if (!scene.isLoaded) {
 				return null;

@@ -9,7 +9,6 @@ namespace UnityEngine.UI {
 		}
 
 		[SerializeField] float m_Value;
-		[SerializeField] float m_Size = 0.2f;
 		public ScrollEvent onValueChanged = new ScrollEvent();
 
 		public float value {
@@ -22,7 +21,5 @@ namespace UnityEngine.UI {
 				}
 			}
 		}
-
-		public float size { get { return m_Size; } set { m_Size = Mathf.Clamp01(value); } }
 	}
 }
