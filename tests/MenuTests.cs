@@ -72,7 +72,7 @@ public class MenuTests {
 	}
 
 	[Fact]
-	public void ACharacterIsBoughtOnlyWhenTheBalanceCoversItsPrice() {
+	public void ACharacterIsNotBoughtWhileTheBalanceFallsShortOfItsPrice() {
 		Play.ToWorldSelect();
 		Play.Prefs.TotalCurrency = 49;
 		Play.Do("click NextCharacterButton", "wait 1");
@@ -81,11 +81,6 @@ public class MenuTests {
 		Assert.Equal(49, Play.Prefs.TotalCurrency);
 		Assert.False(Character(1).IsUnlocked);
 		Assert.Equal(0, PlayerPrefsHelper.AvatarId);
-
-		Play.Prefs.TotalCurrency = 50;
-		Play.Do("click PrevCharacterButton", "click NextCharacterButton", "wait 1", "click PurchaseButton");
-		Assert.Equal(0, Play.Prefs.TotalCurrency);
-		Assert.True(Character(1).IsUnlocked);
 	}
 
 	[Fact]

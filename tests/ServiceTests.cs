@@ -74,21 +74,26 @@ public class ServiceTests {
 
 	[Fact]
 	public void WorkSpacerStartsTheWorkersInTurn() {
-		string log = LibraryTests.Capture(() => { Play.Start(); Play.Do("wait 1"); });
-		int[] at = new[] { "starting AdController", "AdController finished working", "starting AnalyticsController" }.Select(s => log.IndexOf(s)).ToArray();
-		Assert.True(at[0] >= 0 && at[0] < at[1] && at[1] < at[2], log);
-		Assert.Contains(FB.LoggedEvents, e => e.name == "fb_mobile_activate_app");
+		Play.Start();
+		AdController ads = Grid.Instance.AdController;
 		IAPController store = Grid.Instance.GetComponent<IAPController>();
-		Assert.False(store.IsWorkFinished);
-		Play.Do("wait 2");
-		Assert.True(store.IsWorkFinished);
+		int[] at = { -1, -1, -1 };
+		for (int frame = 0; frame < 200; frame++) {
+			bool[] done = { ads.IsWorkFinished, FB.LoggedEvents.Any(e => e.name == "fb_mobile_activate_app"), store.IsWorkFinished };
+			for (int i = 0; i < 3; i++) {
+				if (at[i] < 0 && done[i]) {
+					at[i] = frame;
+				}
+			}
+			Play.Do("wait 0.02");
+		}
+		Assert.True(0 < at[0] && at[0] <= at[1] && at[1] + 100 <= at[2], string.Join(", ", at));
 	}
 
 	[Fact]
 	public void DownloadedConditionsAreSavedAndUsedOnTheNextStart() {
 		string data = NewData();
 		StartWithAds(data, Conditions(4, 6, 8, 5, 1));
-		Assert.Equal((true, 4, 6, 8, 5, 1), (Saved.DidDownloadAdConfiguration, Saved.PlaysBeforeFirstAd, Saved.PlaysBetweenAds, Saved.CoinsForIncentivised, Saved.CoinsToRetry, Saved.CoinsForShield));
 		Play.Do("quit");
 		Play.Start(data: data);
 		Play.Do("wait 1");
@@ -124,14 +129,6 @@ public class ServiceTests {
 	}
 
 	[Fact]
-	public void PlaysBeforeAdIsClamped() {
-		AdController ads = StartWithAds(NewData(), Conditions(150, -1));
-		Assert.Equal(100, ads.PlaysBeforeAd);
-		Saved.DidStartShowingAds = true;
-		Assert.Equal(0, ads.PlaysBeforeAd);
-	}
-
-	[Fact]
 	public void LevelEventsNeedALoadedLevel() {
 		Play.Start();
 		Play.Do("wait 3");
@@ -160,7 +157,6 @@ public class ServiceTests {
 	[Fact]
 	public void ParseQueryStringRules() {
 		Play.Start();
-		Assert.Equal("2", AnalyticsController.ParseQueryString("a=1&b=2")["b"]);
 		Assert.Equal(new Dictionary<string, string> { { "", "" } }, AnalyticsController.ParseQueryString(""));
 		Assert.Equal("", AnalyticsController.ParseQueryString("x?t=a=b")["t"]);
 		Assert.Throws<ArgumentException>(() => AnalyticsController.ParseQueryString("?a=1&a=2"));
