@@ -52,28 +52,50 @@ public static class Program {
 			case "click":
 				GameObject go = GameObject.Find(string.Join(" ", w.Skip(1)));
 				if (go == null || !go.GetComponent<Button>().interactable) { Console.WriteLine("> no active button " + string.Join(" ", w.Skip(1))); break; }
-				if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(go);
-				go.GetComponent<Button>().onClick.Invoke();
+				Click(go);
 				Engine.Frame();
 				break;
-			case "call": Call(w[1], w.Skip(2).ToArray()); Engine.Frame(); break;
+			case "call": Handle(() => Call(w[1], w.Skip(2).ToArray())); Engine.Frame(); break;
 			case "set":
 				GameObject.Find(w[1]).GetComponent<Scrollbar>().value = float.Parse(w[2], CultureInfo.InvariantCulture);
 				break;
-			case "tap": Input.PressMouse(0); Engine.Frame(); break;
+			case "tap":
+				// The event system delivers the touch to the screen-wide button while it is shown.
+				GameObject touch = GameObject.Find("TouchDetectButton");
+				if (touch != null && touch.GetComponent<Button>().interactable) Click(touch);
+				Input.PressMouse(0);
+				Engine.Frame();
+				break;
 			case "key": Input.PressKey((KeyCode)Enum.Parse(typeof(KeyCode), w[1], true)); Engine.Frame(); break;
 			case "wait": Engine.RunSeconds(float.Parse(w[1], CultureInfo.InvariantCulture)); break;
 			case "show": Console.WriteLine(Show()); break;
-			case "quit": Application.Quit(); return false;
+			case "quit": Application.Quit(); break;
 			default: Console.WriteLine("> unknown command " + w[0]); break;
 		}
-		return true;
+		return !Engine.QuitRequested;
 	}
 
-	/// Calls a public method of a loaded component, as an inspector-wired button or slider does.
+	/// A click or touch on a button: selected in the EventSystem, then its onClick.
+	static void Click(GameObject go) {
+		if (EventSystem.current != null) EventSystem.current.SetSelectedGameObject(go);
+		Handle(go.GetComponent<Button>().onClick.Invoke);
+	}
+
+	/// Runs a handler; an exception it throws is logged as the engine logs it, and the run goes on.
+	static void Handle(Action handler) {
+		try {
+			handler();
+		} catch (Exception e) {
+			Exception error = e is TargetInvocationException && e.InnerException != null ? e.InnerException : e;
+			Engine.Errors.Add(error);
+			Debug.LogException(error);
+		}
+	}
+
+	/// Calls an ordinary public method (no property accessor) of a loaded component, as an inspector-wired button or slider does.
 	public static void Call(string method, string[] args) {
 		foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()) {
-			MethodInfo m = mb.GetType().GetMethods().FirstOrDefault(x => x.Name == method && x.GetParameters().Length == args.Length);
+			MethodInfo m = mb.GetType().GetMethods().FirstOrDefault(x => x.Name == method && !x.IsSpecialName && x.GetParameters().Length == args.Length);
 			if (m == null) continue;
 			object[] values = m.GetParameters().Select((p, i) => Convert.ChangeType(args[i], p.ParameterType, CultureInfo.InvariantCulture)).ToArray();
 			m.Invoke(mb, values);

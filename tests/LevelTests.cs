@@ -66,6 +66,7 @@ public class LevelTests {
 		toLevel(1, 0);
 		SpriteRenderer box = find("CoinBox").GetComponent<SpriteRenderer>();
 		Play.Do("tap", "wait 2.4");
+		Assert.False(Play.UI.TouchDetechButton.gameObject.activeSelf || Play.UI.ShieldButton.gameObject.activeSelf);
 		Assert.Equal(3, Play.Prefs.TotalCurrency);
 		Assert.False(find("Coin").GetComponent<Collider2D>().enabled);
 		Assert.Equal(LevelConsumable.Collected, Play.Level(1, 0).key);

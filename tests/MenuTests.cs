@@ -41,6 +41,8 @@ public class MenuTests {
 		Assert.False(ui.NextWorldBtn.activeSelf);
 		Assert.NotNull(Go("Bonus Lock 1"));
 		Assert.Null(Go("Level 3-1"));
+		Assert.True(Program.Run("click UseCoinButton"));
+		Assert.IsType<System.NullReferenceException>(Assert.Single(Engine.Errors));
 	}
 
 	[Fact]
@@ -101,8 +103,7 @@ public class MenuTests {
 		Assert.True(Play.UI.GetComponent<HUDFPS>().enabled);
 
 		Play.Prefs.AllowUserToSwitchDifficulty = true;
-		Play.Do("click QuitButton");
-		Assert.True(Engine.QuitRequested);
+		Assert.False(Program.Run("click QuitButton"));
 
 		Play.Start(data: Play.Data);
 		Play.Do("wait 4", "click SettingsButton");
@@ -124,9 +125,10 @@ public class MenuTests {
 		Assert.True(Btn("EpicButton").interactable);
 		Play.Do("click SmallBundleButton");
 		Assert.True(Play.UI.PreloaderView.activeSelf);
-		Play.Do("wait 1.5");
+		Play.Do("wait 1.5", "call set_TotalCurrency 999", "call set_PurchasedRemoveAds True");
 		Assert.False(Play.UI.PreloaderView.activeSelf);
 		Assert.Equal(0, Play.Prefs.TotalCurrency);
+		Assert.False(Play.Prefs.PurchasedRemoveAds);
 		Assert.Contains(Analytics.Events, e => e.data.ContainsValue("On Purchase Failed"));
 		Play.Do("click ShopBackButton");
 		Assert.Equal(UIStates.Start, Play.UI.publicCurrentState);
