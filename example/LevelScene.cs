@@ -86,12 +86,11 @@ public static class LevelScene {
 					case 'M':
 						go = make("Spikes", level, x, y, "Hazard", "Hazard");
 						add<BoxCollider2D>(go).size = new Vector2(0.9f, 0.9f);
+						add<Rigidbody2D>(go).isKinematic = true;
 						if (c == 'm') {
-							add<Rigidbody2D>(go).isKinematic = true;
 							add<OptimizeIfNotVisible>(go);
 							add<DTMoveObjectHelper>(go, h => h.motionEndCoordinates = new Vector3(2, 0, 0));
 						} else if (c == 'M') {
-							add<Rigidbody2D>(go).isKinematic = true;
 							add<DTMoveObjectStartEndDelay>(go, h => { h.motionEndCoordinates = new Vector3(0, 2, 0); h.moveToEndDuration = 1; h.moveToStartDuration = 1;
 								h.StartBegin = new UnityEngine.Events.UnityEvent(); h.StartFinish = new UnityEngine.Events.UnityEvent(); h.EndBegin = new UnityEngine.Events.UnityEvent(); h.EndFinish = new UnityEngine.Events.UnityEvent();
 								h.StartBegin.AddListener(sounds.PlaySound); h.StartFinish.AddListener(splash.StartParticles); });

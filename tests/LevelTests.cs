@@ -83,6 +83,7 @@ public class LevelTests {
 	[Fact]
 	public void AHazardKillsAndTheAvatarWaitsAtTheCheckpointWithTheRetryScreen() {
 		toLevel(1, 2);
+		Rigidbody2D spike = find("Spikes").GetComponent<Rigidbody2D>();
 		Play.Do("tap", "wait 2.2");
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
 		Assert.Equal(1, Play.Avatar.NumberOfDeaths);
@@ -90,6 +91,8 @@ public class LevelTests {
 		SpriteRenderer wall = find("Wall").GetComponent<SpriteRenderer>();
 		Assert.Same(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Play.Do("wait 1.5");
+		Assert.True(!spike.isKinematic && !spike.GetComponent<Collider2D>().enabled && spike.position.y < 0);
+		Assert.Empty(Engine.Errors);
 		Assert.NotSame(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Assert.Equal(UIStates.Retry, Play.UI.publicCurrentState);
 		Assert.Equal(AvatarStates.Idle, Play.Avatar.publicCurrentState);
