@@ -39,8 +39,9 @@ public static class LevelScene {
 		return c;
 	}
 
+	/// A one-shot effect as its prefab holds it: not playing on awake, not looping.
 	static ParticleSystem particles(Transform parent, string name) {
-		return add<ParticleSystem>(new GameObject(name) { transform = { parent = parent } });
+		return add<ParticleSystem>(new GameObject(name) { transform = { parent = parent } }, ps => { var main = ps.main; main.playOnAwake = false; main.loop = false; });
 	}
 
 	/// A private inspector field, as the scene file sets it.
@@ -59,7 +60,7 @@ public static class LevelScene {
 		var level = new GameObject("Level").transform;
 		add<AudioSource>(level.gameObject);
 		var sounds = add<PlayRandomSound>(level.gameObject, p => p.audioClips = new[] { AudioClip.Create("Clip", 1f) });
-		var splash = add<SplashStartParticles>(level.gameObject, p => { p.bloodPS = particles(level, "Splash"); var main = p.bloodPS.main; main.playOnAwake = false; });
+		var splash = add<SplashStartParticles>(level.gameObject, p => p.bloodPS = particles(level, "Splash"));
 		GameObject start = null;
 		for (int row = 0; row < map.Length; row++) {
 			float y = map.Length - 1 - row;

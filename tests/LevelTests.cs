@@ -84,10 +84,12 @@ public class LevelTests {
 	public void AHazardKillsAndTheAvatarWaitsAtTheCheckpointWithTheRetryScreen() {
 		toLevel(1, 2);
 		Rigidbody2D spike = find("Spikes").GetComponent<Rigidbody2D>();
+		ParticleSystem explosion = Play.Avatar.deathExplosion;
+		Assert.False(explosion.isPlaying);
 		Play.Do("tap", "wait 2.2");
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
 		Assert.Equal(1, Play.Avatar.NumberOfDeaths);
-		Assert.True(find("DeathExplosion").GetComponent<ParticleSystem>().isPlaying);
+		Assert.True(explosion.isPlaying);
 		SpriteRenderer wall = find("Wall").GetComponent<SpriteRenderer>();
 		Assert.Same(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Play.Do("wait 1.5");
