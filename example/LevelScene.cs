@@ -160,18 +160,20 @@ public static class LevelScene {
 						add<SkeletHelper>(go);
 						for (int b = 0; b < 3; b++) {
 							GameObject bone = make("Bone" + b, go.transform, 0, b * 0.3f - 0.3f, null, "Wall");
-							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.3f);
-							add<Rigidbody2D>(bone).isKinematic = true;
+							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.25f);
+							add<Rigidbody2D>(bone);
 							add<AudioSource>(bone);
 							add<PlayRandomSoundOnCollision>(bone).sounds = new[] { AudioClip.Create("Bones", 1f) };
-							if (b > 0) add<HingeJoint2D>(bone).connectedBody = go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>();
+							// The lowest bone hangs on the world, each other one on the bone below it.
+							add<HingeJoint2D>(bone).connectedBody = b > 0 ? go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>() : null;
 						}
 						break;
 					case 'j':
 						go = make("SwingingHazard", level, x, y, "Hazard", "Hazard");
 						add<CircleCollider2D>(go).radius = 0.4f;
-						add<Rigidbody2D>(go).isKinematic = true;
-						var hinge = add<HingeJoint2D>(go);
+						add<Rigidbody2D>(go);
+						// Hangs from a pivot one unit above its cell; the connected anchor is in world space (no connected body).
+						var hinge = add<HingeJoint2D>(go, h => { h.anchor = new Vector2(0, 1); h.autoConfigureConnectedAnchor = false; h.connectedAnchor = new Vector2(x, y + 1); });
 						add<DTMoveJointHelper>(go, h => { h.joint = hinge; h.motionEndCoordinates = new Vector2(1, 0); });
 						break;
 					case '@':

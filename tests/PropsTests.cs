@@ -44,7 +44,9 @@ public class PropsTests {
 		Play.Do("wait 0.5");
 		Assert.Equal(4, yoyo.position.x, 1);
 		Assert.Equal(7, legs.position.y, 1);
-		Assert.Equal(0.5f, joint.connectedAnchor.x, 1);
+		Assert.Equal(4.5f, joint.connectedAnchor.x, 1);
+		Assert.Equal(4.5f, joint.transform.position.x, 1);
+		Assert.Equal(2, joint.transform.position.y, 2);
 		Assert.NotEqual(tile, tiles.GetTextureOffset("_Mask"));
 		Assert.InRange(coin.position.y, 4.9f, 5.1f);
 		Assert.NotEqual(5, coin.position.y);
@@ -56,7 +58,7 @@ public class PropsTests {
 		Assert.Equal(25, splash.emittedCount);
 		Play.Do("wait 2");
 		Assert.Equal(6, legs.position.y, 0);
-		Assert.Equal(1, joint.connectedAnchor.x, 0);
+		Assert.Equal(5, joint.connectedAnchor.x, 0);
 		Play.Do("wait 1.1");
 		Assert.Equal(50, splash.emittedCount);
 		Rigidbody2D body = yoyo.GetComponent<Rigidbody2D>();
@@ -79,12 +81,12 @@ public class PropsTests {
 		Assert.False(prop.GetComponent<Collider2D>().enabled);
 		Assert.True(prop.crumParticles.isPlaying);
 		Assert.True(prop.transform.position.y < 4);
-		Assert.All(bones, b => Assert.False(b.GetComponent<Collider2D>().enabled));
-		Assert.All(bones, b => Assert.False(b.GetComponent<HingeJoint2D>() && b.GetComponent<HingeJoint2D>().enabled));
-		Assert.Equal(1, bones[0].GetComponent<AudioSource>().oneShotCount);
+		Assert.All(bones, b => Assert.False(b.GetComponent<HingeJoint2D>().enabled));
+		Assert.Equal(1, bones[2].GetComponent<AudioSource>().oneShotCount);
 		Assert.False(flag.activeSelf);
 		Play.Do("wait 1.5");
 		Assert.True(flag.activeSelf);
+		Assert.All(bones, b => Assert.True(!b.GetComponent<Collider2D>().enabled && b.position.y < 0));
 		Assert.Equal(AvatarStates.Running, Play.Avatar.publicCurrentState);
 		Play.Do("wait 1");
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
