@@ -237,7 +237,8 @@ public static class LevelScene {
 			a.shieldMotionController = motion;
 			a.deathExplosion = particles(player.transform, "DeathExplosion");
 			a.shieldParticle = particles(player.transform, "ShieldParticle");
-			a.wallDetectionRadius = 0.45f;
+			// Within the collider's contact reach (radius 0.4 + 0.01): a hazard or the exit met head-on is touched before the wall probe can take it for a wall.
+			a.wallDetectionRadius = 0.4f;
 			a.gravity = 10f;
 			a.xJumpSpeed = 15f;
 			a.yJumpSpeed = 40f;

@@ -42,6 +42,20 @@ public class AvatarTests {
 	}
 
 	[Fact]
+	public void AHazardMetHeadOnKillsAtEveryDistanceAndAnExitMetHeadOnFinishes() {
+		start("AvatarSpikes");
+		foreach (int spike in new[] { 5, 8, 12 }) {
+			until(() => avatar.publicCurrentState == AvatarStates.Death || direction == -1);
+			Assert.Equal(AvatarStates.Death, avatar.publicCurrentState);
+			Assert.InRange(avatar.transform.position.x, spike - 1, spike);
+			until(() => avatar.publicCurrentState == AvatarStates.Idle);
+			Play.Do("wait 0.5", "tap");
+		}
+		until(() => avatar.publicCurrentState == AvatarStates.Finish || direction == -1);
+		Assert.Equal(AvatarStates.Finish, avatar.publicCurrentState);
+	}
+
+	[Fact]
 	public void AHazardCostsAShieldHitWhileOneIsWornAndKillsWithout() {
 		start("AvatarShield");
 		until(() => avatar.shieldStrength == 2);
