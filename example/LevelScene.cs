@@ -164,7 +164,8 @@ public static class LevelScene {
 							add<Rigidbody2D>(bone);
 							add<AudioSource>(bone);
 							add<PlayRandomSoundOnCollision>(bone).sounds = new[] { AudioClip.Create("Bones", 1f) };
-							// The lowest bone hangs on the world, each other one on the bone below it.
+							// The lowest bone hangs on the world, each other one on the bone below it; bones 0.25 high, 0.3 apart,
+							// leave hinged neighbours apart, as a hinge keeps its two bodies from colliding.
 							add<HingeJoint2D>(bone).connectedBody = b > 0 ? go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>() : null;
 						}
 						break;
