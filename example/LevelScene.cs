@@ -39,8 +39,9 @@ public static class LevelScene {
 		return c;
 	}
 
+	/// A one-shot effect as its prefab holds it: not playing on awake, not looping.
 	static ParticleSystem particles(Transform parent, string name) {
-		return add<ParticleSystem>(new GameObject(name) { transform = { parent = parent } });
+		return add<ParticleSystem>(new GameObject(name) { transform = { parent = parent } }, ps => { var main = ps.main; main.playOnAwake = false; main.loop = false; });
 	}
 
 	/// A private inspector field, as the scene file sets it.
@@ -59,7 +60,7 @@ public static class LevelScene {
 		var level = new GameObject("Level").transform;
 		add<AudioSource>(level.gameObject);
 		var sounds = add<PlayRandomSound>(level.gameObject, p => p.audioClips = new[] { AudioClip.Create("Clip", 1f) });
-		var splash = add<SplashStartParticles>(level.gameObject, p => { p.bloodPS = particles(level, "Splash"); var main = p.bloodPS.main; main.playOnAwake = false; });
+		var splash = add<SplashStartParticles>(level.gameObject, p => p.bloodPS = particles(level, "Splash"));
 		GameObject start = null;
 		for (int row = 0; row < map.Length; row++) {
 			float y = map.Length - 1 - row;
@@ -86,12 +87,11 @@ public static class LevelScene {
 					case 'M':
 						go = make("Spikes", level, x, y, "Hazard", "Hazard");
 						add<BoxCollider2D>(go).size = new Vector2(0.9f, 0.9f);
+						add<Rigidbody2D>(go).isKinematic = true;
 						if (c == 'm') {
-							add<Rigidbody2D>(go).isKinematic = true;
 							add<OptimizeIfNotVisible>(go);
 							add<DTMoveObjectHelper>(go, h => h.motionEndCoordinates = new Vector3(2, 0, 0));
 						} else if (c == 'M') {
-							add<Rigidbody2D>(go).isKinematic = true;
 							add<DTMoveObjectStartEndDelay>(go, h => { h.motionEndCoordinates = new Vector3(0, 2, 0); h.moveToEndDuration = 1; h.moveToStartDuration = 1;
 								h.StartBegin = new UnityEngine.Events.UnityEvent(); h.StartFinish = new UnityEngine.Events.UnityEvent(); h.EndBegin = new UnityEngine.Events.UnityEvent(); h.EndFinish = new UnityEngine.Events.UnityEvent();
 								h.StartBegin.AddListener(sounds.PlaySound); h.StartFinish.AddListener(splash.StartParticles); });
@@ -160,18 +160,21 @@ public static class LevelScene {
 						add<SkeletHelper>(go);
 						for (int b = 0; b < 3; b++) {
 							GameObject bone = make("Bone" + b, go.transform, 0, b * 0.3f - 0.3f, null, "Wall");
-							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.3f);
-							add<Rigidbody2D>(bone).isKinematic = true;
+							add<BoxCollider2D>(bone).size = new Vector2(0.3f, 0.25f);
+							add<Rigidbody2D>(bone);
 							add<AudioSource>(bone);
 							add<PlayRandomSoundOnCollision>(bone).sounds = new[] { AudioClip.Create("Bones", 1f) };
-							if (b > 0) add<HingeJoint2D>(bone).connectedBody = go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>();
+							// The lowest bone hangs on the world, each other one on the bone below it; bones 0.25 high, 0.3 apart,
+							// leave hinged neighbours apart, as a hinge keeps its two bodies from colliding.
+							add<HingeJoint2D>(bone).connectedBody = b > 0 ? go.transform.GetChild(b - 1).GetComponent<Rigidbody2D>() : null;
 						}
 						break;
 					case 'j':
 						go = make("SwingingHazard", level, x, y, "Hazard", "Hazard");
 						add<CircleCollider2D>(go).radius = 0.4f;
-						add<Rigidbody2D>(go).isKinematic = true;
-						var hinge = add<HingeJoint2D>(go);
+						add<Rigidbody2D>(go);
+						// Hangs from a pivot one unit above its cell; the connected anchor is in world space (no connected body).
+						var hinge = add<HingeJoint2D>(go, h => { h.anchor = new Vector2(0, 1); h.autoConfigureConnectedAnchor = false; h.connectedAnchor = new Vector2(x, y + 1); });
 						add<DTMoveJointHelper>(go, h => { h.joint = hinge; h.motionEndCoordinates = new Vector2(1, 0); });
 						break;
 					case '@':
@@ -235,7 +238,8 @@ public static class LevelScene {
 			a.shieldMotionController = motion;
 			a.deathExplosion = particles(player.transform, "DeathExplosion");
 			a.shieldParticle = particles(player.transform, "ShieldParticle");
-			a.wallDetectionRadius = 0.45f;
+			// Within the collider's contact reach (radius 0.4 + 0.01): a hazard or the exit met head-on is touched before the wall probe can take it for a wall.
+			a.wallDetectionRadius = 0.4f;
 			a.gravity = 10f;
 			a.xJumpSpeed = 15f;
 			a.yJumpSpeed = 40f;

@@ -66,6 +66,7 @@ public class LevelTests {
 		toLevel(1, 0);
 		SpriteRenderer box = find("CoinBox").GetComponent<SpriteRenderer>();
 		Play.Do("tap", "wait 2.4");
+		Assert.False(Play.UI.TouchDetechButton.gameObject.activeSelf || Play.UI.ShieldButton.gameObject.activeSelf);
 		Assert.Equal(3, Play.Prefs.TotalCurrency);
 		Assert.False(find("Coin").GetComponent<Collider2D>().enabled);
 		Assert.Equal(LevelConsumable.Collected, Play.Level(1, 0).key);
@@ -82,13 +83,19 @@ public class LevelTests {
 	[Fact]
 	public void AHazardKillsAndTheAvatarWaitsAtTheCheckpointWithTheRetryScreen() {
 		toLevel(1, 2);
+		Rigidbody2D spike = find("Spikes").GetComponent<Rigidbody2D>();
+		ParticleSystem explosion = Play.Avatar.deathExplosion;
+		Assert.False(explosion.isPlaying);
 		Play.Do("tap", "wait 2.2", "click PauseButton", "click ResumeButton");
 		Assert.Equal(AvatarStates.Death, Play.Avatar.publicCurrentState);
 		Assert.Equal(1, Play.Avatar.NumberOfDeaths);
-		Assert.True(find("DeathExplosion").GetComponent<ParticleSystem>().isPlaying);
+		Assert.True(explosion.isPlaying);
 		SpriteRenderer wall = find("Wall").GetComponent<SpriteRenderer>();
 		Assert.Same(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
-		Play.Do("wait 1.5");
+		Play.Do("wait 0.7");
+		Assert.True(!spike.isKinematic && !spike.GetComponent<Collider2D>().enabled && spike.position.y < 0);
+		Play.Do("wait 0.8");
+		Assert.Empty(Engine.Errors);
 		Assert.NotSame(Object.FindObjectOfType<SplatterManager>().grayscaleMaterial, wall.sharedMaterial);
 		Assert.Equal(UIStates.Retry, Play.UI.publicCurrentState);
 		Assert.Equal(AvatarStates.Idle, Play.Avatar.publicCurrentState);
