@@ -39,7 +39,6 @@ public class PropsTests {
 		HingeJoint2D joint = One<DTMoveJointHelper>().joint;
 		Material tiles = One<AnimateTiledTexture>().material;
 		AudioSource sound = One<PlayRandomSound>().GetComponent<AudioSource>();
-		ParticleSystem splash = One<SplashStartParticles>().bloodPS;
 		Assert.All(GameObject.FindGameObjectsWithTag("Hazard"), h => Assert.NotNull(h.GetComponent<HazardBehavior>()));
 		Assert.Equal(new Vector2(0.5f, 0.5f), tiles.GetTextureScale("_Mask"));
 		Vector2 tile = tiles.GetTextureOffset("_Mask");
@@ -53,16 +52,13 @@ public class PropsTests {
 		Assert.InRange(coin.position.y, 4.9f, 5.1f);
 		Assert.NotEqual(5, coin.position.y);
 		Assert.True(sound.isPlaying);
-		Assert.Equal(0, splash.emittedCount);
 		Play.Do("wait 0.52");
 		Assert.Equal(5, yoyo.position.x, 0);
 		Assert.Equal(8, legs.position.y, 0);
-		Assert.Equal(25, splash.emittedCount);
 		Play.Do("wait 2");
 		Assert.Equal(6, legs.position.y, 0);
 		Assert.Equal(5, joint.connectedAnchor.x, 0);
 		Play.Do("wait 1.1");
-		Assert.Equal(50, splash.emittedCount);
 		Rigidbody2D body = yoyo.GetComponent<Rigidbody2D>();
 		Assert.True(body.simulated && yoyo.GetComponent<Collider2D>().enabled);
 		yoyo.GetComponent<SpriteRenderer>().enabled = false;

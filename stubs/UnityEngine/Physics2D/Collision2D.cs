@@ -14,9 +14,5 @@ namespace UnityEngine {
 		public Collider2D collider;
 		public Collider2D otherCollider;
 		public ContactPoint2D[] contacts;
-
-		public GameObject gameObject { get { return collider.gameObject; } }
-		public Transform transform { get { return collider.transform; } }
-		public Rigidbody2D rigidbody { get { return collider.attachedRigidbody; } }
 	}
 }

@@ -7,12 +7,5 @@ namespace UnityEngine {
 		public float distance;
 		public float fraction;
 		public Collider2D collider;
-
-		public Transform transform { get { return collider != null ? collider.transform : null; } }
-		public Rigidbody2D rigidbody { get { return collider != null ? collider.attachedRigidbody : null; } }
-
-		public static implicit operator bool(RaycastHit2D hit) {
-			return hit.collider != null;
-		}
 	}
 }

@@ -2,7 +2,7 @@
 namespace UnityEngine {
 	public enum RigidbodyType2D { Dynamic, Kinematic, Static }
 	public enum ForceMode2D { Force, Impulse }
-	public enum RigidbodySleepMode2D { NeverSleep, StartAwake, StartAsleep }
+	public enum RigidbodySleepMode2D { StartAwake, StartAsleep }
 
 	public class Rigidbody2D : Component {
 		public RigidbodyType2D bodyType = RigidbodyType2D.Dynamic;
