@@ -112,7 +112,9 @@ public static class MenuScene {
 			for (int i = 0; i < 4; i++) {
 				bonus[w * 4 + i] = Level("Bonus" + (w * 4 + i + 1), (WorldArtType)w, null);
 			}
-			config.GameWorlds.Add(new WorldInfo { WorldName = worldNames[w], WorldLevels = levels, WorldPanel = panel, LevelButtonTextColor = textColors[w] });
+			config.GameWorlds.Add(new WorldInfo {
+				WorldName = worldNames[w], WorldLevels = levels, WorldPanel = panel, LevelButtonTextColor = textColors[w]
+			});
 		}
 		// The bonus page: child 0 the bonus level buttons, child 1 a lock per world with an image per star.
 		Transform bonusPage = Make("Bonus", c.WorldScrollRect.Content).transform;
@@ -129,7 +131,9 @@ public static class MenuScene {
 				Make("Star " + (s + 1), b.transform, typeof(Image));
 			}
 		}
-		config.GameWorlds.Add(new WorldInfo { WorldName = "Bonus", WorldLevels = bonus, WorldPanel = bonusPage, LevelButtonTextColor = new Color(1, 0.85f, 0.3f, 1) });
+		config.GameWorlds.Add(new WorldInfo {
+			WorldName = "Bonus", WorldLevels = bonus, WorldPanel = bonusPage, LevelButtonTextColor = new Color(1, 0.85f, 0.3f, 1)
+		});
 		LevelInfo tutorial = Level("Tutorial1", WorldArtType.Forest, null);
 		tutorial.sceneName = "Tutorial1";
 		config.TutorialLevels = new[] { tutorial };
@@ -139,7 +143,9 @@ public static class MenuScene {
 		for (int i = 0; i < 3; i++) {
 			Button b = Btn("Character " + (i + 1), c.PlayerScrollRect.Content, c.WorldSelect_OnPlayerClick);
 			characters.Characters[i] = b.gameObject.AddComponent<CharacterInfo>();
-			characters.Characters[i].CharacterInfoSerialisable = new CharacterInfoSerialisable { Name = "Character " + (i + 1), Id = i, IsUnlocked = i == 0, PurchacePrice = i * 50 };
+			characters.Characters[i].CharacterInfoSerialisable = new CharacterInfoSerialisable {
+				Name = "Character " + (i + 1), Id = i, IsUnlocked = i == 0, PurchacePrice = i * 50
+			};
 			characters.Characters[i].CharacterAvatarAnimation = new RuntimeAnimatorController { name = "Character " + (i + 1) };
 		}
 
@@ -246,7 +252,11 @@ public static class MenuScene {
 		c.LevelText = Make<Text>("LevelText", c.TransitionMask.transform);
 
 		// Views other than Start and World Select wait hidden until their state shows them.
-		foreach (GameObject view in new[] { c.PlayView, c.RetryView, c.PauseView, c.FinishView, c.UnlockedDungeonView, c.UnlockedHardView, c.SettingsWiew, c.ShopView, c.PreloaderView, c.DeathMask }) {
+		GameObject[] views = {
+			c.PlayView, c.RetryView, c.PauseView, c.FinishView, c.UnlockedDungeonView, c.UnlockedHardView, c.SettingsWiew, c.ShopView,
+			c.PreloaderView, c.DeathMask
+		};
+		foreach (GameObject view in views) {
 			view.SetActive(false);
 		}
 		foreach (GameObject r in new[] { grid, sound, events, ui }) {

@@ -6,13 +6,17 @@ public class AvatarTests {
 	static AvatarController avatar { get { return Play.Avatar; } }
 	static int direction { get { return avatar.GetComponent<TouchPickerUper>().currentDirection; } }
 
+	/// <summary>
 	/// Starts a level scene on its own and makes the first jump.
+	/// </summary>
 	static void start(string scene) {
 		Play.Start(scene);
 		Play.Do("wait 1.5", "tap");
 	}
 
+	/// <summary>
 	/// Plays frame by frame until the condition holds (at most the given seconds).
+	/// </summary>
 	static void until(Func<bool> condition, float seconds = 5) {
 		for (int frame = 0; frame < seconds * 50 && !condition(); frame++) {
 			Play.Do("wait 0.02");

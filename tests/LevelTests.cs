@@ -5,7 +5,9 @@ using UnityEngine.UI;
 using Xunit;
 
 public class LevelTests {
+	/// <summary>
 	/// From World Select into a level of the menu's worlds, as its level button calls it.
+	/// </summary>
 	static void toLevel(int world, int level) {
 		Play.ToWorldSelect();
 		Play.Do("call WorldSelect_OnLevelClick " + world + " " + level, "wait 3");
@@ -50,13 +52,20 @@ public class LevelTests {
 		bool turned = false;
 		for (int frame = 0; frame < 130; frame++) {
 			Play.Do("wait 0.02");
-			if (frame < 20) top = Mathf.Max(top, avatar.transform.position.y);
-			if (frame == 20) Assert.True(avatar.transform.position.y < 4.5f);
+			if (frame < 20) {
+				top = Mathf.Max(top, avatar.transform.position.y);
+			}
+			if (frame == 20) {
+				Assert.True(avatar.transform.position.y < 4.5f);
+			}
 			turned |= avatar.publicCurrentState == AvatarStates.Running && avatar.GetComponent<TouchPickerUper>().currentDirection == -1;
-			if (states.LastOrDefault() != avatar.publicCurrentState) states.Add(avatar.publicCurrentState);
+			if (states.LastOrDefault() != avatar.publicCurrentState) {
+				states.Add(avatar.publicCurrentState);
+			}
 		}
 		Assert.InRange(top, 5f, 5.15f);
-		Assert.Equal(new[] { AvatarStates.Jumping, AvatarStates.Running, AvatarStates.ObliqueSliding, AvatarStates.Sliding, AvatarStates.Jumping, AvatarStates.ObliqueSliding, AvatarStates.Running }, states);
+		Assert.Equal(new[] { AvatarStates.Jumping, AvatarStates.Running, AvatarStates.ObliqueSliding, AvatarStates.Sliding,
+			AvatarStates.Jumping, AvatarStates.ObliqueSliding, AvatarStates.Running }, states);
 		Assert.True(turned);
 		Assert.InRange(avatar.currentLevelPlayTime, 2.4f, 2.6f);
 	}

@@ -145,7 +145,8 @@ public class MenuTests {
 			Assert.Equal(coins[i], Play.Prefs.TotalCurrency);
 		}
 		Assert.False(Play.Prefs.PurchasedRemoveAds);
-		Assert.Equal(new object[] { "Coin Small", "Coin Medium", "Coin Large", "Failed Purchase" }, Analytics.Events.Where(e => e.name == "Finished Rewarded").Select(e => e.data["Result"]).ToArray());
+		Assert.Equal(new object[] { "Coin Small", "Coin Medium", "Coin Large", "Failed Purchase" },
+			Analytics.Events.Where(e => e.name == "Finished Rewarded").Select(e => e.data["Result"]).ToArray());
 
 		iap.ProcessPurchase(new PurchaseEventArgs(new Product(IAPController.kProductIDUnlockAll, ProductType.NonConsumable)));
 		Assert.True(Play.Prefs.PurchasedRemoveAds);

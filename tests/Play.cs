@@ -6,7 +6,9 @@ using UnityEngine.SceneManagement;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
+/// <summary>
 /// Starts the game as the example does, in a fresh data folder, and plays typed commands.
+/// </summary>
 public static class Play {
 	public static string Data;
 
@@ -26,7 +28,9 @@ public static class Play {
 		}
 	}
 
+	/// <summary>
 	/// From a fresh start through the tutorial level to World Select.
+	/// </summary>
 	public static void ToWorldSelect() {
 		Start();
 		Do("wait 4", "click PlayButton", "wait 3", "tap", "wait 4", "click FinishMenuButton", "wait 3");

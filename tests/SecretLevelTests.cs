@@ -5,11 +5,16 @@ using Xunit;
 
 public class SecretLevelTests {
 	static bool Shown(string name) { return GameObject.Find(name).GetComponent<SpriteRenderer>().enabled; }
-	/// Portal level: the first jump takes the coin, a second tap takes the worn shield, then the checkpoint, a stocked shield and the portal.
+	/// <summary>
+	/// Portal level: the first jump takes the coin, a second tap takes the worn shield, then the checkpoint,
+	/// a stocked shield and the portal.
+	/// </summary>
 	static void IntoSecretLevel(bool takeShield) {
 		Play.Start("Portal");
 		Play.Do("wait 0.5", "tap", "wait 0.3");
-		if (takeShield) Play.Do("tap");
+		if (takeShield) {
+			Play.Do("tap");
+		}
 		Play.Do("wait 3");
 		Assert.True(Play.Loaded("Secret1"));
 		Assert.False(Play.Loaded("Portal"));
@@ -64,7 +69,10 @@ public class SecretLevelTests {
 		Assert.Equal(plays, Grid.Instance.AdController.PlaysBeforeAd);
 	}
 
-	/// Portals level: a coin, a stocked shield, then two portals; the second opens once the wait between secret levels is over.
+	/// <summary>
+	/// Portals level: a coin, a stocked shield, then two portals; the second opens once the wait between
+	/// secret levels is over.
+	/// </summary>
 	[Fact]
 	public void PickupsTakenBeforeTwoTripsStayTakenAndTheLevelTimeAddsUp() {
 		Play.Start("Portals");

@@ -17,7 +17,10 @@ public class ServiceTests {
 			+ ",\"coinsToRetry\":" + retry + ",\"coinsForShield\":" + shield + "}";
 	}
 
-	/// Starts with the ad conditions served from a file in the data folder, then runs until they have been downloaded.
+	/// <summary>
+	/// Starts with the ad conditions served from a file in the data folder, then runs until they have been
+	/// downloaded.
+	/// </summary>
 	static AdController StartWithAds(string data, string json) {
 		Directory.CreateDirectory(data);
 		string file = Path.Combine(data, "ads.json");

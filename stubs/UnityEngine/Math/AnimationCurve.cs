@@ -39,14 +39,24 @@ namespace UnityEngine {
 
 		public float Evaluate(float time) {
 			int count = m_Keys.Count;
-			if (count == 0) return 0f;
-			if (count == 1 || time <= m_Keys[0].time) return m_Keys[0].value;
-			if (time >= m_Keys[count - 1].time) return m_Keys[count - 1].value;
+			if (count == 0) {
+				return 0f;
+			}
+			if (count == 1 || time <= m_Keys[0].time) {
+				return m_Keys[0].value;
+			}
+			if (time >= m_Keys[count - 1].time) {
+				return m_Keys[count - 1].value;
+			}
 			int i = 1;
-			while (m_Keys[i].time < time) i++;
+			while (m_Keys[i].time < time) {
+				i++;
+			}
 			Keyframe k0 = m_Keys[i - 1], k1 = m_Keys[i];
 			float dt = k1.time - k0.time;
-			if (dt <= 0f || float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) return k0.value;
+			if (dt <= 0f || float.IsInfinity(k0.outTangent) || float.IsInfinity(k1.inTangent)) {
+				return k0.value;
+			}
 			float t = (time - k0.time) / dt;
 			float t2 = t * t, t3 = t2 * t;
 			float h00 = 2f * t3 - 3f * t2 + 1f;

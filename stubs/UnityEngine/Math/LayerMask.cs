@@ -12,12 +12,16 @@ namespace UnityEngine {
 		public int value { get { return m_Mask; } set { m_Mask = value; } }
 
 		public static void Register(int layer, string name) {
-			if (layer < 0 || layer > 31) throw new ArgumentOutOfRangeException("layer", "Layers are 0 to 31");
+			if (layer < 0 || layer > 31) {
+				throw new ArgumentOutOfRangeException("layer", "Layers are 0 to 31");
+			}
 			names[layer] = name ?? "";
 		}
 
 		public static int NameToLayer(string layerName) {
-			if (string.IsNullOrEmpty(layerName)) return -1;
+			if (string.IsNullOrEmpty(layerName)) {
+				return -1;
+			}
 			return Array.IndexOf(names, layerName);
 		}
 

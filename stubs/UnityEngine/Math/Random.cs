@@ -35,8 +35,12 @@ namespace UnityEngine {
 
 		// Max excluded; min when they are equal; with min above max, in (max, min].
 		public static int Range(int min, int max) {
-			if (min < max) return (int)(min + Next() % (uint)((long)max - min));
-			if (min > max) return (int)(min - Next() % (uint)((long)min - max));
+			if (min < max) {
+				return (int)(min + Next() % (uint)((long)max - min));
+			}
+			if (min > max) {
+				return (int)(min - Next() % (uint)((long)min - max));
+			}
 			return min;
 		}
 	}

@@ -41,7 +41,9 @@ namespace UnityEngine {
 
 		public static float Angle(Vector2 from, Vector2 to) {
 			float denominator = (float)Math.Sqrt(from.sqrMagnitude * to.sqrMagnitude);
-			if (denominator < 1e-15f) return 0f;
+			if (denominator < 1e-15f) {
+				return 0f;
+			}
 			float dot = Mathf.Clamp(Dot(from, to) / denominator, -1f, 1f);
 			return (float)Math.Acos(dot) * Mathf.Rad2Deg;
 		}

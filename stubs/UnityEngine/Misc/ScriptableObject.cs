@@ -12,7 +12,9 @@ namespace UnityEngine {
 			ScriptableObject asset = (ScriptableObject)Activator.CreateInstance(type, true);
 			foreach (string message in new[] { "Awake", "OnEnable" }) {
 				MethodInfo method = type.GetMethod(message, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null);
-				if (method != null) method.Invoke(asset, null);
+				if (method != null) {
+					method.Invoke(asset, null);
+				}
 			}
 			return asset;
 		}

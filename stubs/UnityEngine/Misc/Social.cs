@@ -15,7 +15,9 @@ namespace UnityEngine.SocialPlatforms {
 		public bool authenticated { get { return false; } }
 
 		public void Authenticate(Action<bool> callback) {
-			if (callback != null) callback(false);
+			if (callback != null) {
+				callback(false);
+			}
 		}
 	}
 }
@@ -27,7 +29,9 @@ namespace UnityEngine {
 		public static ILocalUser localUser { get { return user; } }
 
 		public static void ReportScore(long score, string board, Action<bool> callback) {
-			if (callback != null) callback(false);
+			if (callback != null) {
+				callback(false);
+			}
 		}
 
 		public static void ShowLeaderboardUI() {

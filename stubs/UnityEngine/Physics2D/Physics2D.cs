@@ -178,8 +178,12 @@ namespace UnityEngine {
 						continue;
 					}
 					if (entered) {
-						if (ba != null && ba.IsDynamic && !ba.Awake && bb != null && bb.Awake) ba.WakeUp();
-						if (bb != null && bb.IsDynamic && !bb.Awake && ba != null && ba.Awake) bb.WakeUp();
+						if (ba != null && ba.IsDynamic && !ba.Awake && bb != null && bb.Awake) {
+							ba.WakeUp();
+						}
+						if (bb != null && bb.IsDynamic && !bb.Awake && ba != null && ba.Awake) {
+							bb.WakeUp();
+						}
 					}
 					string name = entered ? "OnCollisionEnter2D" : "OnCollisionStay2D";
 					Collision2D toA = NewCollision(b, a, p, n, sep), toB = NewCollision(a, b, p, -n, sep);
