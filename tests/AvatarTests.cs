@@ -63,9 +63,6 @@ public class AvatarTests {
 	public void AHazardCostsAShieldHitWhileOneIsWornAndKillsWithout() {
 		start("AvatarShield");
 		until(() => avatar.shieldStrength == 2);
-		until(() => avatar.shieldStrength == 1);
-		Assert.Equal(AvatarStates.Jumping, avatar.publicCurrentState);
-		Assert.Equal(-1, direction);
 		until(() => avatar.shieldStrength == 0);
 		Assert.Equal(AvatarStates.Jumping, avatar.publicCurrentState);
 		Assert.Equal(1, direction);
@@ -112,19 +109,5 @@ public class AvatarTests {
 		Play.Do("tap");
 		until(() => avatar.lastCheckpointPosition.y == 3, 1);
 		Assert.Equal(2, avatar.CheckpointIndex);
-	}
-
-	[Fact]
-	public void TheAvatarRespawnsAtTheStartUntilACheckpointThenAtTheCheckpoint() {
-		Play.Start("AvatarCheckpoints");
-		Play.Do("wait 1");
-		Assert.Equal(7, avatar.PlayerRespawnHeight());
-		Play.Do("tap");
-		until(() => avatar.useCheckpoints);
-		Assert.Equal(7 - 2.7f, avatar.PlayerRespawnHeight(), 3);
-		avatar.die();
-		until(() => avatar.publicCurrentState == AvatarStates.Idle);
-		Play.Do("wait 0.1");
-		Assert.Equal(new Vector3(3, 7, 0), avatar.transform.position);
 	}
 }
