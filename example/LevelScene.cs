@@ -10,9 +10,7 @@ using UnityEngine.SceneManagement;
 
 public static class LevelScene {
 	/// <summary>
-	/// <summary>
 	/// Registers every map under example/levels/ by the scene names on its first line ("scenes: A B").
-	/// </summary>
 	/// </summary>
 	public static void RegisterAll(string folder) {
 		// The Grid prefab under Resources, with its sound controller prefab, that a level scene started on
@@ -52,9 +50,7 @@ public static class LevelScene {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// A one-shot effect as its prefab holds it: not playing on awake, not looping.
-	/// </summary>
 	/// </summary>
 	static ParticleSystem particles(Transform parent, string name) {
 		return add<ParticleSystem>(new GameObject(name) { transform = { parent = parent } }, ps => {
@@ -65,9 +61,7 @@ public static class LevelScene {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// A private inspector field, as the scene file sets it.
-	/// </summary>
 	/// </summary>
 	static void setField(object target, string field, object value) {
 		target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public).SetValue(target, value);
@@ -297,9 +291,7 @@ public static class LevelScene {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// The avatar as its prefab holds it: every component and child AvatarController looks up.
-	/// </summary>
 	/// </summary>
 	static GameObject buildPlayer(Transform level, Vector3 position) {
 		GameObject player = make("Player", level, position.x, position.y, "Player", "Avatar");

@@ -36,10 +36,8 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// Registers the project's settings (layers, queries) and scenes, points saved data at a folder and loads
 	/// the first scene.
-	/// </summary>
 	/// </summary>
 	public static void Start(string dataFolder, string adConditionsUrl, string scene) {
 		Engine.Reset();
@@ -59,9 +57,7 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// Runs one typed command; false once the application has quit.
-	/// </summary>
 	/// </summary>
 	public static bool Run(string line) {
 		int hash = line.IndexOf('#');
@@ -116,9 +112,7 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// A click or touch on a button: selected in the EventSystem, then its onClick.
-	/// </summary>
 	/// </summary>
 	static void Click(GameObject go) {
 		if (EventSystem.current != null) {
@@ -128,9 +122,7 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// Runs a handler; an exception it throws is logged as the engine logs it, and the run goes on.
-	/// </summary>
 	/// </summary>
 	static void Handle(Action handler) {
 		try {
@@ -143,10 +135,8 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// Calls an ordinary public method (no property accessor) of a loaded component, as an inspector-wired
 	/// button or slider does.
-	/// </summary>
 	/// </summary>
 	public static void Call(string method, string[] args) {
 		foreach (MonoBehaviour mb in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>()) {
@@ -164,9 +154,7 @@ public static class Program {
 	}
 
 	/// <summary>
-	/// <summary>
 	/// What the show command prints: the game's state as its own classes hold it.
-	/// </summary>
 	/// </summary>
 	public static string Show() {
 		var s = new System.Text.StringBuilder();
