@@ -7,7 +7,8 @@ namespace UnityEngine {
 		OSXPlayer = 1,
 		WindowsPlayer = 2,
 		IPhonePlayer = 8,
-		LinuxPlayer = 13	}
+		LinuxPlayer = 13
+	}
 
 	public static class Application {
 		static string dataPath;

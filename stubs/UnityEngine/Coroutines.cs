@@ -33,10 +33,6 @@ namespace UnityEngine {
 
 	public class AsyncOperation : YieldInstruction {
 		public bool isDone { get; internal set; }
-
-		internal void Complete() {
-			isDone = true;
-		}
 	}
 
 	internal enum LoopPhase {

@@ -3,7 +3,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine {
 	public enum KeyCode {
-		Escape = 27	}
+		Escape = 27
+	}
 
 	public static class Input {
 		static readonly HashSet<KeyCode> keys = new HashSet<KeyCode>();

@@ -119,7 +119,7 @@ namespace UnityEngine.SceneManagement {
 				} else {
 					Load(r);
 				}
-				r.op.Complete();
+				r.op.isDone = true;
 			}
 		}
 
