@@ -161,9 +161,9 @@ public class ShieldMotionController : MonoBehaviour
         lastFramePosition = cachedAvatarTransform.position;
         cachedSpriteRenderer.enabled = true;
 
-        // A cracked shard means old shards may still exist, so they are destroyed before a new set
-        // is cut.
-        if (crackedShard != null)
+        // Shards from an earlier show, cracked, exploding or whole, are destroyed before a new set is
+        // cut.
+        if (this.shards != null)
         {
             crackedShard = null;
             this.resetExplosion();
@@ -295,8 +295,7 @@ public class ShieldMotionController : MonoBehaviour
     }
 
     /// <summary>
-    /// Destroys the shard objects and nulls the array. crackedShard is left set, which tells
-    /// ShowShield to reset here.
+    /// Destroys the shard objects, their meshes and a copied material, and nulls the array.
     /// </summary>
     private void resetExplosion()
     {
@@ -308,8 +307,14 @@ public class ShieldMotionController : MonoBehaviour
         {
             for (var i = 0; i < this.shards.Length; i++)
             {
+                Destroy(this.shards[i].shardTransform.GetComponent<MeshFilter>().sharedMesh);
                 Destroy(this.shards[i].shardTransform.gameObject);
                 this.shards[i] = null;
+            }
+
+            if (this.sharedMaterialReference != cachedSpriteRenderer.sharedMaterial)
+            {
+                Destroy(this.sharedMaterialReference);
             }
 
             this.shards = null;

@@ -63,6 +63,8 @@ public class AvatarTests {
 	public void AHazardCostsAShieldHitWhileOneIsWornAndKillsWithout() {
 		start("AvatarShield");
 		until(() => avatar.shieldStrength == 2);
+		until(() => avatar.transform.position.x > 6.5f);
+		Assert.Equal(4, avatar.shieldMotionController.GetComponentsInChildren<MeshRenderer>().Length);
 		until(() => avatar.shieldStrength == 0);
 		Assert.Equal(AvatarStates.Jumping, avatar.publicCurrentState);
 		Assert.Equal(1, direction);
