@@ -624,7 +624,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void Sliding_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
-		if(currentState == AvatarStates.Death) {
+		if(currentState != AvatarStates.Sliding) {
 			return;
 		}
 		touchPickerUper.currentDirection = currentlyFreeSide;
@@ -693,7 +693,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void ObliqueSliding_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
-		if(currentState == AvatarStates.Death) {
+		if(currentState != AvatarStates.ObliqueSliding) {
 			return;
 		}
 		WallType badWalls = WallType.Ceiling | WallType.Horizontal | WallType.Vertical;
@@ -749,7 +749,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void Running_Tick()
 	{
 		WallType typeOfWall = getWallTypeIfColliding(wallDetectionRadius);
-		if(currentState == AvatarStates.Death) {
+		if(currentState != AvatarStates.Running) {
 			return;
 		}
 		if (HasFlag(typeOfWall, WallType.Horizontal))
@@ -948,7 +948,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 			// Casts diagonally toward the current direction; if that side is open, the direction
 			// is kept, otherwise the avatar bounces toward the free side.
 			RaycastHit2D hit = Physics2D.CircleCast(cachedTransform.position, 0.1f, Vector2.one * touchPickerUper.currentDirection, 1f, sphereCastMask);
-			if (hit.collider == null) {
+			if (hit.collider != null) {
 				touchPickerUper.currentDirection = currentlyFreeSide;
 			}
 		}

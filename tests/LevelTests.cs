@@ -131,6 +131,7 @@ public class LevelTests {
 		Play.Do("tap", "wait 1.6");
 		Assert.Equal(1, Play.Avatar.shieldStrength);
 		Assert.Equal(-1, Play.Avatar.GetComponent<TouchPickerUper>().currentDirection);
+		Assert.True(Play.Avatar.transform.position.x < 6.5f);
 		Assert.False(hazard.enabled);
 		Play.Do("wait 4");
 		Assert.Equal(1, Play.Avatar.shieldStrength);
