@@ -14,6 +14,7 @@ public class SkeletBoneHelper : MonoBehaviour
 
         contactFilter = new ContactFilter2D();
         contactFilter.layerMask = layerMask;
+        contactFilter.useLayerMask = true;
 
         ignoreNehgbourHazards();
     }
@@ -27,8 +28,8 @@ public class SkeletBoneHelper : MonoBehaviour
     }
 
     /// <summary>
-    /// Ignores collisions with whatever overlaps this bone now, so bones resting in hazards don't
-    /// come apart at once. Overlaps past the first 10 are not ignored.
+    /// Ignores collisions with the hazards that overlap this bone now, so bones resting in hazards
+    /// don't come apart at once. Overlaps past the first 10 are not ignored.
     /// </summary>
     private void ignoreNehgbourHazards()
     {

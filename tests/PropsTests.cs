@@ -70,6 +70,18 @@ public class PropsTests {
 	}
 
 	[Fact]
+	public void ASkeletonBoneBornTouchingTheFloorStillLandsOnIt() {
+		Play.Start("Props");
+		var skeleton = new GameObject("Skeleton", typeof(SkeletHelper));
+		var bone = new GameObject("Bone", typeof(BoxCollider2D), typeof(Rigidbody2D));
+		bone.GetComponent<BoxCollider2D>().size = new Vector2(0.3f, 0.25f);
+		bone.transform.SetParent(skeleton.transform, false);
+		bone.transform.position = new Vector3(5, 0.6f, 0);
+		Play.Do("wait 1");
+		Assert.True(bone.transform.position.y > 0.5f);
+	}
+
+	[Fact]
 	public void ARunBreaksPropsAndSkeletonLightsTheCheckpointAndTheShotKillsThenTheRetryMendsTheProp() {
 		Play.Start("Props");
 		ObjectDestroyedByHazard prop = One<ObjectDestroyedByHazard>();
