@@ -16,9 +16,9 @@ public class DTMoveJointHelper : MonoBehaviour {
 
 	void Start () {
         initialAnchor = joint.connectedAnchor;
-		// Infinite yoyo from 0 to motionEndCoordinates.x, added to the starting anchor; the end y
-		// is ignored.
-		DOVirtual.Float(0, motionEndCoordinates.x, duration, updateAnchor).SetEase(easeType).SetLoops(-1, LoopType.Yoyo);
+		// Infinite yoyo from 0 to motionEndCoordinates.x, added to the starting anchor, until this
+		// object is destroyed; the end y is ignored.
+		DOVirtual.Float(0, motionEndCoordinates.x, duration, updateAnchor).SetEase(easeType).SetLoops(-1, LoopType.Yoyo).SetLink(gameObject);
 	}
 
     private void updateAnchor(float xValue) {

@@ -49,14 +49,15 @@ namespace DG.Tweening {
 			return t;
 		}
 
-		// Moves every running tween by dt; a tween whose target was destroyed stops silently, and an
-		// exception from a callback is logged and recorded in Engine.Errors, as the engine does for scripts.
+		// Moves every running tween by dt; a tween whose target or linked object was destroyed stops silently,
+		// and an exception from a callback is logged and recorded in Engine.Errors, as the engine does for
+		// scripts.
 		internal static void Step(float dt) {
 			foreach (Tween t in tweens.ToArray()) {
 				if (t.killed || t.parent != null) {
 					continue;
 				}
-				if (t.target is Object o && o == null) {
+				if (t.target is Object o && o == null || !(t.link is null) && t.link == null) {
 					t.DoKill();
 					continue;
 				}

@@ -2,6 +2,8 @@
 namespace DG.Tweening {
 	public abstract class Tween {
 		internal object target;
+		// SetLink's object: the tween is killed once it is destroyed.
+		internal UnityEngine.GameObject link;
 		internal float delay;
 		internal float duration;
 		internal int loops = 1;

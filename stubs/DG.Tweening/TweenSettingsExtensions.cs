@@ -29,6 +29,13 @@ namespace DG.Tweening {
 			return t;
 		}
 
+		public static T SetLink<T>(this T t, UnityEngine.GameObject gameObject) where T : Tween {
+			if (t != null) {
+				t.link = gameObject;
+			}
+			return t;
+		}
+
 		public static T OnStart<T>(this T t, TweenCallback action) where T : Tween {
 			if (t != null) {
 				t.onStart = action;
