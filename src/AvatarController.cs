@@ -913,7 +913,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		currentState = AvatarStates.Death;
 		canTryToShowAd = true;
 		// screenShake is static and only set when a "ScreenShake" object exists at Start.
-		screenShake.ShakeDeath();
+		if(screenShake) {
+			screenShake.ShakeDeath();
+		}
 	}
 
 	private void useShield(Vector3 collisionPosition, WallType wallType)
@@ -934,7 +936,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 			doJumpingMotion();
 			return;
 		}
-		screenShake.ShakeShield();
+		if(screenShake) {
+			screenShake.ShakeShield();
+		}
 		soundController.HitShield();
 		if (currentState == AvatarStates.Jumping) {
 			if(HasFlag(wallType, WallType.Ceiling)) {
