@@ -29,12 +29,12 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
     void Awake()
     {
         // When registration with Grid is refused, the component found here is destroyed unless
-        // Grid holds it as PlayerPrefsHelper. Start and the logging methods still rely on
+        // Grid holds it as its AnalyticsController. Start and the logging methods still rely on
         // levelLoadingManager having been set.
         if (!PrefabSingleton<Grid>.Instance.RegisterAnalyticsController(this))
         {
             AnalyticsController existingInstance = this.gameObject.GetComponent<AnalyticsController>();
-            if (existingInstance != null && existingInstance != PrefabSingleton<Grid>.Instance.PlayerPrefsHelper)
+            if (existingInstance != null && existingInstance != PrefabSingleton<Grid>.Instance.AnalyticsController)
             {
                 Destroy(existingInstance);
             }
@@ -367,18 +367,18 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
             // query.
             s = s.Substring(s.IndexOf('?') + 1);
         }
-        // Duplicate keys make Dictionary.Add throw, so a query such as "a=1&a=2" fails the whole
-        // parse. A value holding a second '=' is dropped and its key maps to an empty string.
+        // A repeated key keeps its last value, so "a=1&a=2" gives a = 2. A value holding a second
+        // '=' is dropped and its key maps to an empty string.
         foreach (string vp in Regex.Split(s, "&"))
         {
             string[] singlePair = Regex.Split(vp, "=");
             if (singlePair.Length == 2)
             {
-                nvc.Add(singlePair[0], singlePair[1]);
+                nvc[singlePair[0]] = singlePair[1];
             }
             else
             {
-                nvc.Add(singlePair[0], string.Empty);
+                nvc[singlePair[0]] = string.Empty;
             }
         }
         return nvc;

@@ -14,9 +14,10 @@ public class DTMoveObjectHelper : MonoBehaviour {
 	private Tween reusableTween;
 
 	void Start () {
-		// 1000 yoyo legs, after which the object stops at the start again.
+		// 1000 yoyo legs, after which the object stops at the start again. The reference is
+		// dropped once the tween is killed, so a pooled tween reused elsewhere is never killed here.
 		reusableTween = transform.DOMove(transform.position + motionEndCoordinates, duration).SetEase(easeType).SetLoops(1000, LoopType.Yoyo);
-		reusableTween.SetRecyclable(); 		
+		reusableTween.SetRecyclable().OnKill(() => reusableTween = null); 		
 	}
 
 	public void StopMoving() {

@@ -209,8 +209,8 @@ public class GameUIController : StateKitLite<UIStates>
         BackgroundRT.DOShakePosition(0.5f, 30f, 50);
         TitleRT.DOShakePosition(0.5f, 30f, 50);
         SettingsButton.GetComponent<RectTransform>().DOShakePosition(1f, 10f);
-        SettingsButton.GetComponent<RectTransform>().DOShakePosition(1f, 10f);
-        SettingsButton.GetComponent<RectTransform>().DOShakePosition(1f, 10f);
+        ShopButton.GetComponent<RectTransform>().DOShakePosition(1f, 10f);
+        PlayButton.GetComponent<RectTransform>().DOShakePosition(1f, 10f);
     }
 
     #endregion
@@ -1017,8 +1017,8 @@ public class GameUIController : StateKitLite<UIStates>
     }
 
     /// <summary>
-    /// Both shield buttons are reset to the same start position before deciding. Stored shields
-    /// take priority over paying with coins.
+    /// A slide still running is stopped and both shield buttons are reset to the same start
+    /// position before deciding. Stored shields take priority over paying with coins.
     /// </summary>
     void updateShieldButtons(bool hide = false)
     {
@@ -1026,6 +1026,8 @@ public class GameUIController : StateKitLite<UIStates>
         {
             hide = true;
         }
+        shieldFindRT.DOKill();
+        shieldCoinRT.DOKill();
         shieldFindRT.anchoredPosition = shieldButtonsInitialPosition;
         shieldCoinRT.anchoredPosition = shieldButtonsInitialPosition;
 

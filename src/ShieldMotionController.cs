@@ -102,7 +102,7 @@ public class ShieldMotionController : MonoBehaviour
         transform.localPosition = Vector3.Lerp(
             transform.localPosition + new Vector3(-freeSide * 0.3F, 0.2F, 0),
             velocity * 2.5F + new Vector3(0, curveValue * 0.05F, 0), 0.5f);
-        transform.localRotation = Quaternion.Euler(0, 0, (Mathf.Lerp(transform.localRotation.z, -freeSide * 40, 0.6f)));
+        transform.localRotation = Quaternion.Euler(0, 0, (Mathf.LerpAngle(transform.localEulerAngles.z, -freeSide * 40, 0.6f)));
     }
 
     public void UpdatePositionForObliqueSliding(int freeSide)
@@ -117,7 +117,7 @@ public class ShieldMotionController : MonoBehaviour
         transform.localPosition = Vector3.Lerp(
             transform.localPosition + new Vector3(-freeSide * 0.39F, -0.19F, 0),
             new Vector3(0, curveValue * 0.05F, 0), 0.5f);
-        transform.localRotation = Quaternion.Euler(0, 0, (Mathf.Lerp(transform.localRotation.z, -freeSide * 90, 0.6f)));
+        transform.localRotation = Quaternion.Euler(0, 0, (Mathf.LerpAngle(transform.localEulerAngles.z, -freeSide * 90, 0.6f)));
     }
 
     public void UpdatePositionForIdle(int runDirection)
@@ -199,6 +199,7 @@ public class ShieldMotionController : MonoBehaviour
         if (animated)
         {
             this.isCracking = true;
+            this.explosionTimer = 0;
 
             this.crackedShard.shardRenderer.enabled = true;
 

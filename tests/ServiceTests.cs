@@ -162,6 +162,6 @@ public class ServiceTests {
 		Play.Start();
 		Assert.Equal(new Dictionary<string, string> { { "", "" } }, AnalyticsController.ParseQueryString(""));
 		Assert.Equal("", AnalyticsController.ParseQueryString("x?t=a=b")["t"]);
-		Assert.Throws<ArgumentException>(() => AnalyticsController.ParseQueryString("?a=1&a=2"));
+		Assert.Equal("2", AnalyticsController.ParseQueryString("?a=1&a=2")["a"]);
 	}
 }

@@ -6,6 +6,11 @@ using UnityEngine.UI;
 
 namespace DG.Tweening {
 	public static class ShortcutExtensions {
+		// Kills the tweens started on this component.
+		public static int DOKill(this Component target, bool complete = false) {
+			return DOTween.Kill(target, complete);
+		}
+
 		public static Tweener DOMove(this Transform target, Vector3 endValue, float duration, bool snapping = false) {
 			Vector3 from = Vector3.zero;
 			return Tweener.Create(target, duration, () => from = target.position, t => target.position = Lerp(from, endValue, t, snapping));

@@ -20,6 +20,7 @@ namespace DG.Tweening {
 		internal int loop;
 		internal TweenCallback onStart;
 		internal TweenCallback onComplete;
+		internal TweenCallback onKill;
 
 		internal float FullDuration {
 			get { return loops < 0 ? float.PositiveInfinity : duration * loops; }
@@ -89,7 +90,7 @@ namespace DG.Tweening {
 				}
 				// A finished tween is killed (a sequence's inner ones stay with their sequence).
 				if (parent == null && complete) {
-					killed = true;
+					DoKill();
 				}
 			}
 		}
@@ -142,9 +143,12 @@ namespace DG.Tweening {
 		}
 
 		internal void DoKill() {
-			if (parent == null) {
+			if (parent == null && !killed) {
 				killed = true;
 				playing = false;
+				if (onKill != null) {
+					onKill();
+				}
 			}
 		}
 	}

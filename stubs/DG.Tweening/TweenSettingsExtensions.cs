@@ -43,6 +43,13 @@ namespace DG.Tweening {
 			return t;
 		}
 
+		public static T OnKill<T>(this T t, TweenCallback action) where T : Tween {
+			if (t != null) {
+				t.onKill = action;
+			}
+			return t;
+		}
+
 		public static T OnComplete<T>(this T t, TweenCallback action) where T : Tween {
 			if (t != null) {
 				t.onComplete = action;

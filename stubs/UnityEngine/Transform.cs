@@ -26,6 +26,17 @@ namespace UnityEngine {
 			set { localRotationValue = value; }
 		}
 
+		// In degrees, each in [0, 360), for Unity's order (z, then x, then y).
+		public Vector3 localEulerAngles {
+			get {
+				Quaternion q = localRotationValue;
+				float x = (float)Math.Asin(Mathf.Clamp(2f * (q.w * q.x - q.y * q.z), -1f, 1f));
+				float y = Mathf.Atan2(2f * (q.x * q.z + q.w * q.y), 1f - 2f * (q.x * q.x + q.y * q.y));
+				float z = Mathf.Atan2(2f * (q.x * q.y + q.w * q.z), 1f - 2f * (q.x * q.x + q.z * q.z));
+				return new Vector3(Mathf.Repeat(x * Mathf.Rad2Deg, 360f), Mathf.Repeat(y * Mathf.Rad2Deg, 360f), Mathf.Repeat(z * Mathf.Rad2Deg, 360f));
+			}
+		}
+
 		public Vector3 localScale {
 			get { return localScaleValue; }
 			set { localScaleValue = value; }

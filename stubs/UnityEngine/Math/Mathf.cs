@@ -35,6 +35,19 @@ namespace UnityEngine {
 		public static float Clamp01(float value) { return Clamp(value, 0f, 1f); }
 		public static float Lerp(float a, float b, float t) { return a + (b - a) * Clamp01(t); }
 
+		public static float Repeat(float t, float length) {
+			return Clamp(t - (float)Math.Floor(t / length) * length, 0f, length);
+		}
+
+		// Lerps along the shorter way round, so 350 to 10 passes through 0.
+		public static float LerpAngle(float a, float b, float t) {
+			float delta = Repeat(b - a, 360f);
+			if (delta > 180f) {
+				delta -= 360f;
+			}
+			return a + delta * Clamp01(t);
+		}
+
 		public static float InverseLerp(float a, float b, float value) {
 			return a != b ? Clamp01((value - a) / (b - a)) : 0f;
 		}
