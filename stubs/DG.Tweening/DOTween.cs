@@ -57,7 +57,7 @@ namespace DG.Tweening {
 				if (t.killed || t.parent != null) {
 					continue;
 				}
-				if (t.target is Object o && o == null || !(t.link is null) && t.link == null) {
+				if (t.target is Object o && o == null || t.link is Object l && l == null) {
 					t.DoKill();
 					continue;
 				}
