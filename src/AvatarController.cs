@@ -157,10 +157,10 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		cachedRigidbody = GetComponent<Rigidbody2D>();
 		cachedTransform = GetComponent<Transform>();
 		wallLayerMask = 1 << LayerMask.NameToLayer("Wall");
-		touchPickerUper = base.gameObject.GetComponent<TouchPickerUper>();
-		playerCollider = base.gameObject.GetComponent<CircleCollider2D>();
-		animationController = base.gameObject.GetComponent<PlayerSpriteAnimationController>();
-		rotatingBackground = base.gameObject.transform.Find("Background").gameObject;
+		touchPickerUper = gameObject.GetComponent<TouchPickerUper>();
+		playerCollider = gameObject.GetComponent<CircleCollider2D>();
+		animationController = gameObject.GetComponent<PlayerSpriteAnimationController>();
+		rotatingBackground = gameObject.transform.Find("Background").gameObject;
 		cachedRotatingBackgroundTransform = rotatingBackground.transform;
 		gameUIController = Grid.Instance.GameUIController;
 		levelLoadingManager = Grid.Instance.LevelLoadingManager;
@@ -171,14 +171,14 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		}
 		cachedRigidbody.freezeRotation = true;
 		soundController = Grid.Instance.SoundController;
-		startPosition = base.transform.position;
-		GameObject gameObject = GameObject.Find("ScreenShake");
-		if ((bool)gameObject)
+		startPosition = transform.position;
+		GameObject screenShakeObject = GameObject.Find("ScreenShake");
+		if (screenShakeObject)
 		{
-			screenShake = gameObject.GetComponent<ShakerManager>();
+			screenShake = screenShakeObject.GetComponent<ShakerManager>();
 		}
 		splatterManager = UnityEngine.Object.FindObjectOfType<SplatterManager>();
-		shieldMotionController.SetAvatarTransform(base.transform);
+		shieldMotionController.SetAvatarTransform(transform);
 		if (!animationController)
 		{
 			animationController = rotatingBackground.gameObject.AddComponent<PlayerSpriteAnimationController>();
@@ -521,7 +521,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		cachedRigidbody.velocity = Vector3.zero;
 		lastTouchTime = Time.time;
 		started = true;
-		xAddition = xJumpSpeed * 0.01f * (float)touchPickerUper.currentDirection;
+		xAddition = xJumpSpeed * 0.01f * touchPickerUper.currentDirection;
 		yAddition = yJumpSpeed * 0.01f;
 		soundController.Jump();
 		animationController.JumpChangeDirection(touchPickerUper.currentDirection);
@@ -539,16 +539,16 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		// Additions are per-frame distances; dividing by fixedDeltaTime turns them into velocity.
 		// With the default xJumpSpeed 1 scaled to 0.774, xAddition starts at 0.00774 and at a 0.02
 		// s step gives about 0.387 units/s, decaying by Lerp each tick.
-		Vector2 vector = new Vector2(xAddition * 1f / fixedDeltaTime, yAddition * 1f / fixedDeltaTime - gravity);
-		vector = addExlosionForceToVector(vector);
-		cachedRigidbody.velocity = vector;
+		Vector2 velocity = new Vector2(xAddition / fixedDeltaTime, yAddition / fixedDeltaTime - gravity);
+		velocity = addExlosionForceToVector(velocity);
+		cachedRigidbody.velocity = velocity;
 		if(shieldStrength > 0) {
 			shieldMotionController.UpdatePositionForJumping(touchPickerUper.currentDirection);
 		}
 		lastTransformPosition = cachedTransform.position;
 		if (animationController.canRotate || didHitHead)
 		{
-			cachedRotatingBackgroundTransform.Rotate(new Vector3(0f, 0f, (0f - xAddition) * jumpRotationSpeed * 2f));
+			cachedRotatingBackgroundTransform.Rotate(new Vector3(0f, 0f, -xAddition * jumpRotationSpeed * 2f));
 			soundController.JumpRotateStart();
 			// Below 0.05 the sideways push is nearly spent, so the slow spin animation and
 			// rotation sound stop.
@@ -587,8 +587,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		// The explosion impulse decays by 15 × fixedDeltaTime each call (30% at 0.02 s), so it
 		// fades over roughly a dozen ticks.
 		explosionForce = Vector3.Lerp(explosionForce, Vector3.zero, 15f * Time.fixedDeltaTime);
-		Vector2 vector = force + new Vector2(explosionForce.x, explosionForce.y);
-		return vector;
+		return force + new Vector2(explosionForce.x, explosionForce.y);
 	}
 
 	/// <summary>
@@ -612,7 +611,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	{
 		// Slide speed is gravity scaled by slidingSpeed: 0.078 × 0.3 ≈ 0.023 units/s downward,
 		// plus any explosion push.
-		Vector2 force = new Vector2(0f, (0f - gravity) * currentSlidingSpeed);
+		Vector2 force = new Vector2(0f, -gravity * currentSlidingSpeed);
 		updateLevelTimer(Time.deltaTime);
 		force = addExlosionForceToVector(force);
 		cachedRigidbody.velocity = force;
@@ -682,7 +681,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		updateLevelTimer(Time.deltaTime);
 		// Moves outward along the slope: horizontal speed is one third of obliqueSlidingSpeed
 		// toward the free side.
-		Vector2 force = new Vector2((float)currentlyFreeSide * currentObliqueSlidingSpeed / 3f, (0f - gravity) * currentObliqueSlidingSpeed);
+		Vector2 force = new Vector2(currentlyFreeSide * currentObliqueSlidingSpeed / 3f, -gravity * currentObliqueSlidingSpeed);
 		force = addExlosionForceToVector(force);
 		cachedRigidbody.velocity = force;
 		if(shieldStrength > 0) {
@@ -766,9 +765,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 				animationController.ChangeDirection(touchPickerUper.currentDirection);
 				soundController.HitWall();
 			}
-			float num = runningSpeed * (float)touchPickerUper.currentDirection;
-			float num2 = 0f - gravity;
-			Vector2 force = new Vector2(num, num2);
+			Vector2 force = new Vector2(runningSpeed * touchPickerUper.currentDirection, -gravity);
 			force = addExlosionForceToVector(force);
 			cachedRigidbody.velocity = force;
 			runningFramesWithNoCollider = 0f;
@@ -846,9 +843,8 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		// Death gravity eases toward 5% of normal gravity; here it is divided by fixedDeltaTime,
 		// unlike in the jump.
 		deathGravity = Mathf.Lerp(deathGravity, gravity * 0.05f, fixedDeltaTime);
-		Vector2 vector = new Vector2(xAddition * 1f / fixedDeltaTime, yAddition * 1f / fixedDeltaTime - deathGravity * 1f / fixedDeltaTime);
-		cachedRigidbody.velocity = vector;
-		cachedRotatingBackgroundTransform.Rotate(new Vector3(0f, 0f, (0f - xAddition) * jumpRotationSpeed));
+		cachedRigidbody.velocity = new Vector2(xAddition / fixedDeltaTime, yAddition / fixedDeltaTime - deathGravity / fixedDeltaTime);
+		cachedRotatingBackgroundTransform.Rotate(new Vector3(0f, 0f, -xAddition * jumpRotationSpeed));
 		lastTransformPosition = cachedTransform.position;
         if (deathEnterTimeStamp < Time.time) {
 		    deathExplosion.Stop(true);
@@ -894,14 +890,13 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		if(currentState == AvatarStates.Death || currentState == AvatarStates.Finish) {
 			return;
 		}
-		if ((bool)hazardSpriteGO)
+		if (hazardSpriteGO)
 		{
 			splatterManager.splatterGO(hazardSpriteGO, collisionPosition, cachedTransform.position - lastTransformPosition);
 			Vector2 hitNormal = new Vector2(cachedTransform.position.x, cachedTransform.position.y) - new Vector2(collisionPosition.x, collisionPosition.y);
 			hitNormal = hitNormal.normalized;
 			// Knocks the body away from the hazard horizontally and upward at 0.4% of jump speed.
-			float num = hitNormal.x * xJumpSpeed * 0.004f;
-			xAddition = num;
+			xAddition = hitNormal.x * xJumpSpeed * 0.004f;
 			yAddition = yJumpSpeed * 0.004f;
 			HazardBehavior hazardBehavior = hazardSpriteGO.GetComponent<HazardBehavior>();
 			if (hazardBehavior != null)
@@ -959,7 +954,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		else {
 			touchPickerUper.currentDirection = currentlyFreeSide;
 		}
-		Debug.DrawRay(cachedTransform.position, new Vector3(1f, 0f, 0f) * (float)touchPickerUper.currentDirection, Color.magenta, 100000f);
+		Debug.DrawRay(cachedTransform.position, new Vector3(1f, 0f, 0f) * touchPickerUper.currentDirection, Color.magenta, 100000f);
 		drawPlusAtPoint(cachedTransform.position, Color.red);
 		currentState = AvatarStates.Jumping;
 		// Bouncing off is a forced jump, reusing the tap logic so velocity and direction reset.
@@ -1017,9 +1012,9 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	private void doCollisionCheck(Collision2D coll)
 	{
 		Collider2D otherCollider = coll.collider;
-		// Only states ordered before 5 in AvatarStates react to hazards and the exit. The check
+		// Only states ordered before Death in AvatarStates react to hazards and the exit. The check
 		// relies on that enum order.
-		if((int)currentState < 5) {
+		if(currentState < AvatarStates.Death) {
 			if (otherCollider.CompareTag("Hazard"))
 			{
 				// The return value is ignored; the call is made for its side effect of killing on
@@ -1070,17 +1065,17 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	/// </summary>
 	private WallType getWallTypeIfColliding(float radius = 0.09f)
 	{
-		RaycastHit2D[] array = Physics2D.CircleCastAll(cachedTransform.position, radius, Vector2.zero, 0f, sphereCastMask);
+		RaycastHit2D[] hits = Physics2D.CircleCastAll(cachedTransform.position, radius, Vector2.zero, 0f, sphereCastMask);
 		WallType wallType = WallType.None;
-		for (int i = 0; i < array.Length; i++)
+		for (int i = 0; i < hits.Length; i++)
 		{
-			RaycastHit2D rc = array[i];
+			RaycastHit2D rc = hits[i];
 			wallType = SetFlag(wallType, typeOfContactPoint(rc));
 			drawPlusAtPoint(rc.point, Color.red);
 			if (rc.collider.CompareTag("Hazard"))
 			{
-				float num = Vector2.Distance(rc.point, cachedTransform.position);
-				if (Mathf.Abs(colliderRadious - num) < 0.03f)
+				float contactDistance = Vector2.Distance(rc.point, cachedTransform.position);
+				if (Mathf.Abs(colliderRadious - contactDistance) < 0.03f)
 				{
 					// wallType here holds only the flags collected so far, not those of later hits
 					// in the array.
@@ -1102,16 +1097,16 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		// Positive when the contact is left of the avatar, so the free side is +1 (right).
 		// Contacts within 0.05 horizontally leave currentlyFreeSide unchanged, so a floor straight
 		// below does not flip it.
-		float num = cachedTransform.position.x - hit.point.x;
-		if (Mathf.Abs(num) > 0.05f)
+		float xOffset = cachedTransform.position.x - hit.point.x;
+		if (Mathf.Abs(xOffset) > 0.05f)
 		{
-			currentlyFreeSide = (int)Mathf.Sign(num);
+			currentlyFreeSide = (int)Mathf.Sign(xOffset);
 		}
 		// Angle between straight down and the contact: up to 20 is Horizontal (floor), over 20
 		// Oblique, over 68 Vertical, over 120 Ceiling. Each later test overwrites the earlier
 		// result, so only the steepest band that applies survives, with its IsLast flag.
-		float num2 = Vector2.Angle(Vector2.down, hit.point - new Vector2(cachedTransform.position.x, cachedTransform.position.y));
-		if (num2 > 20f)
+		float angle = Vector2.Angle(Vector2.down, hit.point - new Vector2(cachedTransform.position.x, cachedTransform.position.y));
+		if (angle > 20f)
 		{
 			result = WallType.Oblique;
             if(lastOblique == hit.collider) {
@@ -1121,7 +1116,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
                 lastOblique = hit.collider;
             }
 		}
-		if (num2 > 68f)
+		if (angle > 68f)
 		{
 			result = WallType.Vertical;
             // lastVertical is only recorded while Sliding, so a Running avatar touching a wall it
@@ -1133,7 +1128,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
                 lastVertical = hit.collider;
             }
 		}
-		if (num2 > 120f)
+		if (angle > 120f)
 		{
 			result = WallType.Ceiling;
 		}
@@ -1271,7 +1266,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		touchPickerUper.detectTouch();
 		shieldStrength = shieldHits;
 		soundController.PickupShield();
-		shieldMotionController.ShowShield(base.transform);
+		shieldMotionController.ShowShield(transform);
 		// Holding one hit starts with the shield shown cracked.
 		if(shieldHits == 1) {
 			shieldMotionController.CrackShield(Vector3.zero, false);
