@@ -189,7 +189,7 @@ public class GameUIController : StateKitLite<UIStates>
         // Starts the title one full screen height above its rest Y so it drops in. It is set
         // through localPosition while the tween uses anchoredPosition, so the two spaces must
         // agree for the drop to land cleanly.
-        TitleRT.localPosition = new Vector2(0, initialTitleY + screenHeight / 1f);
+        TitleRT.localPosition = new Vector2(0, initialTitleY + screenHeight);
         startAnimationSequence.Insert(finishAnimStart + 1, TitleRT.DOAnchorPosY(initialTitleY, 0.2f)
             .SetEase(Ease.OutFlash)
             .OnComplete(shakeFromStart));
@@ -448,7 +448,7 @@ public class GameUIController : StateKitLite<UIStates>
         upDownSpikesIn(cb, 0, levelText, persistentConfigHolder.GameWorlds[worldIndex].LevelButtonTextColor);
         // Coin counting for the finish score starts from zero for every level entered from the
         // menu.
-        resetStarCounter();
+        resetCoinCounter();
     }
 
     public void WorldSelect_OnPlayerClick()
@@ -498,19 +498,19 @@ public class GameUIController : StateKitLite<UIStates>
     void playStartToWorldSelectAnimation()
     {
         backgroundIsInWorldSelectPosition = true;
-        float tempDuration = 0.6f;
+        float slideDuration = 0.6f;
         startAnimationSequence = DOTween.Sequence();
 
         // Drops the background half a screen below its intro rest position, revealing the
         // world-select layout.
-        startAnimationSequence.Join(BackgroundRT.DOAnchorPosY(initialBGY - screenHeight * 0.5f, tempDuration).SetEase(Ease.OutQuad));
-        startAnimationSequence.Join(ArcadeRT.DOAnchorPosY(-221f, tempDuration).SetEase(Ease.InOutQuad));
+        startAnimationSequence.Join(BackgroundRT.DOAnchorPosY(initialBGY - screenHeight * 0.5f, slideDuration).SetEase(Ease.OutQuad));
+        startAnimationSequence.Join(ArcadeRT.DOAnchorPosY(-221f, slideDuration).SetEase(Ease.InOutQuad));
 
         if (AdCountdownLabelWS.gameObject.activeSelf)
         {
             RectTransform AdCountdownLabelRT = AdCountdownLabelWS.rectTransform;
             AdCountdownLabelRT.anchoredPosition = new Vector2(AdCountdownLabelRT.anchoredPosition.x, -screenHeight * 0.5f);
-            startAnimationSequence.Join(AdCountdownLabelWS.rectTransform.DOAnchorPosY(35, tempDuration).SetEase(Ease.InOutQuad));
+            startAnimationSequence.Join(AdCountdownLabelWS.rectTransform.DOAnchorPosY(35, slideDuration).SetEase(Ease.InOutQuad));
         }
         
         // If the title is still more than 20 units above its rest Y, the intro drop has not
@@ -521,8 +521,8 @@ public class GameUIController : StateKitLite<UIStates>
         }
         else
         {
-            startAnimationSequence.Join(TitleRT.DOAnchorPosY(initialTitleY - screenHeight * 0.39f, tempDuration).SetEase(Ease.InOutQuad));
-            startAnimationSequence.Join(TitleRT.DOAnchorPosX(-screenWidth, tempDuration).SetEase(Ease.InBack)
+            startAnimationSequence.Join(TitleRT.DOAnchorPosY(initialTitleY - screenHeight * 0.39f, slideDuration).SetEase(Ease.InOutQuad));
+            startAnimationSequence.Join(TitleRT.DOAnchorPosX(-screenWidth, slideDuration).SetEase(Ease.InBack)
                 .OnComplete(() => TitleRT.gameObject.SetActive(false)));
         }
 
@@ -558,10 +558,10 @@ public class GameUIController : StateKitLite<UIStates>
 
         TotalShieldsLabel.text = playerPrefsHelper.TotalShields + "";
 
-        int totalCollectedLevels = 0;
+        int totalKeysInWorld = 0;
         int totalCollectedKeysInWorld = 0;
 
-        int totalCollectedStars = 0;
+        int totalStarsInWorld = 0;
         int totalCollectedStarsInWorld = 0;
 
         WorldInfoSerializable world = playerPrefsHelper.PersistentConfiguration.GameWorlds[currentWorldPanelIndex];
@@ -570,27 +570,27 @@ public class GameUIController : StateKitLite<UIStates>
             LevelInfoSerialisable level = world.WorldLevels[i];
             if (level.key == LevelConsumable.Available)
             {
-                totalCollectedLevels += 1;
+                totalKeysInWorld += 1;
             }
             else if (level.key == LevelConsumable.Collected)
             {
-                totalCollectedLevels += 1;
+                totalKeysInWorld += 1;
                 totalCollectedKeysInWorld += 1;
             }
             if (level.star == LevelConsumable.Available)
             {
-                totalCollectedStars += 1;
+                totalStarsInWorld += 1;
             }
             else if (level.star == LevelConsumable.Collected)
             {
-                totalCollectedStars += 1;
+                totalStarsInWorld += 1;
                 totalCollectedStarsInWorld += 1;
             }
         }
 
         // The labels are rewritten on every call, so they follow the page shown.
-        WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalCollectedLevels;
-        WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalCollectedStars;
+        WorldKeysLabel.text = totalCollectedKeysInWorld + "/" + totalKeysInWorld;
+        WorldStarsLabel.text = totalCollectedStarsInWorld + "/" + totalStarsInWorld;
         
     }
     
@@ -721,12 +721,12 @@ public class GameUIController : StateKitLite<UIStates>
 
         if (lastWorld != null)
         {
-            Transform starPanel = lastWorldPanel.GetChild(0);
-            Transform levelPanel = lastWorldPanel.GetChild(1);
+            Transform bonusLevelPanel = lastWorldPanel.GetChild(0);
+            Transform worldLockPanel = lastWorldPanel.GetChild(1);
             // Passing true includes inactive buttons. The level buttons are toggled active below,
             // and without it they would drop out of the array and shift the indices.
-            Button[] lastPanelWorldButtons = levelPanel.GetComponentsInChildren<Button>(true);
-            Button[] lastpanelLevelButtons = starPanel.GetComponentsInChildren<Button>(true);
+            Button[] lastPanelWorldButtons = worldLockPanel.GetComponentsInChildren<Button>(true);
+            Button[] lastpanelLevelButtons = bonusLevelPanel.GetComponentsInChildren<Button>(true);
 
             for (int i = 0; i < lastPanelWorldButtons.Length; i++)
             {
@@ -846,8 +846,6 @@ public class GameUIController : StateKitLite<UIStates>
     /// </summary>
     void updateBthBgImageForDifficulty(WorldArtType worldType, Button levelButton)
     {
-        Sprite spr = levelButton.GetComponent<Image>().sprite;
-
         if (worldType == WorldArtType.Forest)
         {
             levelButton.GetComponent<Image>().sprite = PlayerPrefsHelper.DifficultyIsEasy ? BtnBgEasyForest : BtnBgHardForest;
@@ -1005,15 +1003,13 @@ public class GameUIController : StateKitLite<UIStates>
     {
         // Clamped to the range 0 to 1,000,000. The unclamped amount is still added to the level's
         // coin counter, which feeds the finish score.
-        int value = Mathf.Clamp(playerPrefsHelper.TotalCurrency + ammount, 0, 1000000);
-        playerPrefsHelper.TotalCurrency = value;
-        increaseCollectedStars(ammount);
+        playerPrefsHelper.TotalCurrency = Mathf.Clamp(playerPrefsHelper.TotalCurrency + ammount, 0, 1000000);
+        increaseCollectedCoins(ammount);
     }
 
     public void IncreaseShield(int ammount)
     {
-        int value = Mathf.Clamp(playerPrefsHelper.TotalShields + ammount, 0, 1000000);
-        playerPrefsHelper.TotalShields = value;
+        playerPrefsHelper.TotalShields = Mathf.Clamp(playerPrefsHelper.TotalShields + ammount, 0, 1000000);
     }
 
     /// <summary>
@@ -1071,9 +1067,8 @@ public class GameUIController : StateKitLite<UIStates>
         // and the level that was interrupted resumes.
         if (levelLoadingManager.isPlayinSecretLevel)
         {
-            TweenCallback tempCallback = () => { levelLoadingManager.ResumeLevelBeforeSecretLevel(true);
-            };
-            upDownSpikesIn(tempCallback, 0.5f);
+            upDownSpikesIn(() => { levelLoadingManager.ResumeLevelBeforeSecretLevel(true);
+            }, 0.5f);
         }
         else
         {
@@ -1228,8 +1223,8 @@ public class GameUIController : StateKitLite<UIStates>
 
     void updateRetryCoinDisplay()
     {
-        RectTransform tt = TotalCurrencyText.transform.parent.gameObject.GetComponent<RectTransform>();
-        tt.DOPunchScale(tt.localScale * 0.13f, 1f, 1, 1);
+        RectTransform currencyCounterRT = TotalCurrencyText.transform.parent.gameObject.GetComponent<RectTransform>();
+        currencyCounterRT.DOPunchScale(currencyCounterRT.localScale * 0.13f, 1f, 1, 1);
         TotalCurrencyText.DOText(playerPrefsHelper.TotalCurrency + "", 1, false, ScrambleMode.Numerals);
     }
 
@@ -1455,7 +1450,7 @@ public class GameUIController : StateKitLite<UIStates>
         int rewardScoreForCurrentLevel = (coins * playerPrefsHelper.CoinToScoreConversionFactor) / levelDifficultyBonusFactor;
         int levelBestScore = currentLevel.bestScore;
         int currentLevelScore = rewardScoreForCurrentLevel + levelRewardScore;
-        int score = playerPrefsHelper.TotalScore;
+        int previousTotalScore = playerPrefsHelper.TotalScore;
 
         // Only the improvement over the level's best is added to the total score. Replaying
         // without beating the best adds nothing.
@@ -1505,7 +1500,7 @@ public class GameUIController : StateKitLite<UIStates>
         {
             // The displayed total is the old total plus the improvement, which matches what was
             // stored above.
-            s.Append(TotalScoreField.DOText((score + (currentLevelScore - levelBestScore)) + "", 1, false, ScrambleMode.Numerals));
+            s.Append(TotalScoreField.DOText((previousTotalScore + (currentLevelScore - levelBestScore)) + "", 1, false, ScrambleMode.Numerals));
             s.Join(TotalScoreField.rectTransform.DOScale(Vector3.one * 1.6f, 0.3f));
 
             s.Join(highscoresBtnRectTransform.DOScale(Vector3.one * 1.3f, 0.3f));
@@ -1558,7 +1553,7 @@ public class GameUIController : StateKitLite<UIStates>
             };
             string levelText = (currentLevelIndex + 1) + "";
             upDownSpikesIn(cb, 0, levelText, persistentConfigHolder.GameWorlds[currentWorldIndex].LevelButtonTextColor);
-            resetStarCounter();
+            resetCoinCounter();
         }
         else
         {
@@ -2059,12 +2054,12 @@ public class GameUIController : StateKitLite<UIStates>
     public GameObject PreloaderView;
     public RectTransform PreloaderCharacterRT;
     public Button DeactivatePreloaderButton;
-    private float InitialCharacterRTY;
+    private float initialPreloaderCharacterY;
     private bool preloaderVisible = false;
 
     private void initPreloader()
     {
-        InitialCharacterRTY = PreloaderCharacterRT.anchoredPosition.y;
+        initialPreloaderCharacterY = PreloaderCharacterRT.anchoredPosition.y;
     }
 
     private void showPreloader(bool show)
@@ -2079,8 +2074,8 @@ public class GameUIController : StateKitLite<UIStates>
             // never arrives.
             DOVirtual.DelayedCall(4f, () => DeactivatePreloaderButton.gameObject.SetActive(true));
             
-            PreloaderCharacterRT.anchoredPosition = new Vector2(PreloaderCharacterRT.anchoredPosition.x, InitialCharacterRTY - screenHeight * 0.2f);
-            PreloaderCharacterRT.DOAnchorPosY(InitialCharacterRTY, 0.4f).SetEase(Ease.OutCubic);
+            PreloaderCharacterRT.anchoredPosition = new Vector2(PreloaderCharacterRT.anchoredPosition.x, initialPreloaderCharacterY - screenHeight * 0.2f);
+            PreloaderCharacterRT.DOAnchorPosY(initialPreloaderCharacterY, 0.4f).SetEase(Ease.OutCubic);
         }
         else
         {
@@ -2100,12 +2095,12 @@ public class GameUIController : StateKitLite<UIStates>
         GameCenterHelper.ShowLeaderboards();
     }
 
-    private void resetStarCounter()
+    private void resetCoinCounter()
     {
         coinsCollectedSinceLevelStart = 0;
     }
 
-    private void increaseCollectedStars(int ammount)
+    private void increaseCollectedCoins(int ammount)
     {
         coinsCollectedSinceLevelStart += ammount;
     }
@@ -2278,15 +2273,15 @@ public class GameUIController : StateKitLite<UIStates>
         {
             RectTransform spike = LoadLevelTransitionSpikes[i];
             spike.localScale = Vector3.one;
-            spike.anchoredPosition = new Vector2(spike.anchoredPosition.x, screenHeight * 1f);
+            spike.anchoredPosition = new Vector2(spike.anchoredPosition.x, screenHeight);
 
-            float random = UnityEngine.Random.value * 0.05f + delay;
-            transitionAS.Insert(random, spike.DOBlendableScaleBy(spikesTargetScale, duration));
-            transitionAS.Insert(random, spike.DOAnchorPosY(0, duration));
+            float startTime = UnityEngine.Random.value * 0.05f + delay;
+            transitionAS.Insert(startTime, spike.DOBlendableScaleBy(spikesTargetScale, duration));
+            transitionAS.Insert(startTime, spike.DOAnchorPosY(0, duration));
 
         }
 
-        levelTextRT.anchoredPosition = new Vector2(levelTextRT.anchoredPosition.x, screenHeight * 1f);
+        levelTextRT.anchoredPosition = new Vector2(levelTextRT.anchoredPosition.x, screenHeight);
         if (!string.IsNullOrEmpty(levelText))
         {
             LevelText.text = levelText;
@@ -2351,19 +2346,19 @@ public class GameUIController : StateKitLite<UIStates>
         deathAS = DOTween.Sequence();
         // The spikes grow for the first half and shrink for the second. The callback at the
         // halfway point runs while the screen is hidden.
-        float end = duration * 0.5f;
+        float halfDuration = duration * 0.5f;
         Vector3 targetScale = new Vector3(10, 15f, 4);
         for (int i = 0; i < DeathTransitionSpikes.Length; i++)
         {
             RectTransform spike = DeathTransitionSpikes[i];
             spike.localScale = Vector3.zero;
             float random = UnityEngine.Random.value * 0.05f;
-            deathAS.Insert(delay + random, spike.DOBlendableScaleBy(targetScale, end - random));
-            deathAS.Insert(delay + end, spike.DOScale(Vector3.zero, end - random).SetEase(Ease.OutCubic));
+            deathAS.Insert(delay + random, spike.DOBlendableScaleBy(targetScale, halfDuration - random));
+            deathAS.Insert(delay + halfDuration, spike.DOScale(Vector3.zero, halfDuration - random).SetEase(Ease.OutCubic));
         }
         if (callback != null)
         {
-            deathAS.InsertCallback(delay + end, callback);
+            deathAS.InsertCallback(delay + halfDuration, callback);
         }
         deathAS.InsertCallback(delay + duration, () =>
         {
@@ -2422,10 +2417,8 @@ public class GameUIController : StateKitLite<UIStates>
                 levelLoadingManager.LoadLevel(new LevelInfoSerialisable(persistentConfigHolder.TutorialLevels[tutorialIndex]));
             };
 
-            string levelText = string.Empty;
-
             upDownSpikesIn(cb);
-            resetStarCounter();
+            resetCoinCounter();
 
         }
         return willLoadLevel;
