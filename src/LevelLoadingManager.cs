@@ -25,7 +25,7 @@ public class LevelLoadingManager : MonoBehaviour
     IEnumerator loadSceneRoutine;
     Vector3 checkpointPositionInLastLevel;
     Vector3 portalPositionInLastLevel;
-    int hadShieldInLastLevel = 0;
+    int shieldStrengthInLastLevel = 0;
     string lastSceneName;
     bool lastUseCheckpoints;
     [HideInInspector]
@@ -38,7 +38,7 @@ public class LevelLoadingManager : MonoBehaviour
     public LevelInfoSerialisable CurrentlyLoadedLevel;
     float previousLeveltime;
 
-    float startLoadingTimeStamp;
+    float earliestLoadingEndTime;
     const float minimumLoadTime = 1.0f;
 
     SoundController cachedSoundController;
@@ -163,9 +163,8 @@ public class LevelLoadingManager : MonoBehaviour
         }
 
         loadSceneRoutine = loadLevel(sceneName);
-        // Stores the earliest moment the loading screen may close, not the start time;
-        // finishedLoading waits until then.
-        startLoadingTimeStamp = Time.time + minimumLoadTime;
+        // The earliest moment the loading screen may close; finishedLoading waits until then.
+        earliestLoadingEndTime = Time.time + minimumLoadTime;
 
 		StartCoroutine(loadSceneRoutine);
         // Set after starting the coroutine, but the coroutine cannot finish within this frame, so
@@ -274,14 +273,14 @@ public class LevelLoadingManager : MonoBehaviour
                     if (isLoadingSecretLevel)
                     {
 
-                        if (hadShieldInLastLevel > 0)
+                        if (shieldStrengthInLastLevel > 0)
                         {
-                            avatarController.StartHoldingShield(hadShieldInLastLevel);
+                            avatarController.StartHoldingShield(shieldStrengthInLastLevel);
                         }
 
                         isLoadingSecretLevel = false;
                         isPlayinSecretLevel = true;
-                        hadShieldInLastLevel = 0;
+                        shieldStrengthInLastLevel = 0;
                         avatarController.StartFromPortalWithAnimation(Vector3.zero, false);
                     }
 
@@ -305,7 +304,7 @@ public class LevelLoadingManager : MonoBehaviour
     {
         // If the minimum load time has passed, the UI is told at once; otherwise the call is
         // delayed by the rest, e.g. stamp 5.0 at time 4.3 waits 0.7 s.
-        if (startLoadingTimeStamp < Time.time)
+        if (earliestLoadingEndTime < Time.time)
         {
             // Immediately stop the transition animation
 
@@ -317,7 +316,7 @@ public class LevelLoadingManager : MonoBehaviour
 		} 
         else 
         {
-            float delay = startLoadingTimeStamp - Time.time;
+            float delay = earliestLoadingEndTime - Time.time;
 
             if (gameUIController != null)
             {
@@ -357,12 +356,12 @@ public class LevelLoadingManager : MonoBehaviour
 		}
     }
 
-    public void AvatarPickedUpPortal(Vector3 lastActivatedCheckpointPosition, Vector3 portalPosition, int hasShield, LevelInfo levelInfo, bool useCheckpoints = false)
+    public void AvatarPickedUpPortal(Vector3 lastActivatedCheckpointPosition, Vector3 portalPosition, int shieldStrength, LevelInfo levelInfo, bool useCheckpoints = false)
     {
         // The pickup paused the avatar (timeScale 0) and that avatar goes with its scene: time must
         // run again for the trip (loadSecretLevel waits for a fixed step) and the next level.
         Time.timeScale = 1f;
-        hadShieldInLastLevel = hasShield;
+        shieldStrengthInLastLevel = shieldStrength;
 
         // A portal inside a secret level leads back to the saved main level, counted as a return
         // without dying.
@@ -406,8 +405,7 @@ public class LevelLoadingManager : MonoBehaviour
 
     public void startSecretLevelLoadingCoroutine(LevelInfo levelInfo)
     {
-        var loadSceneRoutine = loadSecretLevel(levelInfo);
-        StartCoroutine(loadSceneRoutine);
+        StartCoroutine(loadSecretLevel(levelInfo));
 	}
 
 	private IEnumerator loadSecretLevel(LevelInfo levelInfo)
@@ -430,7 +428,7 @@ public class LevelLoadingManager : MonoBehaviour
         isLoadingSecretLevel = true;
 
         string sceneName = levelInfo.sceneName;
-        startLoadingTimeStamp = Time.time + minimumLoadTime;
+        earliestLoadingEndTime = Time.time + minimumLoadTime;
 
         loadSceneRoutine = loadLevel(sceneName);
 
@@ -451,9 +449,7 @@ public class LevelLoadingManager : MonoBehaviour
         previousLeveltime += avatarController.currentLevelPlayTime;
         unloadCurrentLevel();
 
-        string sceneName = lastSceneName;
-
-        loadSceneRoutine = loadLevel(sceneName);
+        loadSceneRoutine = loadLevel(lastSceneName);
 
         StartCoroutine(loadSceneRoutine);
     }
