@@ -243,11 +243,11 @@ public class ShieldMotionController : MonoBehaviour
     /// </summary>
     private void emitBreakShieldParticles(Vector3 position)
     {
-        ParticleSystem.EmitParams parts = new ParticleSystem.EmitParams();
-        parts.applyShapeToPosition = true;
-        parts.position = position;
+        ParticleSystem.EmitParams emitParams = new ParticleSystem.EmitParams();
+        emitParams.applyShapeToPosition = true;
+        emitParams.position = position;
 
-        ShieldHitSparks.Emit(parts, 30);
+        ShieldHitSparks.Emit(emitParams, 30);
 
 
         float delay1 = Random.value * 0.05f;
@@ -373,12 +373,12 @@ public class ShieldMotionController : MonoBehaviour
     /// </summary>
     private void animateShard(Shard shard, float normalizedTime)
     {
-        UnityEngine.Vector3 startPoint = new UnityEngine.Vector3(
+        UnityEngine.Vector3 curveOffset = new UnityEngine.Vector3(
             this.m_xCurves[shard.xCurveIndex].Evaluate(normalizedTime) * 1.3f / shard.sizeMultiplier,
             this.m_yCurves[shard.yCurveIndex].Evaluate(normalizedTime), 0f);
         float rotation = this.m_rCurves[shard.rCurveIndex].Evaluate(normalizedTime);
 
-        shard.shardTransform.SetPositionAndRotation(shard.explosionPosition + startPoint,
+        shard.shardTransform.SetPositionAndRotation(shard.explosionPosition + curveOffset,
             Quaternion.Euler(new UnityEngine.Vector3(0, 0, rotation)));
     }
 
@@ -391,7 +391,7 @@ public class ShieldMotionController : MonoBehaviour
         int hCount = 2;
         int vCount = Random.Range(2, 3);
         // Grid corner points are kept in normalized sprite space, 0 to 1 on each axis.
-        var pointsArray2 = new Vector2[hCount + 1, vCount + 1];
+        var gridPoints = new Vector2[hCount + 1, vCount + 1];
         this.shards = new Shard[hCount * vCount];
 
 
@@ -400,14 +400,14 @@ public class ShieldMotionController : MonoBehaviour
 
         for (var i = 0; i < hCount + 1; i++)
         {
-            pointsArray2[i, 0] = new Vector2(hFragment * i, 0);
-            pointsArray2[i, vCount] = new Vector2(hFragment * i, vCount * vFragment);
+            gridPoints[i, 0] = new Vector2(hFragment * i, 0);
+            gridPoints[i, vCount] = new Vector2(hFragment * i, vCount * vFragment);
         }
 
         for (var i = 0; i < vCount + 1; i++)
         {
-            pointsArray2[0, i] = new Vector2(0, vFragment * i);
-            pointsArray2[hCount, i] = new Vector2(hCount * hFragment, vFragment * i);
+            gridPoints[0, i] = new Vector2(0, vFragment * i);
+            gridPoints[hCount, i] = new Vector2(hCount * hFragment, vFragment * i);
         }
 
         // Interior points are jittered. With a fragment of 0.5, x = prev + 0.3 + up to 0.2, which
@@ -416,11 +416,11 @@ public class ShieldMotionController : MonoBehaviour
         {
             for (var j = 1; j < vCount; j++)
             {
-                float valX = pointsArray2[(i - 1), j].x + (hFragment * 0.6f) +
+                float valX = gridPoints[(i - 1), j].x + (hFragment * 0.6f) +
                              (hFragment - Random.value * hFragment) * 0.4f;
-                float valY = pointsArray2[i, (j - 1)].y + (vFragment * 0.6f) +
+                float valY = gridPoints[i, (j - 1)].y + (vFragment * 0.6f) +
                              (vFragment - Random.value * vFragment) * 0.4f;
-                pointsArray2[i, j] = new Vector2(valX, valY);
+                gridPoints[i, j] = new Vector2(valX, valY);
             }
         }
 
@@ -460,16 +460,16 @@ public class ShieldMotionController : MonoBehaviour
 
                 // given the four positions of the slice, generate a quad for it.
                 Vector3 quadLeftBottom =
-                    new Vector3(cachedSprite.bounds.size.x * pointsArray2[i, j].x,
-                        cachedSprite.bounds.size.y * pointsArray2[i, j].y, 0);
-                Vector3 quadLeftTop = new Vector3(cachedSprite.bounds.size.x * pointsArray2[i, j + 1].x,
-                    cachedSprite.bounds.size.y * pointsArray2[i, j + 1].y, 0);
+                    new Vector3(cachedSprite.bounds.size.x * gridPoints[i, j].x,
+                        cachedSprite.bounds.size.y * gridPoints[i, j].y, 0);
+                Vector3 quadLeftTop = new Vector3(cachedSprite.bounds.size.x * gridPoints[i, j + 1].x,
+                    cachedSprite.bounds.size.y * gridPoints[i, j + 1].y, 0);
                 Vector3 quadRightTop = new Vector3(
-                    cachedSprite.bounds.size.x * pointsArray2[i + 1, j + 1].x,
-                    cachedSprite.bounds.size.y * pointsArray2[i + 1, j + 1].y, 0);
+                    cachedSprite.bounds.size.x * gridPoints[i + 1, j + 1].x,
+                    cachedSprite.bounds.size.y * gridPoints[i + 1, j + 1].y, 0);
                 Vector3 quadRightBottom = new Vector3(
-                    cachedSprite.bounds.size.x * pointsArray2[i + 1, j].x,
-                    cachedSprite.bounds.size.y * pointsArray2[i + 1, j].y, 0);
+                    cachedSprite.bounds.size.x * gridPoints[i + 1, j].x,
+                    cachedSprite.bounds.size.y * gridPoints[i + 1, j].y, 0);
 
                 // The quad's centre becomes the shard's pivot, so the curve rotation spins each
                 // shard around its middle.
@@ -482,7 +482,7 @@ public class ShieldMotionController : MonoBehaviour
 
 
                 // Generating Mesh, Tries, UVs
-                MeshFilter shardMesh = shardGameObject.gameObject.GetComponent<MeshFilter>();
+                MeshFilter shardMesh = shardGameObject.GetComponent<MeshFilter>();
                 // Corners are moved from shield space into shard space so the mesh sits around the
                 // shard pivot. The order LB, LT, RT, RB must match the uv array.
                 shardMesh.mesh.vertices = new Vector3[]
@@ -506,24 +506,24 @@ public class ShieldMotionController : MonoBehaviour
                 // UVs map into the sprite's textureRect inside a possibly larger texture. For
                 // example, xMin 64, width 128, point 0.5 and texture width 256 give (64 + 64) /
                 // 256 = 0.5.
-                Vector2 uvQuadLB = new Vector2((spriteRect.xMin + (spriteRect.width * pointsArray2[i, j].x)) /
+                Vector2 uvQuadLB = new Vector2((spriteRect.xMin + (spriteRect.width * gridPoints[i, j].x)) /
                                                cachedSprite.texture.width,
-                    (spriteRect.yMin + (spriteRect.height * pointsArray2[i, j].y)) /
+                    (spriteRect.yMin + (spriteRect.height * gridPoints[i, j].y)) /
                     cachedSprite.texture.height);
                 Vector2 uvQuadLT = new Vector2(
-                    (spriteRect.xMin + (spriteRect.width * pointsArray2[i, j + 1].x)) /
+                    (spriteRect.xMin + (spriteRect.width * gridPoints[i, j + 1].x)) /
                     cachedSprite.texture.width,
-                    (spriteRect.yMin + (spriteRect.height * pointsArray2[i, j + 1].y)) /
+                    (spriteRect.yMin + (spriteRect.height * gridPoints[i, j + 1].y)) /
                     cachedSprite.texture.height);
                 Vector2 uvQuadRT = new Vector2(
-                    (spriteRect.xMin + (spriteRect.width * pointsArray2[i + 1, j + 1].x)) /
+                    (spriteRect.xMin + (spriteRect.width * gridPoints[i + 1, j + 1].x)) /
                     cachedSprite.texture.width,
-                    (spriteRect.yMin + (spriteRect.height * pointsArray2[i + 1, j + 1].y)) /
+                    (spriteRect.yMin + (spriteRect.height * gridPoints[i + 1, j + 1].y)) /
                     cachedSprite.texture.height);
                 Vector2 uvQuadRB = new Vector2(
-                    (spriteRect.xMin + (spriteRect.width * pointsArray2[i + 1, j].x)) /
+                    (spriteRect.xMin + (spriteRect.width * gridPoints[i + 1, j].x)) /
                     cachedSprite.texture.width,
-                    (spriteRect.yMin + (spriteRect.height * pointsArray2[i + 1, j].y)) /
+                    (spriteRect.yMin + (spriteRect.height * gridPoints[i + 1, j].y)) /
                     cachedSprite.texture.height);
 
                 shardMesh.mesh.uv = new[] {uvQuadLB, uvQuadLT, uvQuadRT, uvQuadRB};
