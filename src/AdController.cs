@@ -42,10 +42,10 @@ public class AdController : WorkSpacerWorker {
 		// destroyed when it is not the registered one, and instance is left as it was.
 		if (!Grid.Instance.RegisterAdController(this))
 		{
-			AdController oldConfigurationManager=gameObject.GetComponent<AdController>();
-			if (oldConfigurationManager!=null && oldConfigurationManager!=Grid.Instance.AdController)
+			AdController existingInstance=gameObject.GetComponent<AdController>();
+			if (existingInstance!=null && existingInstance!=Grid.Instance.AdController)
 			{
-				Destroy(oldConfigurationManager);
+				Destroy(existingInstance);
 			}
 			return;
 		}
@@ -234,9 +234,9 @@ public class AdController : WorkSpacerWorker {
 			// Reset skipped ad count - the next function may pause game play
 			// and cause an immediate re-entry, which would show another ad before the previous one finishes!
 			playerPrefsHelper.PersistentConfiguration.SkippedAdsSoFar = 0;
-			ShowOptions so=new ShowOptions();
-			so.resultCallback=HandleShowVideoAdResult;
-			Advertisement.Show(VideoAdID,so);
+			ShowOptions options=new ShowOptions();
+			options.resultCallback=HandleShowVideoAdResult;
+			Advertisement.Show(VideoAdID,options);
 		}
 
 		// True only when Show was called this time.
@@ -256,9 +256,9 @@ public class AdController : WorkSpacerWorker {
 
 	public void ShowIncentivised()
 	{
-		ShowOptions so=new ShowOptions();
-		so.resultCallback=HandleShowRewardedVideoAdResult;
-		Advertisement.Show(RewardedVideoAdID,so);
+		ShowOptions options=new ShowOptions();
+		options.resultCallback=HandleShowRewardedVideoAdResult;
+		Advertisement.Show(RewardedVideoAdID,options);
 		LogTypeAndMessage(LogType.Log,"Show incentivised ad");
 		// A rewarded view also restarts the interstitial count.
 		playerPrefsHelper.PersistentConfiguration.SkippedAdsSoFar = 0;

@@ -24,17 +24,15 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
     private Dictionary<string, object> deathDictionary;
     private string versionNumber;
 
-    public AnalyticsController() { }
-
     void Awake()
     {
         // When registration with Grid is refused, the component found here is destroyed unless
         // Grid holds it as its AnalyticsController. Start and the logging methods still rely on
         // levelLoadingManager having been set.
-        if (!PrefabSingleton<Grid>.Instance.RegisterAnalyticsController(this))
+        if (!Grid.Instance.RegisterAnalyticsController(this))
         {
-            AnalyticsController existingInstance = this.gameObject.GetComponent<AnalyticsController>();
-            if (existingInstance != null && existingInstance != PrefabSingleton<Grid>.Instance.AnalyticsController)
+            AnalyticsController existingInstance = gameObject.GetComponent<AnalyticsController>();
+            if (existingInstance != null && existingInstance != Grid.Instance.AnalyticsController)
             {
                 Destroy(existingInstance);
             }
@@ -45,7 +43,7 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
     // Use this for initialization
     void Start()
     {
-        levelLoadingManager = PrefabSingleton<Grid>.Instance.LevelLoadingManager;
+        levelLoadingManager = Grid.Instance.LevelLoadingManager;
         deathDictionary = new Dictionary<string, object>();
         versionNumber = Application.version;
     }
@@ -164,8 +162,7 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
         string continueTypeString = continueType.ToString();
         // The event name itself encodes difficulty, "Retry_Easy" or "Retry_Hard", instead of an
         // "Easy" field.
-        string difficulty = PlayerPrefsHelper.DifficultyIsEasy ? "Retry_Easy" : "Retry_Hard";
-        string retryString = difficulty;
+        string retryString = PlayerPrefsHelper.DifficultyIsEasy ? "Retry_Easy" : "Retry_Hard";
 
         Dictionary<string, object> eventData = new Dictionary<string, object>();
         eventData.Add("Time in level", timeInLevel);
@@ -357,30 +354,30 @@ public class AnalyticsController : Teltavex.WorkSpacer.WorkSpacerWorker
     /// Splits "k1=v1&amp;k2=v2" into a key/value map. An empty input yields one entry with an empty
     /// key and an empty value.
     /// </summary>
-    public static Dictionary<string, string> ParseQueryString(string s)
+    public static Dictionary<string, string> ParseQueryString(string url)
     {
-        Dictionary<string, string> nvc = new Dictionary<string, string>();
+        Dictionary<string, string> queryParameters = new Dictionary<string, string>();
         // remove anything other than query string from url
-        if (s.Contains("?"))
+        if (url.Contains("?"))
         {
             // Only text after the first '?' is kept. A string with no '?' is parsed whole as the
             // query.
-            s = s.Substring(s.IndexOf('?') + 1);
+            url = url.Substring(url.IndexOf('?') + 1);
         }
         // A repeated key keeps its last value, so "a=1&a=2" gives a = 2. A value holding a second
         // '=' is dropped and its key maps to an empty string.
-        foreach (string vp in Regex.Split(s, "&"))
+        foreach (string pair in Regex.Split(url, "&"))
         {
-            string[] singlePair = Regex.Split(vp, "=");
+            string[] singlePair = Regex.Split(pair, "=");
             if (singlePair.Length == 2)
             {
-                nvc[singlePair[0]] = singlePair[1];
+                queryParameters[singlePair[0]] = singlePair[1];
             }
             else
             {
-                nvc[singlePair[0]] = string.Empty;
+                queryParameters[singlePair[0]] = string.Empty;
             }
         }
-        return nvc;
+        return queryParameters;
     }
 }

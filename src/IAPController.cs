@@ -25,14 +25,12 @@ public class IAPController : WorkSpacerWorker , IStoreListener {
     private static IStoreController m_StoreController;          // The Unity Purchasing system.
     private static IExtensionProvider m_StoreExtensionProvider; // The store-specific Purchasing subsystems.
 
-	static Action<bool> ik;
-	
 
 	void Awake() {
 		if( ! Grid.Instance.RegisterIAPController(this) ) {
-			IAPController w = gameObject.GetComponent<IAPController>();
-			if(w) {
-				Destroy(w);
+			IAPController existingInstance = gameObject.GetComponent<IAPController>();
+			if(existingInstance) {
+				Destroy(existingInstance);
 			}
 		} else {
 			DontDestroyOnLoad(this);
