@@ -16,7 +16,7 @@ public class CameraControllerResort : MonoBehaviour {
         vehicleTransform = vehicle.transform;
 
         //delta is the distance that vehicle should be away from the z line that goes vertically through the center of the screen (bottom of the screen, actually)
-        delta = transform.position - vehicleTransform.transform.position - new Vector3(0f, 0.005f, 0f);
+        delta = transform.position - vehicleTransform.position - new Vector3(0f, 0.005f, 0f);
         // The target starts 0.005 above the camera, matching the 0.005 taken out of delta, so the
         // spring begins at rest.
         flow_target.transform.position = transform.position + new Vector3(0f, 0.005f,0f);

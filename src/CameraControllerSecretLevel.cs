@@ -27,12 +27,12 @@ public class CameraControllerSecretLevel : MonoBehaviour {
         Camera mainCam = transform.GetComponent<Camera>();
         
 		//figure out how big the orthographic camera must be in order to obtain the desired WORLD_WIDTH
-		var portraitmode = Screen.width / (float) Screen.height;
+		var aspectRatio = Screen.width / (float) Screen.height;
 		// Visible height equals WORLD_WIDTH divided by the aspect; with 10.8 units on a 1080x1920
 		// screen (aspect 0.5625) that is 19.2 units, so orthographicSize becomes 9.6.
-		var landscapeMode = WORLD_WIDTH / portraitmode;
+		var viewHeight = WORLD_WIDTH / aspectRatio;
 		
-		mainCam.orthographicSize = landscapeMode / 2.0f;
+		mainCam.orthographicSize = viewHeight / 2.0f;
 		
 		//get gradient
 		thisTransform = this.transform;
@@ -44,9 +44,9 @@ public class CameraControllerSecretLevel : MonoBehaviour {
 		}
 		
 		if (cameraGradient == null) {
-			GameObject cg = GameObject.Find("CameraGradient");
-			if (cg) {
-				cameraGradient = cg.transform;
+			GameObject cameraGradientObject = GameObject.Find("CameraGradient");
+			if (cameraGradientObject) {
+				cameraGradient = cameraGradientObject.transform;
 			}
 		}
 		if (cameraGradient != null) {

@@ -38,20 +38,20 @@ public class CameraControllerYOffsetSampled : MonoBehaviour {
         Camera mainCam = cachedTransform.GetComponent<Camera>();
         
 		//figure out how big the orthographic camera must be in order to obtain the desired WORLD_WIDTH
-		var portraitmode = Screen.width / (float) Screen.height;
+		var aspectRatio = Screen.width / (float) Screen.height;
 		
 		// interpolate between portrait and landscape mode settings at aspect ratio of iPhone 6 (750/1334)
-		float landscapeModeInterpolator = Mathf.InverseLerp(0.5625f, 0.75f, portraitmode);
+		float landscapeModeInterpolator = Mathf.InverseLerp(0.5625f, 0.75f, aspectRatio);
 		
 		// interpolate between ideal player position on screen of iPhoneSE (0.3) or iPad (0.24f)
 		float interpolatedIdealPlayerPosOnScreen = Mathf.Lerp(idealPlayerPosOnScreen, idealPlayerPosOnScreen * 0.8f, landscapeModeInterpolator);
 		
 		// interpolate between portrait screen 0.5625f (iPhoneSE) and tablet 0.6f (iPad)
-		portraitmode = Mathf.Lerp(0.5625f, 0.6f, landscapeModeInterpolator);
+		aspectRatio = Mathf.Lerp(0.5625f, 0.6f, landscapeModeInterpolator);
 		
-		var landscapeMode = WORLD_WIDTH / portraitmode;
+		var viewHeight = WORLD_WIDTH / aspectRatio;
 		
-		mainCam.orthographicSize = landscapeMode / 2.0f;
+		mainCam.orthographicSize = viewHeight / 2.0f;
 		
 		//get gradient
 		Transform cameraGradient = null;
@@ -61,9 +61,9 @@ public class CameraControllerYOffsetSampled : MonoBehaviour {
 			cameraGradient = cachedTransform.parent.Find("CameraGradient");
 			
 			if (cameraGradient == null) {
-				GameObject cg = GameObject.Find("CameraGradient");
-				if (cg) {
-					cameraGradient = cg.transform;
+				GameObject cameraGradientObject = GameObject.Find("CameraGradient");
+				if (cameraGradientObject) {
+					cameraGradient = cameraGradientObject.transform;
 				}
 			}
 		if (cameraGradient != null) {
@@ -75,9 +75,9 @@ public class CameraControllerYOffsetSampled : MonoBehaviour {
 		
 		//get tutorial tap button
 		Transform tutorialTapButton = null;
-		GameObject tatB = GameObject.Find("Big Tap Button");
-		if(tatB) {
-			tutorialTapButton = tatB.transform;
+		GameObject tapButtonObject = GameObject.Find("Big Tap Button");
+		if(tapButtonObject) {
+			tutorialTapButton = tapButtonObject.transform;
 		}
 		
 		if (tutorialTapButton != null) {
@@ -88,26 +88,26 @@ public class CameraControllerYOffsetSampled : MonoBehaviour {
 		}
 		
 		// find vertical motion limits	
-		GameObject limitLevelCollider1 = GameObject.Find("DragToLevelBottom");
-		if (limitLevelCollider1) {
+		GameObject levelBottomMarker = GameObject.Find("DragToLevelBottom");
+		if (levelBottomMarker) {
 			// The view distance is -z so the viewport point lands on the z = 0 plane; this assumes
 			// the camera sits at negative z.
 			Vector3 bottomCenter = mainCam.ViewportToWorldPoint(new Vector3(0.5f, 0f, -cachedTransform.position.z));
-			Vector3 delta = limitLevelCollider1.transform.position - bottomCenter;
+			Vector3 delta = levelBottomMarker.transform.position - bottomCenter;
 			// minCameraY puts the bottom screen edge on the DragToLevelBottom object. Without that
 			// object both minimums stay 0.
 			minCameraY = cachedTransform.position.y + delta.y;
 			// Player limits are pulled 0.36 units in from each marker.
-			minVehicleY = limitLevelCollider1.transform.position.y + 0.36f;
+			minVehicleY = levelBottomMarker.transform.position.y + 0.36f;
 		}
 		
-		GameObject limitLevelCollider2 = GameObject.Find("DragToLevelTop");
-		if (limitLevelCollider2) {
+		GameObject levelTopMarker = GameObject.Find("DragToLevelTop");
+		if (levelTopMarker) {
 			Vector3 topCenter = mainCam.ViewportToWorldPoint(new Vector3(0.5f, 1f, -cachedTransform.position.z));
 			Vector3 topScreenPos = topCenter - this.transform.position;
 			
-			maxCameraY = limitLevelCollider2.transform.position.y - topScreenPos.y;
-			maxVehicleY = limitLevelCollider2.transform.position.y - 0.36f; // top water range
+			maxCameraY = levelTopMarker.transform.position.y - topScreenPos.y;
+			maxVehicleY = levelTopMarker.transform.position.y - 0.36f; // top water range
 		}
 		else {
 			// Without a top marker the upper clamps are just set very high.

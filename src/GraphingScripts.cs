@@ -5,7 +5,7 @@ public class GraphingScripts : MonoBehaviour {
 	float yAdditionUpdate;
 	float yAdditionFixedUpdate;
 	float yAdditionFixedUpdate2;
-	float startDelay;
+	float startTime;
 	float gravity;
 	
 	float updateRelativePos;
@@ -19,11 +19,11 @@ public class GraphingScripts : MonoBehaviour {
 		yAdditionUpdate = yAdditionFixedUpdate = 0.40467998f;
 		yAdditionFixedUpdate2 = 20.234f;
 		gravity = 10f;
-		startDelay = Time.timeSinceLevelLoad + 1f;
+		startTime = Time.timeSinceLevelLoad + 1f;
 	}
 	
 	void Update() {
-		if(startDelay > Time.timeSinceLevelLoad) return;
+		if(startTime > Time.timeSinceLevelLoad) return;
 
 		float mult = Time.deltaTime / Time.fixedDeltaTime;
 		yAdditionUpdate = Mathf.Lerp(yAdditionUpdate, 0f, Time.deltaTime);
@@ -36,7 +36,7 @@ public class GraphingScripts : MonoBehaviour {
 	}
 	
 	void FixedUpdate() {
-		if(startDelay > Time.timeSinceLevelLoad) return;
+		if(startTime > Time.timeSinceLevelLoad) return;
 
 		yAdditionFixedUpdate = Mathf.Lerp(yAdditionFixedUpdate, 0f, Time.fixedDeltaTime);
 		fixedUpdateRelativePos += yAdditionFixedUpdate;

@@ -8,14 +8,14 @@ public class HazardBehavior : MonoBehaviour {
 	private Collider2D cachedCollider;
 
 	private int hitsLeft = 1;
-	private float lastHitTime = -1f;
+	private float ignoreHitsUntil = -1f;
 	
 	void Start () {
 	}
 	
 	public void WasHit(Vector2 hitForce, Vector2 hitPosition) {
-		if(lastHitTime < Time.time) {
-			lastHitTime = Time.time + 0.5f;
+		if(ignoreHitsUntil < Time.time) {
+			ignoreHitsUntil = Time.time + 0.5f;
 			if(--hitsLeft == 0) {
 				DOVirtual.DelayedCall(0.2f, () => {
 					explode(hitForce, hitPosition);
