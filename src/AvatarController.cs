@@ -433,7 +433,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 		if (previousState != AvatarStates.Pause)
 		{
 			// When resuming from a pause mid-jump, the remaining momentum is kept.
-			xAddition = (yAddition = 0f);
+			xAddition = yAddition = 0f;
 		}
 		animationController.JumpChangeDirection(currentlyFreeSide);
 		animationController.JumpEnter();
@@ -856,7 +856,7 @@ public sealed class AvatarController : StateKitLite<AvatarStates>
 	{
 		rotatingBackground.GetComponent<Renderer>().enabled = true;
 		playerCollider.enabled = true;
-		xAddition = (yAddition = 0f);
+		xAddition = yAddition = 0f;
 		cachedRigidbody.velocity = Vector3.zero;
 		cachedRigidbody.angularVelocity = 0f;
 	}
